@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using DalleRex.CommonData;
-using DalleRex.Localisation;
 using Valmebex.UILibrary;
 
 

@@ -1,0 +1,124 @@
+// Stand-in for the DalleRex common data library (DalleRex.CommonData): units with their kind, and conversion between units of one kind.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DalleRex.CommonData
+{
+    /// <summary>
+    /// A unit of measure; it converts to the other units of its own kind.
+    /// </summary>
+    public class DataUnitsType
+    {
+        private struct Scale
+        {
+            public string Kind;
+            public double Factor;
+            public double Offset;
+
+            public Scale(string kind, double factor, double offset = 0)
+            {
+                Kind = kind;
+                Factor = factor;
+                Offset = offset;
+            }
+        }
+
+        // Each unit's kind, and how a value in it is brought to the kind's base unit: (value + Offset) * Factor.
+        private static readonly Dictionary<DataUnitsEnum, Scale> s_Scales = new Dictionary<DataUnitsEnum, Scale>
+        {
+            { DataUnitsEnum.Bar, new Scale("Pressure", 100000) },
+            { DataUnitsEnum.MilliBar, new Scale("Pressure", 100) },
+            { DataUnitsEnum.UnitsPoundsPerSquareInch, new Scale("Pressure", 6894.757) },
+            { DataUnitsEnum.Metres, new Scale("Length", 1) },
+            { DataUnitsEnum.Centimetres, new Scale("Length", 0.01) },
+            { DataUnitsEnum.MilliMetres, new Scale("Length", 0.001) },
+            { DataUnitsEnum.Feet, new Scale("Length", 0.3048) },
+            { DataUnitsEnum.Inches, new Scale("Length", 0.0254) },
+            { DataUnitsEnum.MetresPerSecond, new Scale("Velocity", 1) },
+            { DataUnitsEnum.FeetPerSecond, new Scale("Velocity", 0.3048) },
+            { DataUnitsEnum.InchesPerSecond, new Scale("Velocity", 0.0254) },
+            { DataUnitsEnum.MilliMetresPerSecond, new Scale("Velocity", 0.001) },
+            { DataUnitsEnum.MilliMetresPerHour, new Scale("Velocity", 0.001 / 3600) },
+            { DataUnitsEnum.MilliMetresPerDay, new Scale("Velocity", 0.001 / 86400) },
+            { DataUnitsEnum.CubicMetres, new Scale("Volume", 1) },
+            { DataUnitsEnum.Litres, new Scale("Volume", 0.001) },
+            { DataUnitsEnum.CubicFeet, new Scale("Volume", 0.0283168466) },
+            { DataUnitsEnum.UnitsUSGallons, new Scale("Volume", 0.003785411784) },
+            { DataUnitsEnum.UnitsUSMegaGallons, new Scale("Volume", 3785.411784) },
+            { DataUnitsEnum.CubicMetresPerSecond, new Scale("Flow", 1) },
+            { DataUnitsEnum.CubicMetresPerHour, new Scale("Flow", 1.0 / 3600) },
+            { DataUnitsEnum.LitresPerSecond, new Scale("Flow", 0.001) },
+            { DataUnitsEnum.LitresPerMinute, new Scale("Flow", 0.001 / 60) },
+            { DataUnitsEnum.LitresPerHour, new Scale("Flow", 0.001 / 3600) },
+            { DataUnitsEnum.UnitsMegaLitresPerDay, new Scale("Flow", 1000.0 / 86400) },
+            { DataUnitsEnum.CubicFeetPerSecond, new Scale("Flow", 0.0283168466) },
+            { DataUnitsEnum.CubicFeetPerMinute, new Scale("Flow", 0.0283168466 / 60) },
+            { DataUnitsEnum.CubicFeetPerHour, new Scale("Flow", 0.0283168466 / 3600) },
+            { DataUnitsEnum.CubicFeetPerDay, new Scale("Flow", 0.0283168466 / 86400) },
+            { DataUnitsEnum.UnitsUSGallonsPerSecond, new Scale("Flow", 0.003785411784) },
+            { DataUnitsEnum.UnitsUSGallonsPerMinute, new Scale("Flow", 0.003785411784 / 60) },
+            { DataUnitsEnum.UnitsUSGallonsPerHour, new Scale("Flow", 0.003785411784 / 3600) },
+            { DataUnitsEnum.UnitsUSGallonsPerDay, new Scale("Flow", 0.003785411784 / 86400) },
+            { DataUnitsEnum.UnitsUSMegaGallonsPerDay, new Scale("Flow", 3785.411784 / 86400) },
+            { DataUnitsEnum.DegreesCentigrade, new Scale("Temperature", 1) },
+            { DataUnitsEnum.DegreesFarenheit, new Scale("Temperature", 5.0 / 9, -32) },
+            { DataUnitsEnum.DegreesKelvin, new Scale("Temperature", 1, -273.15) },
+            { DataUnitsEnum.Joules, new Scale("Energy", 1) },
+            { DataUnitsEnum.WattHour, new Scale("Energy", 3600) },
+            { DataUnitsEnum.KilowattHour, new Scale("Energy", 3600000) },
+            { DataUnitsEnum.MegawattHour, new Scale("Energy", 3600000000) },
+            { DataUnitsEnum.Watt, new Scale("Power", 1) },
+            { DataUnitsEnum.JoulesPerSecond, new Scale("Power", 1) },
+            { DataUnitsEnum.Kilowatt, new Scale("Power", 1000) },
+            { DataUnitsEnum.Megawatt, new Scale("Power", 1000000) },
+            { DataUnitsEnum.MicroSiemens, new Scale("Conductivity", 0.000001) },
+            { DataUnitsEnum.MilliSiemens, new Scale("Conductivity", 0.001) },
+            { DataUnitsEnum.MilliGramsPerLitre, new Scale("Concentration", 1) },
+            { DataUnitsEnum.MilliGramsPerLitres, new Scale("Concentration", 1) },
+        };
+
+        private readonly DataUnitsEnum m_Units;
+
+        /// <summary>
+        /// Creates the unit.
+        /// </summary>
+        public DataUnitsType(DataUnitsEnum units)
+        {
+            m_Units = units;
+        }
+
+        /// <summary>
+        /// Gets the unit's enumeration value.
+        /// </summary>
+        public DataUnitsEnum DataUnitsEnum
+        {
+            get { return m_Units; }
+        }
+
+        /// <summary>
+        /// Gets the unit's enumeration value.
+        /// </summary>
+        public static explicit operator DataUnitsEnum(DataUnitsType units)
+        {
+            return units.m_Units;
+        }
+
+        private static Scale ScaleOf(DataUnitsEnum units)
+        {
+            // A unit outside the table is a kind of its own.
+            return s_Scales.TryGetValue(units, out Scale scale) ? scale : new Scale(units.ToString(), 1);
+        }
+
+        /// <summary>
+        /// Gets every unit that a value in this unit converts to, itself included.
+        /// </summary>
+        public DataUnitsType[] GetConvertableUnits()
+        {
+            string kind = ScaleOf(m_Units).Kind;
+            return System.Enum.GetValues(typeof(DataUnitsEnum)).Cast<DataUnitsEnum>()
+                .Where(units => ScaleOf(units).Kind == kind)
+                .Select(units => new DataUnitsType(units))
+                .ToArray();
+        }
+    }
+}

@@ -1,0 +1,55 @@
+// Stand-in for the maker's Delta logger library (Valmebex.Logger.DeltaSeries): the logger's sample, log and window intervals.
+namespace Valmebex.Logger.DeltaSeries
+{
+    /// <summary>
+    /// An interval that the logger samples, logs or opens a window at.
+    /// </summary>
+    public enum TimeInterval
+    {
+        None = 0,
+        Unavailable,
+        Off,
+        Manual,
+        OnePerEverySecond,
+        OnePerEvery2Seconds,
+        OnePerEvery5Seconds,
+        OnePerEvery7Seconds,
+        OnePerEvery10Seconds,
+        OnePerEvery15Seconds,
+        OnePerEvery20Seconds,
+        OnePerEvery25Seconds,
+        OnePerEvery30Seconds,
+        ThierySeconds,
+        OnePerEvery40Seconds,
+        OnePerEvery50Seconds,
+        OnePerEvery1,
+        OnePerMinuteStartAtTime,
+        OnePerMinute00Secs,
+        OnePerMinute05Secs,
+        OnePerMinute10Secs,
+        OnePerMinute15Secs,
+        OnePerMinute20Secs,
+        OnePerMinute25Secs,
+        OnePerMinute30Secs,
+        OnePerMinute35Secs,
+        OnePerMinute40Secs,
+        OnePerMinute45Secs,
+        OnePerMinute50Secs,
+        OnePerMinute55Secs,
+        Interval15,
+        Min20,
+        Hour1,
+        NineHours,
+        TwelveHours,
+        ThirteenHours,
+        FourteenHours,
+        SixteenHours,
+        SeventeenHours,
+        EighteenHours,
+        NineteenHours,
+        TwentyOneHours,
+        TwentyTwoHours,
+        TwentyThreeHours,
+        Daily,
+    }
+}

@@ -1,0 +1,98 @@
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the view model base with a display name, an error list behind IDataErrorInfo and disposal.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace Valmebex.MVVM
+{
+    /// <summary>
+    /// A view model with a display name, validation errors by property and disposal.
+    /// </summary>
+    public abstract class ViewModelBase : ViewModelSlim, IDataErrorInfo, IDisposable
+    {
+        private string m_DisplayName;
+        private readonly Dictionary<string, List<string>> m_Errors = new Dictionary<string, List<string>>();
+
+        /// <summary>
+        /// Gets or sets the name shown for this view model.
+        /// </summary>
+        public virtual string DisplayName
+        {
+            get { return m_DisplayName; }
+            set { m_DisplayName = value; OnPropertyChanged("DisplayName"); }
+        }
+
+        /// <summary>
+        /// Gets the validation errors, by property name.
+        /// </summary>
+        public Dictionary<string, List<string>> Errors
+        {
+            get { return m_Errors; }
+        }
+
+        /// <summary>
+        /// Adds a validation error to a property.
+        /// </summary>
+        public void AddPropertyError(string propertyName, string error)
+        {
+            if (!m_Errors.TryGetValue(propertyName, out List<string> errors))
+            {
+                m_Errors[propertyName] = errors = new List<string>();
+            }
+            if (!errors.Contains(error))
+            {
+                errors.Add(error);
+            }
+        }
+
+        /// <summary>
+        /// Removes every validation error of a property.
+        /// </summary>
+        public void RemovePropertyErrors(string propertyName)
+        {
+            m_Errors.Remove(propertyName);
+        }
+
+        /// <summary>
+        /// Gets the first error of a property, or null.
+        /// </summary>
+        public virtual string this[string columnName]
+        {
+            get
+            {
+                return m_Errors.TryGetValue(columnName, out List<string> errors) && errors.Count > 0 ? errors[0] : null;
+            }
+        }
+
+        /// <summary>
+        /// Gets every error of this view model, one a line.
+        /// </summary>
+        public virtual string Error
+        {
+            get
+            {
+                List<string> all = new List<string>();
+                foreach (List<string> errors in m_Errors.Values)
+                {
+                    all.AddRange(errors);
+                }
+                return string.Join(Environment.NewLine, all);
+            }
+        }
+
+        /// <summary>
+        /// Releases this view model.
+        /// </summary>
+        public void Dispose()
+        {
+            OnDispose();
+        }
+
+        /// <summary>
+        /// Called when the view model is disposed.
+        /// </summary>
+        protected virtual void OnDispose()
+        {
+        }
+    }
+}

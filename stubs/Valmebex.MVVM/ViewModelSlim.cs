@@ -1,0 +1,47 @@
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the light view model base with property change notification.
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
+
+namespace Valmebex.MVVM
+{
+    /// <summary>
+    /// A view model that notifies its property changes.
+    /// </summary>
+    public abstract class ViewModelSlim : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Raised when a property value changes.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the named property.
+        /// </summary>
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Raises <see cref="PropertyChanged"/> for the property that the expression reads.
+        /// </summary>
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(GetPropertyNameFromExpression(property));
+        }
+
+        /// <summary>
+        /// Gets the name of the member that the expression reads.
+        /// </summary>
+        protected static string GetPropertyNameFromExpression<T>(Expression<Func<T>> property)
+        {
+            Expression body = property.Body;
+            if (body is UnaryExpression unary)
+            {
+                body = unary.Operand;
+            }
+            return ((MemberExpression)body).Member.Name;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+// Stand-in for the maker's UI library (Valmebex.UILibrary): an enumeration value shown with its localised text.
+using System.Resources;
+
+namespace Valmebex.UILibrary
+{
+    /// <summary>
+    /// An enumeration value with the text that shows it, looked up in a resource manager under a prefix.
+    /// </summary>
+    public class EnumUIObject
+    {
+        /// <summary>
+        /// Creates the object; its text is the resource named prefix + value, or the value's name where there is none.
+        /// </summary>
+        public EnumUIObject(object value, ResourceManager resourceManager, string prefix)
+        {
+            Value = value;
+            DisplayString = resourceManager.GetString(prefix + value) ?? value.ToString();
+        }
+
+        /// <summary>
+        /// Gets the enumeration value.
+        /// </summary>
+        public object Value { get; private set; }
+
+        /// <summary>
+        /// Gets the text shown for the value.
+        /// </summary>
+        public string DisplayString { get; private set; }
+
+        /// <summary>
+        /// Gets or sets data that goes with the value.
+        /// </summary>
+        public object Tag { get; set; }
+
+        /// <inheritdoc/>
+        public override string ToString()
+        {
+            return DisplayString;
+        }
+    }
+}
