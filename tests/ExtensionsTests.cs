@@ -19,7 +19,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             var depthUnits = ((List<EnumUIObject>)nodes[0].Tag).Select(u => u.DisplayString).ToArray();
             Assert.Equal(new[] { "cm", "ft", "in", "m", "mm" }, depthUnits);
             var temperatureUnits = ((List<EnumUIObject>)nodes[2].Tag).Select(u => u.Value).ToArray();
-            Assert.Equal(3, temperatureUnits.Length);
+            Assert.Equal(4, temperatureUnits.Length);
             Assert.Contains(DataUnitsEnum.DegreesKelvin, temperatureUnits);
             Assert.Null(types.GetUIDataUnits(false)[0].Tag);
         }

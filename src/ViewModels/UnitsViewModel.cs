@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Valmebex.MVVM.Threading;
-using PrimeWorks.CommonData;
+using DalleRex.CommonData;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 {
@@ -9,20 +9,20 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
     {
         private bool m_DeferUpdateEvents;
 
-        private System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.DataUnitsEnum> m_Units;
-        private System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.LoggingFunctionEnum> m_DataTypes;
-        private PrimeWorks.CommonData.DataUnitsEnum m_SelectedUnits;
-        private PrimeWorks.CommonData.LoggingFunctionEnum m_SelectedDataType;
+        private System.Collections.Generic.IEnumerable<DalleRex.CommonData.DataUnitsEnum> m_Units;
+        private System.Collections.Generic.IEnumerable<DalleRex.CommonData.LoggingFunctionEnum> m_DataTypes;
+        private DalleRex.CommonData.DataUnitsEnum m_SelectedUnits;
+        private DalleRex.CommonData.LoggingFunctionEnum m_SelectedDataType;
 
         public event EventHandler SelectedUnitChanged;
         public event EventHandler SelectedDataTypeChanged;
         public event EventHandler<FilterEventArgs<DataUnitsEnum>> FilterUnits;
         public event EventHandler<FilterEventArgs<LoggingFunctionEnum>> FilterDataTypes;
-        public System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.LoggingFunctionEnum> DataTypes { get { return m_DataTypes; } set { m_DataTypes = value; OnPropertyChanged<System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.LoggingFunctionEnum>>(() => DataTypes); } }
-        public System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.DataUnitsEnum> Units { get { return m_Units; } set { m_Units = value; OnPropertyChanged<System.Collections.Generic.IEnumerable<PrimeWorks.CommonData.DataUnitsEnum>>(() => Units); } }
-        public PrimeWorks.CommonData.LoggingFunctionEnum SelectedDataType { get { return m_SelectedDataType; } set { m_SelectedDataType = value; OnSelectedDataTypeChangedInternal(); OnPropertyChanged<PrimeWorks.CommonData.LoggingFunctionEnum>(() => SelectedDataType); } }
+        public System.Collections.Generic.IEnumerable<DalleRex.CommonData.LoggingFunctionEnum> DataTypes { get { return m_DataTypes; } set { m_DataTypes = value; OnPropertyChanged<System.Collections.Generic.IEnumerable<DalleRex.CommonData.LoggingFunctionEnum>>(() => DataTypes); } }
+        public System.Collections.Generic.IEnumerable<DalleRex.CommonData.DataUnitsEnum> Units { get { return m_Units; } set { m_Units = value; OnPropertyChanged<System.Collections.Generic.IEnumerable<DalleRex.CommonData.DataUnitsEnum>>(() => Units); } }
+        public DalleRex.CommonData.LoggingFunctionEnum SelectedDataType { get { return m_SelectedDataType; } set { m_SelectedDataType = value; OnSelectedDataTypeChangedInternal(); OnPropertyChanged<DalleRex.CommonData.LoggingFunctionEnum>(() => SelectedDataType); } }
 
-        public PrimeWorks.CommonData.DataUnitsEnum SelectedUnits
+        public DalleRex.CommonData.DataUnitsEnum SelectedUnits
         {
             get { return m_SelectedUnits; }
             set
@@ -31,7 +31,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (SelectedUnitChanged != null && !m_DeferUpdateEvents)
                     SelectedUnitChanged(this, EventArgs.Empty);
 
-                OnPropertyChanged<PrimeWorks.CommonData.DataUnitsEnum>(() => SelectedUnits);
+                OnPropertyChanged<DalleRex.CommonData.DataUnitsEnum>(() => SelectedUnits);
             }
         }
 

@@ -44,6 +44,7 @@ namespace DalleRex.CommonData
         DegreesCentigrade,
         DegreesFarenheit,
         DegreesKelvin,
+        DegreesCelsius,
         Joules,
         WattHour,
         KilowattHour,
@@ -59,5 +60,6 @@ namespace DalleRex.CommonData
         Volts,
         NTU,
         Hazen,
+        PercentageRelativeHumidity,
     }
 }

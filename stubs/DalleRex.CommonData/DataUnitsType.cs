@@ -62,6 +62,7 @@ namespace DalleRex.CommonData
             { DataUnitsEnum.UnitsUSMegaGallonsPerDay, new Scale("Flow", 3785.411784 / 86400) },
             { DataUnitsEnum.DegreesCentigrade, new Scale("Temperature", 1) },
             { DataUnitsEnum.DegreesFarenheit, new Scale("Temperature", 5.0 / 9, -32) },
+            { DataUnitsEnum.DegreesCelsius, new Scale("Temperature", 1) },
             { DataUnitsEnum.DegreesKelvin, new Scale("Temperature", 1, -273.15) },
             { DataUnitsEnum.Joules, new Scale("Energy", 1) },
             { DataUnitsEnum.WattHour, new Scale("Energy", 3600) },
@@ -96,6 +97,14 @@ namespace DalleRex.CommonData
         }
 
         /// <summary>
+        /// Gets the unit's name.
+        /// </summary>
+        public string Description
+        {
+            get { return m_Units.ToString(); }
+        }
+
+        /// <summary>
         /// Gets the unit's enumeration value.
         /// </summary>
         public static explicit operator DataUnitsEnum(DataUnitsType units)
@@ -107,6 +116,24 @@ namespace DalleRex.CommonData
         {
             // A unit outside the table is a kind of its own.
             return s_Scales.TryGetValue(units, out Scale scale) ? scale : new Scale(units.ToString(), 1);
+        }
+
+        /// <summary>
+        /// Gets the units that a data type is recorded in unless told otherwise, or the given units where the data
+        /// type has none of its own.
+        /// </summary>
+        public static DataUnitsEnum GetDefaultUnits(LoggingFunctionEnum dataType, DataUnitsEnum units)
+        {
+            DataUnitsEnum defaultUnits = new LoggingFunctionType(dataType).GetDefaultUnits();
+            return defaultUnits == DataUnitsEnum.Unitless ? units : defaultUnits;
+        }
+
+        /// <summary>
+        /// Gets every unit that a value of the data type in the given units converts to.
+        /// </summary>
+        public static DataUnitsType[] GetConvertableUnits(LoggingFunctionEnum dataType, DataUnitsEnum units)
+        {
+            return new DataUnitsType(GetDefaultUnits(dataType, units)).GetConvertableUnits();
         }
 
         /// <summary>

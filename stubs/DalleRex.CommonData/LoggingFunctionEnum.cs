@@ -26,5 +26,7 @@ namespace DalleRex.CommonData
         UVIntensity,
         Velocity,
         Volume,
+        Humidity,
+        VBatt,
     }
 }

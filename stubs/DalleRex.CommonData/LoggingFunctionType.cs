@@ -17,6 +17,14 @@ namespace DalleRex.CommonData
         }
 
         /// <summary>
+        /// Gets the data type's name.
+        /// </summary>
+        public string Description
+        {
+            get { return m_Type.ToString(); }
+        }
+
+        /// <summary>
         /// Gets the units that this data type is recorded in unless told otherwise.
         /// </summary>
         public DataUnitsEnum GetDefaultUnits()
@@ -55,7 +63,10 @@ namespace DalleRex.CommonData
                 case LoggingFunctionEnum.UVIntensity:
                     return DataUnitsEnum.Watt;
                 case LoggingFunctionEnum.REDOX:
+                case LoggingFunctionEnum.VBatt:
                     return DataUnitsEnum.Volts;
+                case LoggingFunctionEnum.Humidity:
+                    return DataUnitsEnum.PercentageRelativeHumidity;
                 default:
                     return DataUnitsEnum.Unitless;
             }

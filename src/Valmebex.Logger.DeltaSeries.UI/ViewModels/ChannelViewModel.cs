@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Valmebex.Logger.DeltaSeries;
-using Valmebex.Logger.DeltaSeries.UI.Milestone8.Resources;
 using Valmebex.MVVM;
-using Valmebex.MVVM.Converters;
 using Valmebex.MVVM.Threading;
-using DalleRex.Common;
 using DalleRex.CommonData;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels

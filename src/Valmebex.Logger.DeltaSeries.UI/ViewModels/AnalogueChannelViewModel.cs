@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using Valmebex.Logger.DeltaSeries.Fields;
+using Valmebex.MVVM.Threading;
+
+namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
+{
+    /// <summary>
+    /// View model of an analogue channel's configuration.
+    /// </summary>
+    public class AnalogueChannelViewModel : ChannelViewModel
+    {
+        private readonly AnalogueChannel m_AnalogueChannel;
+        private decimal m_CustomOffset;
+
+        /// <summary>
+        /// Initializes a new instance of AnalogueChannelViewModel class.
+        /// </summary>
+        public AnalogueChannelViewModel(IContext context, DeltaLogger logger, AnalogueChannel channel)
+            : base(context, logger, channel)
+        {
+            m_AnalogueChannel = channel;
+        }
+
+        /// <summary>
+        /// Gets or sets the offset added to the channel's readings.
+        /// </summary>
+        public decimal CustomOffset
+        {
+            get { return m_CustomOffset; }
+            set
+            {
+                m_CustomOffset = value;
+                if (!IsPopulating)
+                {
+                    m_AnalogueChannel.AnalogueCommand.UserOffset.Value = Convert.ToSingle(value);
+                }
+                OnPropertyChanged(() => CustomOffset);
+            }
+        }
+
+        /// <summary>
+        /// Offers every interval that is a period, shortest first.
+        /// </summary>
+        protected override void OnInit()
+        {
+            UpdateTimeIntervals(Enum.GetValues(typeof(TimeInterval)).Cast<TimeInterval>()
+                .Where(interval => interval.ToTimeSpan() > TimeSpan.Zero)
+                .GroupBy(interval => interval.ToTimeSpan())
+                .OrderBy(group => group.Key)
+                .Select(group => group.First()));
+        }
+
+        /// <inheritdoc/>
+        public override RecommendedDataIntervals GetIntervals(TimeInterval loggingInterval)
+        {
+            return GetIntervals(Logger, loggingInterval);
+        }
+
+        /// <inheritdoc/>
+        protected override void OnPopulate()
+        {
+            CustomOffset = Convert.ToDecimal(m_AnalogueChannel.AnalogueCommand.UserOffset.Value);
+        }
+
+        /// <summary>
+        /// Shows an offset that changed in the configuration.
+        /// </summary>
+        protected override void OnChannelConfigFieldChanged(FieldBase field)
+        {
+            if (field == m_AnalogueChannel.AnalogueCommand.UserOffset && !IsPopulating)
+            {
+                m_CustomOffset = Convert.ToDecimal(m_AnalogueChannel.AnalogueCommand.UserOffset.Value);
+                OnPropertyChanged(() => CustomOffset);
+            }
+        }
+    }
+}

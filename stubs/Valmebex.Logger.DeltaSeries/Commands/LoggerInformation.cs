@@ -1,0 +1,22 @@
+// Stand-in for the maker's Delta logger library (Valmebex.Logger.DeltaSeries.Commands): the logger's identity command.
+using Valmebex.Logger.DeltaSeries.Fields;
+
+namespace Valmebex.Logger.DeltaSeries.Commands
+{
+    /// <summary>
+    /// The logger's identity and fitted options: "#LI=serial number,has modem".
+    /// </summary>
+    public class LoggerInformation : CommandBase
+    {
+        public LoggerInformation(string sendPrefix, string receivePrefix)
+            : base("LI", sendPrefix, receivePrefix)
+        {
+            SerialNumber = Add(new Field<string>(string.Empty));
+            HasModem = Add(new Field<bool?>(false));
+        }
+
+        public Field<string> SerialNumber { get; private set; }
+
+        public Field<bool?> HasModem { get; private set; }
+    }
+}
