@@ -29,7 +29,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
 
             Assert.Equal("Analogue 1", vm.DisplayName);
             Assert.Contains(TimeInterval.Daily, vm.AvailableTimeIntervals);
-            Assert.Equal("#AC1=1,0,0,32,32,32,13,1,1.5", vm.Channel.Configuration.ToString());
+            Assert.Equal(string.Format("#AC1=1,0,0,{0},{0},{0},{1},1,1.5", (int)TimeInterval.Hour1, (int)TimeInterval.ThierySeconds),
+                vm.Channel.Configuration.ToString());
             Assert.Equal(TimeInterval.Hour1, vm.Channel.Alarm.AlarmFunction.SampleInterval.Value);
         }
 
@@ -65,7 +66,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
         {
             var logger = new DeltaLogger();
             AnalogueChannel channel = logger.Config.AnalogueChannels.First();
-            Assert.True(channel.Configuration.Parse("dAC1=1,11,2,32,32,32,32,0,-2.25"));
+            Assert.True(channel.Configuration.Parse(string.Format("dAC1=1,{0},{1},{2},{2},{2},{2},0,-2.25",
+                (int)LoggingFunctionEnum.Pressure, (int)DataUnitsEnum.MilliBar, (int)TimeInterval.Hour1)));
 
             AnalogueChannelViewModel vm = CreateAnalogue(logger);
 

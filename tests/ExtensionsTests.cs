@@ -17,7 +17,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
 
             Assert.Equal(new[] { "Depth", "pH", "Temperature" }, nodes.Select(n => n.DisplayString));
             var depthUnits = ((List<EnumUIObject>)nodes[0].Tag).Select(u => u.DisplayString).ToArray();
-            Assert.Equal(new[] { "cm", "ft", "in", "m", "mm" }, depthUnits);
+            Assert.Equal(new[] { "cm", "ft", "in", "m", "Meters", "mm" }, depthUnits);
             var temperatureUnits = ((List<EnumUIObject>)nodes[2].Tag).Select(u => u.Value).ToArray();
             Assert.Equal(4, temperatureUnits.Length);
             Assert.Contains(DataUnitsEnum.DegreesKelvin, temperatureUnits);

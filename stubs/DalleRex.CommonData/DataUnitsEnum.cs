@@ -7,10 +7,12 @@ namespace DalleRex.CommonData
     public enum DataUnitsEnum
     {
         Unitless = 0,
+        NotSet,
         Bar,
         MilliBar,
         UnitsPoundsPerSquareInch,
         Metres,
+        Meters,
         Centimetres,
         MilliMetres,
         Feet,

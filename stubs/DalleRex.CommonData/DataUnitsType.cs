@@ -1,4 +1,5 @@
 // Stand-in for the DalleRex common data library (DalleRex.CommonData): units with their kind, and conversion between units of one kind.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -30,6 +31,7 @@ namespace DalleRex.CommonData
             { DataUnitsEnum.MilliBar, new Scale("Pressure", 100) },
             { DataUnitsEnum.UnitsPoundsPerSquareInch, new Scale("Pressure", 6894.757) },
             { DataUnitsEnum.Metres, new Scale("Length", 1) },
+            { DataUnitsEnum.Meters, new Scale("Length", 1) },
             { DataUnitsEnum.Centimetres, new Scale("Length", 0.01) },
             { DataUnitsEnum.MilliMetres, new Scale("Length", 0.001) },
             { DataUnitsEnum.Feet, new Scale("Length", 0.3048) },
@@ -112,10 +114,59 @@ namespace DalleRex.CommonData
             return units.m_Units;
         }
 
+        public override bool Equals(object obj)
+        {
+            return obj is DataUnitsType other && other.m_Units == m_Units;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_Units.GetHashCode();
+        }
+
         private static Scale ScaleOf(DataUnitsEnum units)
         {
             // A unit outside the table is a kind of its own.
             return s_Scales.TryGetValue(units, out Scale scale) ? scale : new Scale(units.ToString(), 1);
+        }
+
+        /// <summary>
+        /// Converts a value between two units of one kind.
+        /// </summary>
+        /// <exception cref="ArgumentException">The units are of different kinds.</exception>
+        public static double ConvertUnits(double value, DataUnitsEnum from, DataUnitsEnum to)
+        {
+            Scale source = ScaleOf(from);
+            Scale target = ScaleOf(to);
+            if (source.Kind != target.Kind)
+            {
+                throw new ArgumentException(string.Format("{0} does not convert to {1}.", from, to));
+            }
+            return (value + source.Offset) * source.Factor / target.Factor - target.Offset;
+        }
+
+        /// <summary>
+        /// Converts a value between two units of one kind.
+        /// </summary>
+        public static decimal ConvertUnits(decimal value, DataUnitsEnum from, DataUnitsEnum to)
+        {
+            return from == to ? value : (decimal)ConvertUnits((double)value, from, to);
+        }
+
+        /// <summary>
+        /// Gets the units that a data type is recorded in.
+        /// </summary>
+        public static DataUnitsType[] UnitsFromDataType(LoggingFunctionEnum dataType)
+        {
+            return new DataUnitsType(new LoggingFunctionType(dataType).GetDefaultUnits()).GetConvertableUnits();
+        }
+
+        /// <summary>
+        /// Gets the name of a unit.
+        /// </summary>
+        public static string GetDescription(DataUnitsEnum units, bool shortDescription)
+        {
+            return units.ToString();
         }
 
         /// <summary>

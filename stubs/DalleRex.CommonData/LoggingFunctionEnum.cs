@@ -25,8 +25,14 @@ namespace DalleRex.CommonData
         UVEnergy,
         UVIntensity,
         Velocity,
-        Volume,
         Humidity,
         VBatt,
+        Volume = 0x15,
+        WaterLevel,
+        MeterVolume_L,
+        MeterReading,
+        MeterKilowattHours_kW,
+        MeterReading_kW,
+        Pump,
     }
 }

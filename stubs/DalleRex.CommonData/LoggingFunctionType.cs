@@ -17,6 +17,22 @@ namespace DalleRex.CommonData
         }
 
         /// <summary>
+        /// Gets the data type of an enumeration value.
+        /// </summary>
+        public static implicit operator LoggingFunctionType(LoggingFunctionEnum type)
+        {
+            return new LoggingFunctionType(type);
+        }
+
+        /// <summary>
+        /// Gets the enumeration value of a data type.
+        /// </summary>
+        public static explicit operator LoggingFunctionEnum(LoggingFunctionType type)
+        {
+            return type.m_Type;
+        }
+
+        /// <summary>
         /// Gets the data type's name.
         /// </summary>
         public string Description
@@ -33,6 +49,7 @@ namespace DalleRex.CommonData
             {
                 case LoggingFunctionEnum.Depth:
                 case LoggingFunctionEnum.Height:
+                case LoggingFunctionEnum.WaterLevel:
                     return DataUnitsEnum.Metres;
                 case LoggingFunctionEnum.Flow:
                     return DataUnitsEnum.LitresPerSecond;
@@ -43,7 +60,11 @@ namespace DalleRex.CommonData
                 case LoggingFunctionEnum.Velocity:
                     return DataUnitsEnum.MetresPerSecond;
                 case LoggingFunctionEnum.Volume:
+                case LoggingFunctionEnum.MeterReading:
                     return DataUnitsEnum.CubicMetres;
+                case LoggingFunctionEnum.MeterVolume_L:
+                case LoggingFunctionEnum.Pump:
+                    return DataUnitsEnum.Litres;
                 case LoggingFunctionEnum.Rainfall:
                     return DataUnitsEnum.MilliMetres;
                 case LoggingFunctionEnum.Conductivity:
@@ -56,6 +77,8 @@ namespace DalleRex.CommonData
                 case LoggingFunctionEnum.Colour:
                     return DataUnitsEnum.Hazen;
                 case LoggingFunctionEnum.Energy:
+                case LoggingFunctionEnum.MeterKilowattHours_kW:
+                case LoggingFunctionEnum.MeterReading_kW:
                     return DataUnitsEnum.KilowattHour;
                 case LoggingFunctionEnum.UVEnergy:
                     return DataUnitsEnum.Joules;

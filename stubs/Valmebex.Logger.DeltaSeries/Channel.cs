@@ -61,3 +61,97 @@ namespace Valmebex.Logger.DeltaSeries
         }
     }
 }
+
+namespace Valmebex.Logger.DeltaSeries
+{
+    /// <summary>
+    /// A digital channel: two pulse inputs (A and B), their totalisers, events and extended event logging, and an
+    /// alarm for each input. Channel 1 is indexed as sub-channel A, channel 2 as B; its secondary logging is its
+    /// shadow channel.
+    /// </summary>
+    public class DigitalChannel : Channel
+    {
+        public DigitalChannel(int channelNumber, bool isShadow, PumpFlowRates pumpFlowRates)
+            : base(new ChannelIndex(channelNumber, ChannelType.Digital, channelNumber == 1 ? SubChannel.A : SubChannel.B, isShadow),
+                   new DigitalChannelConfiguration(channelNumber + (isShadow ? "S" : string.Empty), "#", "d"))
+        {
+            string channel = channelNumber + (isShadow ? "S" : string.Empty);
+            SubAlarm = new Alarm(Index + "B");
+            Totaliser = new Totaliser(channel, "#", "d");
+            EventConfigSubChannelA = new EventConfiguration(channel + "A", "#", "d");
+            EventConfigSubChannelB = new EventConfiguration(channel + "B", "#", "d");
+            ExtendedEventConfigurationA = new ConfigureEventChannel(channel + "A", "#", "d");
+            ExtendedEventConfigurationB = new ConfigureEventChannel(channel + "B", "#", "d");
+            PumpFlowRates = pumpFlowRates;
+            if (!isShadow)
+            {
+                ShadowChannel = new DigitalChannel(channelNumber, true, pumpFlowRates);
+            }
+        }
+
+        public DigitalChannelConfiguration DigitalCommand
+        {
+            get { return (DigitalChannelConfiguration)Configuration; }
+        }
+
+        /// <summary>
+        /// Gets the alarm of input B.
+        /// </summary>
+        public Alarm SubAlarm { get; private set; }
+
+        public Totaliser Totaliser { get; private set; }
+
+        public EventConfiguration EventConfigSubChannelA { get; private set; }
+
+        public EventConfiguration EventConfigSubChannelB { get; private set; }
+
+        public ConfigureEventChannel ExtendedEventConfigurationA { get; private set; }
+
+        public ConfigureEventChannel ExtendedEventConfigurationB { get; private set; }
+
+        /// <summary>
+        /// Gets the logger's pump flow rates, which this channel's pumps share.
+        /// </summary>
+        public PumpFlowRates PumpFlowRates { get; private set; }
+
+        /// <summary>
+        /// Gets the secondary logging of this channel, or null.
+        /// </summary>
+        public DigitalChannel ShadowChannel { get; private set; }
+
+        public bool HasShadowChannel
+        {
+            get { return ShadowChannel != null; }
+        }
+
+        public override CommandBase[] Commands
+        {
+            get
+            {
+                return new CommandBase[]
+                {
+                    Configuration, Alarm.AlarmFunction, SubAlarm.AlarmFunction, Totaliser, EventConfigSubChannelA,
+                    EventConfigSubChannelB, ExtendedEventConfigurationA, ExtendedEventConfigurationB,
+                };
+            }
+        }
+
+        /// <summary>
+        /// Gives the alarm of an input the descriptions that its event settings call for.
+        /// </summary>
+        public void SetAlarmDescriptions(SubChannel subChannel)
+        {
+            bool isB = subChannel == SubChannel.B;
+            AlarmDescriptions descriptions = (isB ? SubAlarm : Alarm).AlarmDescriptions;
+            bool isPump = (isB ? EventConfigSubChannelB : EventConfigSubChannelA).EventType.Value == EventDataBlockTypes.Pump_Pulse_Input;
+            descriptions.ChannelDescription = ToString() + (isB ? "b" : "a");
+            descriptions.HighStateDescription = isPump ? "Pump on" : "High";
+            descriptions.LowStateDescription = isPump ? "Pump off" : "Low";
+        }
+
+        public override string ToString()
+        {
+            return base.ToString() + (Index.IsShadow ? " (secondary)" : string.Empty);
+        }
+    }
+}

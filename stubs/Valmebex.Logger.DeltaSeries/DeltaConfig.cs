@@ -15,18 +15,36 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public const int AnalogueChannelCount = 7;
 
+        /// <summary>
+        /// The number of digital channels of a Delta logger.
+        /// </summary>
+        public const int DigitalChannelCount = 2;
+
         private readonly List<Channel> m_Channels = new List<Channel>();
 
         public DeltaConfig()
         {
             LoggerInformation = new LoggerInformation("#", "d");
+            AdditionalInformation = new AdditionalInformation("#", "d");
+            PumpFlowRates = new PumpFlowRates("#", "d");
+            PumpRunningTime = new PumpRunningTime("#", "d");
             for (int i = 1; i <= AnalogueChannelCount; i++)
             {
                 m_Channels.Add(new AnalogueChannel(i));
             }
+            for (int i = 1; i <= DigitalChannelCount; i++)
+            {
+                m_Channels.Add(new DigitalChannel(i, false, PumpFlowRates));
+            }
         }
 
         public LoggerInformation LoggerInformation { get; private set; }
+
+        public AdditionalInformation AdditionalInformation { get; private set; }
+
+        public PumpFlowRates PumpFlowRates { get; private set; }
+
+        public PumpRunningTime PumpRunningTime { get; private set; }
 
         /// <summary>
         /// Gets every channel.
@@ -42,11 +60,24 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
+        /// Gets the digital channels (their secondary logging aside).
+        /// </summary>
+        public IEnumerable<DigitalChannel> DigitalChannels
+        {
+            get { return m_Channels.OfType<DigitalChannel>(); }
+        }
+
+        /// <summary>
         /// Gets every command of the configuration.
         /// </summary>
         public IEnumerable<CommandBase> Commands
         {
-            get { return new CommandBase[] { LoggerInformation }.Concat(m_Channels.SelectMany(c => c.Commands)); }
+            get
+            {
+                return new CommandBase[] { LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime }
+                    .Concat(m_Channels.SelectMany(c => c.Commands))
+                    .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands));
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the maker's MVVM library (Valmebex.MVVM): the view model base with a display name, an error list behind IDataErrorInfo and disposal.
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the view model base with an error list behind IDataErrorInfo and disposal.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,21 +6,11 @@ using System.ComponentModel;
 namespace Valmebex.MVVM
 {
     /// <summary>
-    /// A view model with a display name, validation errors by property and disposal.
+    /// A view model with validation errors by property and disposal.
     /// </summary>
     public abstract class ViewModelBase : ViewModelSlim, IDataErrorInfo, IDisposable
     {
-        private string m_DisplayName;
         private readonly Dictionary<string, List<string>> m_Errors = new Dictionary<string, List<string>>();
-
-        /// <summary>
-        /// Gets or sets the name shown for this view model.
-        /// </summary>
-        public virtual string DisplayName
-        {
-            get { return m_DisplayName; }
-            set { m_DisplayName = value; OnPropertyChanged("DisplayName"); }
-        }
 
         /// <summary>
         /// Gets the validation errors, by property name.

@@ -1,4 +1,4 @@
-// Stand-in for the maker's MVVM library (Valmebex.MVVM): the light view model base with property change notification.
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the light view model base with a display name and property change notification.
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -6,10 +6,21 @@ using System.Linq.Expressions;
 namespace Valmebex.MVVM
 {
     /// <summary>
-    /// A view model that notifies its property changes.
+    /// A view model with a display name that notifies its property changes.
     /// </summary>
     public abstract class ViewModelSlim : INotifyPropertyChanged
     {
+        private string m_DisplayName;
+
+        /// <summary>
+        /// Gets or sets the name shown for this view model.
+        /// </summary>
+        public virtual string DisplayName
+        {
+            get { return m_DisplayName; }
+            set { m_DisplayName = value; OnPropertyChanged("DisplayName"); }
+        }
+
         /// <summary>
         /// Raised when a property value changes.
         /// </summary>

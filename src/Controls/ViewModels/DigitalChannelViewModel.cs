@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.ComponentModel;
 using System.Windows.Data;
 using DalleRex.CommonData;
-using Valmebex.CommonLib;
 using Valmebex.Logger.DeltaSeries.Additions;
 using Valmebex.Logger.DeltaSeries.Fields;
 using Valmebex.Logger.DeltaSeries.Commands;
@@ -1559,10 +1558,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             List<ValidationErrorViewModel> result = new List<ValidationErrorViewModel>(base.GetValidationErrors());
 
             if (DisplayEventLoggingA)
-                result.AddRange(GetValidationErrors(EventLoggingAModel));
+                result.AddRange(TrayModuleViewModelBase.GetValidationErrors(EventLoggingAModel));
 
             if (DisplayEventLoggingB)
-                result.AddRange(GetValidationErrors(EventLoggingBModel));
+                result.AddRange(TrayModuleViewModelBase.GetValidationErrors(EventLoggingBModel));
 
             return result;
         }

@@ -13,11 +13,23 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         {
             Enabled = Add(new Field<bool?>(false));
             SampleInterval = Add(new Field<TimeInterval>(TimeInterval.Interval15));
+            HighAlarmEnableMask = Add(new MaskField());
+            LowAlarmEnableMask = Add(new MaskField());
         }
 
         public Field<bool?> Enabled { get; private set; }
 
         public Field<TimeInterval> SampleInterval { get; private set; }
+
+        /// <summary>
+        /// Gets how the alarm of the high state is sent.
+        /// </summary>
+        public MaskField HighAlarmEnableMask { get; private set; }
+
+        /// <summary>
+        /// Gets how the alarm of the low state is sent.
+        /// </summary>
+        public MaskField LowAlarmEnableMask { get; private set; }
     }
 
     /// <summary>
@@ -46,5 +58,10 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         public AlarmFunction AlarmFunction { get; private set; }
 
         public AlarmDescriptions AlarmDescriptions { get; private set; }
+
+        /// <summary>
+        /// Gets or sets whether the alarm serves extended event logging.
+        /// </summary>
+        public bool ExtendedEventLoggingEnabled { get; set; }
     }
 }

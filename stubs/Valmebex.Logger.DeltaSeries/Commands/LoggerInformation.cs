@@ -4,7 +4,7 @@ using Valmebex.Logger.DeltaSeries.Fields;
 namespace Valmebex.Logger.DeltaSeries.Commands
 {
     /// <summary>
-    /// The logger's identity and fitted options: "#LI=serial number,has modem".
+    /// The logger's identity and fitted options: "#LI=serial number,has modem,logger type".
     /// </summary>
     public class LoggerInformation : CommandBase
     {
@@ -13,10 +13,16 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         {
             SerialNumber = Add(new Field<string>(string.Empty));
             HasModem = Add(new Field<bool?>(false));
+            LoggerType = Add(new Field<string>(string.Empty));
         }
 
         public Field<string> SerialNumber { get; private set; }
 
         public Field<bool?> HasModem { get; private set; }
+
+        /// <summary>
+        /// Gets the logger's model, such as "PrimeFlo3".
+        /// </summary>
+        public Field<string> LoggerType { get; private set; }
     }
 }

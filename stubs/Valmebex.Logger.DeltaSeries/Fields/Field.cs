@@ -91,7 +91,7 @@ namespace Valmebex.Logger.DeltaSeries.Fields
             get { return Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T); }
         }
 
-        private static string Format(T value)
+        protected virtual string Format(T value)
         {
             object boxed = value;
             if (boxed == null)
@@ -117,7 +117,7 @@ namespace Valmebex.Logger.DeltaSeries.Fields
             return Convert.ToString(boxed, CultureInfo.InvariantCulture);
         }
 
-        private static bool TryConvert(string text, out T value)
+        protected virtual bool TryConvert(string text, out T value)
         {
             value = default(T);
             Type type = ValueType;
@@ -143,6 +143,10 @@ namespace Valmebex.Logger.DeltaSeries.Fields
                 else if (type.IsEnum)
                 {
                     result = Enum.ToObject(type, long.Parse(text, CultureInfo.InvariantCulture));
+                    if (!Enum.IsDefined(type, result) && !type.IsDefined(typeof(FlagsAttribute), false))
+                    {
+                        return false;
+                    }
                 }
                 else if (type == typeof(DateTime))
                 {
