@@ -21,7 +21,7 @@ namespace Valmebex.Logger.DeltaSeries
         public DeltaConfig Config { get; private set; }
 
         /// <summary>
-        /// Gets the intervals that a digital channel logs at: one second to a day.
+        /// Gets the intervals that the channels log at: one second to a day.
         /// </summary>
         public IEnumerable<TimeInterval> DigitalLogIntervals
         {

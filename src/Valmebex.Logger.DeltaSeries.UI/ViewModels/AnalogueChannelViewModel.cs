@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Valmebex.Logger.DeltaSeries.Fields;
 using Valmebex.MVVM.Threading;
 
@@ -40,15 +39,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         }
 
         /// <summary>
-        /// Offers every interval that is a period, shortest first.
+        /// Offers the intervals that the logger's channels log at.
         /// </summary>
         protected override void OnInit()
         {
-            UpdateTimeIntervals(Enum.GetValues(typeof(TimeInterval)).Cast<TimeInterval>()
-                .Where(interval => interval.ToTimeSpan() > TimeSpan.Zero)
-                .GroupBy(interval => interval.ToTimeSpan())
-                .OrderBy(group => group.Key)
-                .Select(group => group.First()));
+            UpdateTimeIntervals(Logger.DigitalLogIntervals);
         }
 
         /// <inheritdoc/>

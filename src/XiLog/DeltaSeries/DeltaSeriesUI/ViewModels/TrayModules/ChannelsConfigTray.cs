@@ -60,6 +60,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (module != null)
                 {
                     module.Init();
+                    if (module.AvailableTimeIntervals.Count == 0)
+                    {
+                        module.UpdateTimeIntervals(logger.DigitalLogIntervals);
+                    }
                     m_ChannelModules.Add(module);
                 }
             }
