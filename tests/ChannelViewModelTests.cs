@@ -54,7 +54,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             AnalogueChannelViewModel vm = CreateAnalogue(logger);
 
             vm.UnitsView.SelectedDataType = LoggingFunctionEnum.Pressure;
-            Assert.Equal(new[] { DataUnitsEnum.Bar, DataUnitsEnum.MilliBar, DataUnitsEnum.UnitsPoundsPerSquareInch }, vm.UnitsView.Units.OrderBy(u => u).ToArray());
+            Assert.Equal(new[] { DataUnitsEnum.Bar, DataUnitsEnum.MilliBar, DataUnitsEnum.UnitsPoundsPerSquareInch, DataUnitsEnum.UnitsBar }, vm.UnitsView.Units.OrderBy(u => u).ToArray());
             vm.UnitsView.SelectedUnits = DataUnitsEnum.MilliBar;
 
             Assert.Equal(LoggingFunctionEnum.Pressure, vm.Channel.Configuration.ChannelDescriptionEnum.Value);

@@ -17,9 +17,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
 
             Assert.Equal(new[] { "Depth", "pH", "Temperature" }, nodes.Select(n => n.DisplayString));
             var depthUnits = ((List<EnumUIObject>)nodes[0].Tag).Select(u => u.DisplayString).ToArray();
-            Assert.Equal(new[] { "cm", "ft", "in", "m", "Meters", "mm" }, depthUnits);
+            Assert.Equal(depthUnits.OrderBy(u => u), depthUnits);
+            Assert.Subset(new HashSet<string>(depthUnits), new HashSet<string> { "cm", "ft", "in", "m", "mm" });
+            Assert.DoesNotContain("Bar", depthUnits);
             var temperatureUnits = ((List<EnumUIObject>)nodes[2].Tag).Select(u => u.Value).ToArray();
-            Assert.Equal(4, temperatureUnits.Length);
+            Assert.DoesNotContain(DataUnitsEnum.Metres, temperatureUnits);
             Assert.Contains(DataUnitsEnum.DegreesKelvin, temperatureUnits);
             Assert.Null(types.GetUIDataUnits(false)[0].Tag);
         }

@@ -34,5 +34,16 @@ namespace DalleRex.CommonData
         MeterKilowattHours_kW,
         MeterReading_kW,
         Pump,
+        FlowRate,
+        CumulativeTotal,
+        RMSVelocity,
+        IntensityDoppler,
+        VelocityandDepth,
+        UserDefined,
+        ChannelCalculatedValuesFlow,
+        ChannelCalculatedValuesPressure,
+        ChannelCalculatedValuesTemperature,
+        ChannelCalculatedValuesVelocity,
+        ChannelCalculatedValuesCumulative,
     }
 }

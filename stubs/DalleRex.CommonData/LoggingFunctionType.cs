@@ -50,17 +50,31 @@ namespace DalleRex.CommonData
                 case LoggingFunctionEnum.Depth:
                 case LoggingFunctionEnum.Height:
                 case LoggingFunctionEnum.WaterLevel:
+                case LoggingFunctionEnum.VelocityandDepth:
                     return DataUnitsEnum.Metres;
                 case LoggingFunctionEnum.Flow:
+                case LoggingFunctionEnum.FlowRate:
                     return DataUnitsEnum.LitresPerSecond;
+                case LoggingFunctionEnum.ChannelCalculatedValuesFlow:
+                    return DataUnitsEnum.UnitsCubicMetresPerHour;
+                case LoggingFunctionEnum.ChannelCalculatedValuesPressure:
+                    return DataUnitsEnum.UnitsBar;
+                case LoggingFunctionEnum.ChannelCalculatedValuesTemperature:
+                    return DataUnitsEnum.UnitsTempCentigrade;
+                case LoggingFunctionEnum.ChannelCalculatedValuesVelocity:
+                    return DataUnitsEnum.UnitsMetrePerSec;
+                case LoggingFunctionEnum.ChannelCalculatedValuesCumulative:
+                    return DataUnitsEnum.UnitsCubicMetres;
                 case LoggingFunctionEnum.Pressure:
                     return DataUnitsEnum.Bar;
                 case LoggingFunctionEnum.Temperature:
                     return DataUnitsEnum.DegreesCentigrade;
                 case LoggingFunctionEnum.Velocity:
+                case LoggingFunctionEnum.RMSVelocity:
                     return DataUnitsEnum.MetresPerSecond;
                 case LoggingFunctionEnum.Volume:
                 case LoggingFunctionEnum.MeterReading:
+                case LoggingFunctionEnum.CumulativeTotal:
                     return DataUnitsEnum.CubicMetres;
                 case LoggingFunctionEnum.MeterVolume_L:
                 case LoggingFunctionEnum.Pump:

@@ -25,7 +25,10 @@ namespace Valmebex.Logger.DeltaSeries
 
         public ChannelConfiguration Configuration { get; private set; }
 
-        public Alarm Alarm { get; private set; }
+        /// <summary>
+        /// Gets the alarm shown for the channel.
+        /// </summary>
+        public Alarm Alarm { get; protected set; }
 
         /// <summary>
         /// Gets the commands that configure this channel.
@@ -53,11 +56,28 @@ namespace Valmebex.Logger.DeltaSeries
             : base(new ChannelIndex(channelNumber, ChannelType.Analogue, SubChannel.Channel, false),
                    new AnalogueChannelConfiguration(channelNumber, "#", "d"))
         {
+            ADDCommand = new AnalogueDerivedDataCommand(channelNumber, "#", "d");
+            ADDFileCommand = new DepthTableFile("ADF" + channelNumber, "#", "d");
         }
 
         public AnalogueChannelConfiguration AnalogueCommand
         {
             get { return (AnalogueChannelConfiguration)Configuration; }
+        }
+
+        /// <summary>
+        /// Gets the data that the channel derives from its readings.
+        /// </summary>
+        public AnalogueDerivedDataCommand ADDCommand { get; private set; }
+
+        /// <summary>
+        /// Gets the depth to flow table that the derived data is worked out from.
+        /// </summary>
+        public DepthTableFile ADDFileCommand { get; private set; }
+
+        public override CommandBase[] Commands
+        {
+            get { return new CommandBase[] { Configuration, Alarm.AlarmFunction, ADDCommand, ADDFileCommand }; }
         }
     }
 }

@@ -6,7 +6,7 @@ using Valmebex.Logger.DeltaSeries.Commands;
 namespace Valmebex.Logger.DeltaSeries
 {
     /// <summary>
-    /// The configuration of a Delta logger: its information and its channels, each kept as commands.
+    /// The configuration of a Delta logger: its information and its channels (analogue, digital, one Modbus and one serial), each kept as commands.
     /// </summary>
     public class DeltaConfig
     {
@@ -36,6 +36,8 @@ namespace Valmebex.Logger.DeltaSeries
             {
                 m_Channels.Add(new DigitalChannel(i, false, PumpFlowRates));
             }
+            m_Channels.Add(new ModbusChannel(1));
+            m_Channels.Add(new RS485Channel(1));
         }
 
         public LoggerInformation LoggerInformation { get; private set; }

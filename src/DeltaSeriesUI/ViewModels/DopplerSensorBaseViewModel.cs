@@ -3,24 +3,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
     using System;
     using System.ComponentModel;
     using Valmebex.MVVM;
-    using Valmebex.Logger.DeltaSeries.Enumerations;
-    using Valmebex.LoggingData;
     using System.Windows;
-    using Valmebex.Logger.DeltaSeries.ViewModels.Commands;
-    using Valmebex.Logger.DeltaSeries.ViewModels;
     using Valmebex.Logger.DeltaSeries.Fields;
     using Valmebex.Logger.DeltaSeries;
     using Valmebex.Logger.DeltaSeries.Commands;
     using Valmebex;
-    using Valmebex.MVVM.ViewModels;
-    using Valmebex.Logger.DeltaSeries.Exceptions;
     using DalleRex.CommonData;
-    using GridLibrary;
 
-    /// <summary>
-    /// Delegate for logging enable changes
-    /// </summary>
-    public delegate void OnLoggingEnableChanged(object Sender, bool Enable);
 
     /// <summary>
     /// Base for all view models using dopple sensor data.

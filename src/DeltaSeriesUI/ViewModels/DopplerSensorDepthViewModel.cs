@@ -2,7 +2,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 {
     using System.Linq;
     using Valmebex.Logger.DeltaSeries.Commands;
-    using Valmebex.Logger.DeltaSeries.Enumerations;
     using DalleRex.CommonData;
     /// <summary>
     /// View model for Doppler sensors capable of depth measurement

@@ -19,7 +19,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             : base(context, logger, channel)
         {
             m_AnalogueChannel = channel;
+            DepthToFlowConversion = new DepthToFlowConversionViewModel(logger, channel);
         }
+
+        /// <summary>
+        /// Gets the table that converts the channel's depths to flows.
+        /// </summary>
+        public DepthToFlowConversionViewModel DepthToFlowConversion { get; private set; }
 
         /// <summary>
         /// Gets or sets the offset added to the channel's readings.

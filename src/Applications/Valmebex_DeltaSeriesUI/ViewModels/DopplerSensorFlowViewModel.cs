@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows.Input;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.Properties;
 using DalleRex.CommonData;
 using Valmebex.MVVM;
 

@@ -1,8 +1,6 @@
-using PrimeWorks.CommonData;
 using Valmebex.Logger.DeltaSeries;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.UI.Properties;
 using Valmebex.MVVM.Threading;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels

@@ -1,9 +1,8 @@
 using System;
-using PrimeWorks.CommonData;
+using DalleRex.CommonData;
 using Valmebex.Logger.DeltaSeries;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.UI.Properties;
 using Valmebex.MVVM.Threading;
 
 

@@ -11,7 +11,6 @@ using System.Linq.Expressions;
 using System.Windows.Input;
 using Valmebex.Logger.DeltaSeries.Enumerations;
 using Valmebex.MVVM;
-using DeltaSeries;
 using DalleRex.CommonData;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels

@@ -23,6 +23,48 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         #endregion
 
+        #region LastAnalogueChannel
+
+        /// <summary>
+        /// Gets the last analogue channel, whose depths the depth to flow table converts.
+        /// </summary>
+        public AnalogueChannelViewModel LastAnalogueChannel
+        {
+            get { return m_ChannelModules.OfType<AnalogueChannelViewModel>().LastOrDefault(); }
+        }
+
+        RelayCommand m_SaveFlowDataCommand;
+        /// <summary>
+        /// Gets or sets the command that saves the depth to flow table to a file; the table offers it.
+        /// </summary>
+        public RelayCommand SaveFlowDataCommand
+        {
+            get { return m_SaveFlowDataCommand; }
+            set
+            {
+                m_SaveFlowDataCommand = value;
+                LastAnalogueChannel.DepthToFlowConversion.SaveFlowDataCommand = value;
+                OnPropertyChanged(() => SaveFlowDataCommand);
+            }
+        }
+
+        RelayCommand m_ReadFlowDataCommand;
+        /// <summary>
+        /// Gets or sets the command that reads the depth to flow table from a file; the table offers it.
+        /// </summary>
+        public RelayCommand ReadFlowDataCommand
+        {
+            get { return m_ReadFlowDataCommand; }
+            set
+            {
+                m_ReadFlowDataCommand = value;
+                LastAnalogueChannel.DepthToFlowConversion.ReadFlowDataCommand = value;
+                OnPropertyChanged(() => ReadFlowDataCommand);
+            }
+        }
+
+        #endregion
+
         #region EditPumpFlowRatesCommand
 
         RelayCommand m_EditPumpFlowRatesCommand;
@@ -94,6 +136,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             {
                 module.Populate();
             }
+            LastAnalogueChannel.DepthToFlowConversion.FlowTableList.Clear();
+            LastAnalogueChannel.DepthToFlowConversion.OnPopulate();
         }
 
         public override bool IsValid()
