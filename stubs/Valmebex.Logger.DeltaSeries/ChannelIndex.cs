@@ -13,7 +13,8 @@ namespace Valmebex.Logger.DeltaSeries
     }
 
     /// <summary>
-    /// The part of a channel.
+    /// The part of a channel. Input A of a digital channel is also its primary, low or first part; input B its
+    /// secondary, high or second part.
     /// </summary>
     public enum SubChannel
     {
@@ -21,6 +22,12 @@ namespace Valmebex.Logger.DeltaSeries
         A,
         B,
         BOTH,
+        Off,
+        Primary = A,
+        Low = A,
+        Secondary = B,
+        High = B,
+        Channel2 = B,
     }
 
     /// <summary>
@@ -47,6 +54,26 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public bool IsShadow { get; private set; }
 
+        /// <summary>
+        /// Gets the channel's number in one byte: bits 6-7 the channel type, bits 4-5 the sub-channel (A 1, B 2),
+        /// bits 0-3 the channel number.
+        /// </summary>
+        public byte ToByte()
+        {
+            int sub = SubChannel == SubChannel.A ? 1 : SubChannel == SubChannel.B ? 2 : 0;
+            return (byte)(((int)ChannelType << 6) | (sub << 4) | (ChannelNumber & 0x0F));
+        }
+
+        /// <summary>
+        /// Gets the channel of a number made by <see cref="ToByte"/>.
+        /// </summary>
+        public static ChannelIndex FromByte(byte value)
+        {
+            int sub = (value >> 4) & 3;
+            return new ChannelIndex(value & 0x0F, (ChannelType)(value >> 6),
+                sub == 1 ? SubChannel.A : sub == 2 ? SubChannel.B : SubChannel.Channel, false);
+        }
+
         public override bool Equals(object obj)
         {
             return obj is ChannelIndex other && other.ChannelNumber == ChannelNumber && other.ChannelType == ChannelType
@@ -63,7 +90,7 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public override string ToString()
         {
-            string sub = SubChannel == SubChannel.A || SubChannel == SubChannel.B ? SubChannel.ToString() : string.Empty;
+            string sub = SubChannel == SubChannel.A ? "A" : SubChannel == SubChannel.B ? "B" : string.Empty;
             return ChannelType.ToString().Substring(0, 1) + ChannelNumber + sub + (IsShadow ? "S" : string.Empty);
         }
     }

@@ -20,6 +20,11 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public const int DigitalChannelCount = 2;
 
+        /// <summary>
+        /// The number of control outputs of a Delta logger.
+        /// </summary>
+        public const int ControlOutputCount = 2;
+
         private readonly List<Channel> m_Channels = new List<Channel>();
 
         public DeltaConfig()
@@ -38,6 +43,11 @@ namespace Valmebex.Logger.DeltaSeries
             }
             m_Channels.Add(new ModbusChannel(1));
             m_Channels.Add(new RS485Channel(1));
+            ControlOutputs = new List<ControlOutputConfig>();
+            for (int i = 1; i <= ControlOutputCount; i++)
+            {
+                ControlOutputs.Add(new ControlOutputConfig(i));
+            }
         }
 
         public LoggerInformation LoggerInformation { get; private set; }
@@ -47,6 +57,16 @@ namespace Valmebex.Logger.DeltaSeries
         public PumpFlowRates PumpFlowRates { get; private set; }
 
         public PumpRunningTime PumpRunningTime { get; private set; }
+
+        public List<ControlOutputConfig> ControlOutputs { get; private set; }
+
+        /// <summary>
+        /// Gets the channels (secondary logging aside) as sources of data for the control outputs.
+        /// </summary>
+        public IEnumerable<DataChannelBase> GetDataChannels()
+        {
+            return m_Channels.Select(channel => new DataChannelBase(channel)).ToArray();
+        }
 
         /// <summary>
         /// Gets every channel.
@@ -78,7 +98,8 @@ namespace Valmebex.Logger.DeltaSeries
             {
                 return new CommandBase[] { LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime }
                     .Concat(m_Channels.SelectMany(c => c.Commands))
-                    .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands));
+                    .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands))
+                    .Concat(ControlOutputs.SelectMany(o => o.Commands));
             }
         }
     }

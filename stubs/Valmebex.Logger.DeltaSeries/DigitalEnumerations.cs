@@ -52,6 +52,7 @@ namespace Valmebex.Logger.DeltaSeries
     public enum EventType
     {
         NONE = 0,
+        NoEvent = NONE,
         DIGITAL_RISING = 1,
         DIGITAL_FALLING = 2,
         DIGITAL_RISING_AND_FALLING = 3,

@@ -21,9 +21,9 @@ namespace Valmebex.MVVM
         }
 
         /// <summary>
-        /// Adds a validation error to a property.
+        /// Adds a validation error to a property, and tells that the property changed where asked.
         /// </summary>
-        public void AddPropertyError(string propertyName, string error)
+        public void AddError(string propertyName, string error, bool notify = true)
         {
             if (!m_Errors.TryGetValue(propertyName, out List<string> errors))
             {
@@ -32,6 +32,10 @@ namespace Valmebex.MVVM
             if (!errors.Contains(error))
             {
                 errors.Add(error);
+            }
+            if (notify)
+            {
+                OnPropertyChanged(propertyName);
             }
         }
 

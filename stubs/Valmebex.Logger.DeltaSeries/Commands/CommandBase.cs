@@ -14,6 +14,14 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         String,
         /// <summary>As the logger answers: the same with the receive prefix.</summary>
         Response,
+        /// <summary>A request to read the command back: the send prefix, the code and '?'.</summary>
+        Read,
+        /// <summary>As sent, for a channel's command; this library's text carries no address.</summary>
+        Channel,
+        /// <summary>As sent, without an address; this library's text carries none.</summary>
+        NoAddress,
+        /// <summary>As sent, whatever the logger's revision and address; this library's text carries neither.</summary>
+        IgnoreRevisionAndAddress,
     }
 
     /// <summary>
@@ -116,6 +124,10 @@ namespace Valmebex.Logger.DeltaSeries.Commands
 
         public string ToString(CommandFormat format)
         {
+            if (format == CommandFormat.Read)
+            {
+                return SendPrefix + CommandPrefix + "?";
+            }
             string prefix = format == CommandFormat.Response ? ReceivePrefix : SendPrefix;
             return prefix + CommandPrefix + "=" + string.Join(",", m_Fields.Select(f => f.ToString(false)));
         }

@@ -38,12 +38,17 @@ namespace Valmebex.Logger.DeltaSeries.Fields
     /// </summary>
     public abstract class FieldBase : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Handles a change of a field's value.
+        /// </summary>
+        public delegate void ValueChangedDelegate(object sender, ValueChangedEventsArgs<object> e);
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Raised when the value changes.
         /// </summary>
-        public event EventHandler<ValueChangedEventsArgs<object>> ValueChanged;
+        public event ValueChangedDelegate ValueChanged;
 
         /// <summary>
         /// Gets the value.

@@ -76,3 +76,25 @@ namespace Valmebex.Logger.DeltaSeries.Fields
         }
     }
 }
+
+namespace Valmebex.Logger.DeltaSeries.Fields
+{
+    /// <summary>
+    /// The event gate of a control output in one number: bits 0-6 the event channel that gates the output, bit 7
+    /// the state of that channel that lets it run.
+    /// </summary>
+    public class EventGateField : Field<int>
+    {
+        public int EventChannel
+        {
+            get { return Value & 0x7F; }
+            set { Value = (Value & 0x80) | (value & 0x7F); }
+        }
+
+        public bool TriggerState
+        {
+            get { return (Value & 0x80) != 0; }
+            set { Value = (Value & 0x7F) | (value ? 0x80 : 0); }
+        }
+    }
+}

@@ -5,12 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Valmebex.MVVM;
 using Valmebex.MVVM.Threading;
-using Valmebex.MVVM.Validation;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.UI.Controls;
-using CommonUIControls;
-using CommonShared = PrimeWorks.CommonData;
+using CommonShared = DalleRex.CommonData;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Valmebex.Logger.DeltaSeries.Fields;
 using Valmebex.Logger.DeltaSeries.Commands;
-using Valmebex.Logger.DeltaSeries.UI.Controls;
 using Valmebex.Logger.DeltaSeries.UI.ViewModels;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels

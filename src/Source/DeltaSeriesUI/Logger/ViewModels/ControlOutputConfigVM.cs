@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Valmebex.Logger.DeltaSeries.Commands;
-using Valmebex.Logger.DeltaSeries.Enum;
 using Valmebex.Logger.DeltaSeries.Fields;
 using Valmebex.MVVM;
 using Valmebex.MVVM.Threading;
