@@ -33,6 +33,11 @@ namespace Valmebex.Logger.DeltaSeries
             AdditionalInformation = new AdditionalInformation("#", "d");
             PumpFlowRates = new PumpFlowRates("#", "d");
             PumpRunningTime = new PumpRunningTime("#", "d");
+            ModemPowerSchedule = new ModemPowerSchedule("#", "d");
+            SMSConfiguration = new SMSConfiguration("#", "d");
+            FTPConfiguration = new FTPConfiguration("#", "d");
+            GPRSSyncDetails = new GPRSSyncDetails("#", "d");
+            TimeSync = new TimeSync("#", "d");
             for (int i = 1; i <= AnalogueChannelCount; i++)
             {
                 m_Channels.Add(new AnalogueChannel(i));
@@ -59,6 +64,16 @@ namespace Valmebex.Logger.DeltaSeries
         public PumpRunningTime PumpRunningTime { get; private set; }
 
         public List<ControlOutputConfig> ControlOutputs { get; private set; }
+
+        public ModemPowerSchedule ModemPowerSchedule { get; private set; }
+
+        public SMSConfiguration SMSConfiguration { get; private set; }
+
+        public FTPConfiguration FTPConfiguration { get; private set; }
+
+        public GPRSSyncDetails GPRSSyncDetails { get; private set; }
+
+        public TimeSync TimeSync { get; private set; }
 
         /// <summary>
         /// Gets the channels (secondary logging aside) as sources of data for the control outputs.
@@ -96,7 +111,11 @@ namespace Valmebex.Logger.DeltaSeries
         {
             get
             {
-                return new CommandBase[] { LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime }
+                return new CommandBase[]
+                    {
+                        LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime, ModemPowerSchedule,
+                        SMSConfiguration, FTPConfiguration, GPRSSyncDetails, TimeSync,
+                    }
                     .Concat(m_Channels.SelectMany(c => c.Commands))
                     .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands))
                     .Concat(ControlOutputs.SelectMany(o => o.Commands));

@@ -86,6 +86,22 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
+        /// Gets whether the logger is a PrimeFlo3.
+        /// </summary>
+        public bool IsPrimeFlo3
+        {
+            get { return Config.LoggerInformation.LoggerType.Value == "PrimeFlo3"; }
+        }
+
+        /// <summary>
+        /// Gets whether the logger is a FastFlow, which may transmit more often.
+        /// </summary>
+        public bool IsFastFlow
+        {
+            get { return Config.LoggerInformation.LoggerType.Value == "FastFlow"; }
+        }
+
+        /// <summary>
         /// Sends a command as it is to the logger.
         /// </summary>
         public bool SendCommand(CommandBase command)

@@ -1,4 +1,4 @@
-// Stand-in for the maker's MVVM library (Valmebex.MVVM): the view model base with an error list behind IDataErrorInfo and disposal.
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the view model base with an error list behind IDataErrorInfo.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,9 +6,9 @@ using System.ComponentModel;
 namespace Valmebex.MVVM
 {
     /// <summary>
-    /// A view model with validation errors by property and disposal.
+    /// A view model with validation errors by property.
     /// </summary>
-    public abstract class ViewModelBase : ViewModelSlim, IDataErrorInfo, IDisposable
+    public abstract class ViewModelBase : ViewModelSlim, IDataErrorInfo
     {
         private readonly Dictionary<string, List<string>> m_Errors = new Dictionary<string, List<string>>();
 
@@ -72,21 +72,6 @@ namespace Valmebex.MVVM
                 }
                 return string.Join(Environment.NewLine, all);
             }
-        }
-
-        /// <summary>
-        /// Releases this view model.
-        /// </summary>
-        public void Dispose()
-        {
-            OnDispose();
-        }
-
-        /// <summary>
-        /// Called when the view model is disposed.
-        /// </summary>
-        protected virtual void OnDispose()
-        {
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the maker's MVVM library (Valmebex.MVVM): the light view model base with a display name and property change notification.
+// Stand-in for the maker's MVVM library (Valmebex.MVVM): the light view model base with a display name, property change notification and disposal.
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -6,9 +6,9 @@ using System.Linq.Expressions;
 namespace Valmebex.MVVM
 {
     /// <summary>
-    /// A view model with a display name that notifies its property changes.
+    /// A view model with a display name that notifies its property changes and can be disposed.
     /// </summary>
-    public abstract class ViewModelSlim : INotifyPropertyChanged
+    public abstract class ViewModelSlim : INotifyPropertyChanged, IDisposable
     {
         private string m_DisplayName;
 
@@ -53,6 +53,21 @@ namespace Valmebex.MVVM
                 body = unary.Operand;
             }
             return ((MemberExpression)body).Member.Name;
+        }
+
+        /// <summary>
+        /// Releases this view model.
+        /// </summary>
+        public void Dispose()
+        {
+            OnDispose();
+        }
+
+        /// <summary>
+        /// Called when the view model is disposed.
+        /// </summary>
+        protected virtual void OnDispose()
+        {
         }
     }
 }

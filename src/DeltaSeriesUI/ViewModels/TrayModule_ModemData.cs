@@ -1,5 +1,4 @@
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.UI.Properties;
 using Valmebex.MVVM;
 using Valmebex.MVVM.Threading;
 using System;
