@@ -137,6 +137,14 @@ namespace DalleRex.CommonData
         }
 
         /// <summary>
+        /// Gets the unit of an enumeration value.
+        /// </summary>
+        public static explicit operator DataUnitsType(DataUnitsEnum units)
+        {
+            return new DataUnitsType(units);
+        }
+
+        /// <summary>
         /// Gets the unit's enumeration value.
         /// </summary>
         public static explicit operator DataUnitsEnum(DataUnitsType units)

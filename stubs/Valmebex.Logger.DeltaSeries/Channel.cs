@@ -33,9 +33,9 @@ namespace Valmebex.Logger.DeltaSeries
         /// <summary>
         /// Gets the commands that configure this channel.
         /// </summary>
-        public virtual CommandBase[] Commands
+        public virtual DeltaCommand[] Commands
         {
-            get { return new CommandBase[] { Configuration, Alarm.AlarmFunction }; }
+            get { return new DeltaCommand[] { Configuration, Alarm.AlarmFunction }; }
         }
 
         /// <summary>
@@ -48,14 +48,54 @@ namespace Valmebex.Logger.DeltaSeries
     }
 
     /// <summary>
-    /// An analogue channel.
+    /// A channel of the logger's own inputs, analogue or digital, which may log a second time (its shadow).
     /// </summary>
-    public class AnalogueChannel : Channel
+    public abstract class ACDCChannel : Channel
+    {
+        protected ACDCChannel(ChannelIndex index, ChannelConfiguration configuration)
+            : base(index, configuration)
+        {
+        }
+
+        /// <summary>
+        /// Gets the secondary logging of this channel, or null.
+        /// </summary>
+        public ACDCChannel ShadowChannel { get; protected set; }
+
+        public bool HasShadowChannel
+        {
+            get { return ShadowChannel != null; }
+        }
+
+        public bool IsShadowChannel
+        {
+            get { return Index.IsShadow; }
+        }
+    }
+
+    /// <summary>
+    /// What an analogue input measures; the internal ones (the logger's own pressure sensor) need no wiring.
+    /// </summary>
+    public class AnalogueType
+    {
+        public AnalogueType(bool isInternal)
+        {
+            IsInternal = isInternal;
+        }
+
+        public bool IsInternal { get; private set; }
+    }
+
+    /// <summary>
+    /// An analogue channel. Channel 1 is the logger's internal pressure sensor.
+    /// </summary>
+    public class AnalogueChannel : ACDCChannel
     {
         public AnalogueChannel(int channelNumber)
             : base(new ChannelIndex(channelNumber, ChannelType.Analogue, SubChannel.Channel, false),
                    new AnalogueChannelConfiguration(channelNumber, "#", "d"))
         {
+            AnalogueType = new AnalogueType(channelNumber == 1);
             ADDCommand = new AnalogueDerivedDataCommand(channelNumber, "#", "d");
             ADDFileCommand = new DepthTableFile("ADF" + channelNumber, "#", "d");
         }
@@ -64,6 +104,8 @@ namespace Valmebex.Logger.DeltaSeries
         {
             get { return (AnalogueChannelConfiguration)Configuration; }
         }
+
+        public AnalogueType AnalogueType { get; private set; }
 
         /// <summary>
         /// Gets the data that the channel derives from its readings.
@@ -75,9 +117,9 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public DepthTableFile ADDFileCommand { get; private set; }
 
-        public override CommandBase[] Commands
+        public override DeltaCommand[] Commands
         {
-            get { return new CommandBase[] { Configuration, Alarm.AlarmFunction, ADDCommand, ADDFileCommand }; }
+            get { return new DeltaCommand[] { Configuration, Alarm.AlarmFunction, ADDCommand, ADDFileCommand }; }
         }
     }
 }
@@ -89,19 +131,31 @@ namespace Valmebex.Logger.DeltaSeries
     /// alarm for each input. Channel 1 is indexed as sub-channel A, channel 2 as B; its secondary logging is its
     /// shadow channel.
     /// </summary>
-    public class DigitalChannel : Channel
+    public class DigitalChannel : ACDCChannel
     {
-        public DigitalChannel(int channelNumber, bool isShadow, PumpFlowRates pumpFlowRates)
-            : base(new ChannelIndex(channelNumber, ChannelType.Digital, channelNumber == 1 ? SubChannel.A : SubChannel.B, isShadow),
-                   new DigitalChannelConfiguration(channelNumber + (isShadow ? "S" : string.Empty), "#", "d"))
+        /// <summary>
+        /// Creates a digital channel with pump flow rates of its own.
+        /// </summary>
+        public DigitalChannel(ChannelIndex index)
+            : base(index, new DigitalChannelConfiguration(index.ChannelNumber + (index.IsShadow ? "S" : string.Empty), "#", "d"))
         {
-            string channel = channelNumber + (isShadow ? "S" : string.Empty);
+            string channel = index.ChannelNumber + (index.IsShadow ? "S" : string.Empty);
             SubAlarm = new Alarm(Index + "B");
-            Totaliser = new Totaliser(channel, "#", "d");
+            Totaliser = new Totaliser(index.ChannelNumber, channel, "#", "d");
             EventConfigSubChannelA = new EventConfiguration(channel + "A", "#", "d");
             EventConfigSubChannelB = new EventConfiguration(channel + "B", "#", "d");
             ExtendedEventConfigurationA = new ConfigureEventChannel(channel + "A", "#", "d");
             ExtendedEventConfigurationB = new ConfigureEventChannel(channel + "B", "#", "d");
+            PumpFlowRates = new PumpFlowRates("#", "d");
+        }
+
+        /// <summary>
+        /// Creates digital channel <paramref name="channelNumber"/> of a logger, sharing the logger's pump flow
+        /// rates, with its secondary logging unless it is one.
+        /// </summary>
+        public DigitalChannel(int channelNumber, bool isShadow, PumpFlowRates pumpFlowRates)
+            : this(new ChannelIndex(channelNumber, ChannelType.Digital, channelNumber == 1 ? SubChannel.A : SubChannel.B, isShadow))
+        {
             PumpFlowRates = pumpFlowRates;
             if (!isShadow)
             {
@@ -134,21 +188,11 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public PumpFlowRates PumpFlowRates { get; private set; }
 
-        /// <summary>
-        /// Gets the secondary logging of this channel, or null.
-        /// </summary>
-        public DigitalChannel ShadowChannel { get; private set; }
-
-        public bool HasShadowChannel
-        {
-            get { return ShadowChannel != null; }
-        }
-
-        public override CommandBase[] Commands
+        public override DeltaCommand[] Commands
         {
             get
             {
-                return new CommandBase[]
+                return new DeltaCommand[]
                 {
                     Configuration, Alarm.AlarmFunction, SubAlarm.AlarmFunction, Totaliser, EventConfigSubChannelA,
                     EventConfigSubChannelB, ExtendedEventConfigurationA, ExtendedEventConfigurationB,

@@ -23,6 +23,7 @@ namespace Valmebex.Logger.DeltaSeries
         B,
         BOTH,
         Off,
+        ChannelA = A,
         Primary = A,
         Low = A,
         Secondary = B,

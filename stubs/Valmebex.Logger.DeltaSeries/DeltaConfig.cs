@@ -38,6 +38,11 @@ namespace Valmebex.Logger.DeltaSeries
             FTPConfiguration = new FTPConfiguration("#", "d");
             GPRSSyncDetails = new GPRSSyncDetails("#", "d");
             TimeSync = new TimeSync("#", "d");
+            Name = new SiteNameCommand("#", "d");
+            HostBlock = new HostBlock("#", "d");
+            FTPFileDetails = new FTPFileDetails("#", "d");
+            LoggingControl = new LoggingControl("#", "d");
+            CommisioningMode = new CommisioningMode("#", "d");
             for (int i = 1; i <= AnalogueChannelCount; i++)
             {
                 m_Channels.Add(new AnalogueChannel(i));
@@ -75,6 +80,46 @@ namespace Valmebex.Logger.DeltaSeries
 
         public TimeSync TimeSync { get; private set; }
 
+        public SiteNameCommand Name { get; private set; }
+
+        public HostBlock HostBlock { get; private set; }
+
+        public FTPFileDetails FTPFileDetails { get; private set; }
+
+        public LoggingControl LoggingControl { get; private set; }
+
+        public CommisioningMode CommisioningMode { get; private set; }
+
+        public string SiteName
+        {
+            get { return Name.SiteName.Value; }
+            set { Name.SiteName.Value = value; }
+        }
+
+        public string SiteID
+        {
+            get { return FTPFileDetails.SiteID.Value; }
+            set { FTPFileDetails.SiteID.Value = value; }
+        }
+
+        public string SerialNumber
+        {
+            get { return LoggerInformation.SerialNumber.Value; }
+        }
+
+        public string Notes
+        {
+            get { return HostBlock.Notes.Value; }
+        }
+
+        /// <summary>
+        /// Gets the logger's model, as shown to users.
+        /// </summary>
+        public string LoggerDescription
+        {
+            get { return LoggerInformation.LoggerType.Value; }
+        }
+
         /// <summary>
         /// Gets the channels (secondary logging aside) as sources of data for the control outputs.
         /// </summary>
@@ -107,19 +152,17 @@ namespace Valmebex.Logger.DeltaSeries
         /// <summary>
         /// Gets every command of the configuration.
         /// </summary>
-        public IEnumerable<CommandBase> Commands
+        public IEnumerable<DeltaCommand> GetAllCommands()
         {
-            get
-            {
-                return new CommandBase[]
-                    {
-                        LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime, ModemPowerSchedule,
-                        SMSConfiguration, FTPConfiguration, GPRSSyncDetails, TimeSync,
-                    }
-                    .Concat(m_Channels.SelectMany(c => c.Commands))
-                    .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands))
-                    .Concat(ControlOutputs.SelectMany(o => o.Commands));
-            }
+            return new DeltaCommand[]
+                {
+                    LoggerInformation, AdditionalInformation, PumpFlowRates, PumpRunningTime, ModemPowerSchedule,
+                    SMSConfiguration, FTPConfiguration, GPRSSyncDetails, TimeSync, Name, HostBlock, FTPFileDetails,
+                    LoggingControl, CommisioningMode,
+                }
+                .Concat(m_Channels.SelectMany(c => c.Commands))
+                .Concat(DigitalChannels.SelectMany(c => c.ShadowChannel.Commands))
+                .Concat(ControlOutputs.SelectMany(o => o.Commands));
         }
     }
 }

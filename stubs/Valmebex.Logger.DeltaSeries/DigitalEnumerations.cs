@@ -44,6 +44,7 @@ namespace Valmebex.Logger.DeltaSeries
         AOnLow = 2,
         BOnHigh = 4,
         BOnLow = 8,
+        MultipleEvents = AOnHigh | AOnLow | BOnHigh | BOnLow,
     }
 
     /// <summary>
@@ -67,6 +68,7 @@ namespace Valmebex.Logger.DeltaSeries
         Event_Meter_24_Hour,
         Pump_Pulse_Input,
         Meter_Pulse_Input,
+        Pump = Pump_Pulse_Input,
     }
 
     /// <summary>

@@ -53,11 +53,11 @@ namespace Valmebex.Logger.DeltaSeries
             Alarm = m_Alarms[(int)description];
         }
 
-        public override CommandBase[] Commands
+        public override DeltaCommand[] Commands
         {
             get
             {
-                CommandBase[] commands = new CommandBase[m_Alarms.Length + 1];
+                DeltaCommand[] commands = new DeltaCommand[m_Alarms.Length + 1];
                 commands[0] = Configuration;
                 for (int i = 0; i < m_Alarms.Length; i++)
                 {
@@ -131,11 +131,11 @@ namespace Valmebex.Logger.DeltaSeries
             FlowCommand.DepthSource.Value = 0;
         }
 
-        public override CommandBase[] Commands
+        public override DeltaCommand[] Commands
         {
             get
             {
-                return new CommandBase[]
+                return new DeltaCommand[]
                 {
                     Configuration, DepthCommand, VelocityCommand, TemperatureCommand, FlowCommand, PipeFileCommand,
                     VelocityAlarm.AlarmFunction, FlowAlarm.AlarmFunction, DepthAlarm.AlarmFunction, TemperatureAlarm.AlarmFunction,

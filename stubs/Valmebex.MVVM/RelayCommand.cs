@@ -30,9 +30,13 @@ namespace Valmebex.MVVM
         }
 
         /// <summary>
-        /// Raised when the command's availability may have changed.
+        /// Raised when the command's availability may have changed: whenever WPF asks commands again.
         /// </summary>
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         /// <summary>
         /// Tells whether the command can execute.

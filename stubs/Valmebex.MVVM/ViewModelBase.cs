@@ -48,6 +48,19 @@ namespace Valmebex.MVVM
         }
 
         /// <summary>
+        /// Raised when the view model asks whoever shows it to close it.
+        /// </summary>
+        public event EventHandler RequestingClose;
+
+        /// <summary>
+        /// Asks whoever shows the view model to close it.
+        /// </summary>
+        public void RequestClose()
+        {
+            RequestingClose?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// Gets the first error of a property, or null.
         /// </summary>
         public virtual string this[string columnName]

@@ -10,8 +10,8 @@ using System.Threading;
 using Valmebex.Logger.DeltaSeries;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Structs;
-using PrimeWorks.CommonData;
-using CommonData = PrimeWorks.CommonData;
+using DalleRex.CommonData;
+using CommonData = DalleRex.CommonData;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 {

@@ -6,7 +6,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The alarm command of a channel: "#ALn=...".
     /// </summary>
-    public class AlarmFunction : CommandBase
+    public class AlarmFunction : DeltaCommand
     {
         public AlarmFunction(string channel, string sendPrefix, string receivePrefix)
             : base("AL" + channel, sendPrefix, receivePrefix)

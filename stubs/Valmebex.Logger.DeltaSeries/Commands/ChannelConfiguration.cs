@@ -7,7 +7,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The fields that every channel's configuration command starts with.
     /// </summary>
-    public abstract class ChannelConfiguration : CommandBase
+    public abstract class ChannelConfiguration : DeltaCommand
     {
         protected ChannelConfiguration(string code, string sendPrefix, string receivePrefix)
             : base(code, sendPrefix, receivePrefix)

@@ -7,7 +7,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// How a control output switches and reports: "#COSn=...".
     /// </summary>
-    public class ControlOutputSetup : CommandBase
+    public class ControlOutputSetup : DeltaCommand
     {
         public ControlOutputSetup(int number, string sendPrefix, string receivePrefix)
             : base("COS" + number, sendPrefix, receivePrefix)
@@ -45,7 +45,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// What a control output's regular and automatic modes share: its number, enable, event gate and window.
     /// </summary>
-    public abstract class ControlOutputModeCommand : CommandBase
+    public abstract class ControlOutputModeCommand : DeltaCommand
     {
         protected ControlOutputModeCommand(string code, int number, string sendPrefix, string receivePrefix)
             : base(code + number, sendPrefix, receivePrefix)
@@ -135,7 +135,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// Switches a control output now: "#TCOn=1".
     /// </summary>
-    public class TriggerControlOutput : CommandBase
+    public class TriggerControlOutput : DeltaCommand
     {
         public TriggerControlOutput(int number)
             : base("TCO" + number, "#", "d")
@@ -172,9 +172,9 @@ namespace Valmebex.Logger.DeltaSeries
 
         public AutomaticControlOutput AutomaticOutput { get; private set; }
 
-        public CommandBase[] Commands
+        public DeltaCommand[] Commands
         {
-            get { return new CommandBase[] { SetupCommand, RegularOutput, AutomaticOutput }; }
+            get { return new DeltaCommand[] { SetupCommand, RegularOutput, AutomaticOutput }; }
         }
     }
 }

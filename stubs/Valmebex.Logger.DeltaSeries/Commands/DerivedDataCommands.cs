@@ -11,7 +11,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The data that an analogue channel derives from its readings: "#ADDn=description,units,derived type".
     /// </summary>
-    public class AnalogueDerivedDataCommand : CommandBase
+    public class AnalogueDerivedDataCommand : DeltaCommand
     {
         public AnalogueDerivedDataCommand(int channelNumber, string sendPrefix, string receivePrefix)
             : base("ADD" + channelNumber, sendPrefix, receivePrefix)
@@ -35,7 +35,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// A table file on the logger of depths and the values at them, a "depth,value" line each:
     /// "#CODE=minimum depth,maximum depth,entries,depth:value;depth:value;...".
     /// </summary>
-    public class DepthTableFile : CommandBase
+    public class DepthTableFile : DeltaCommand
     {
         private readonly Field<float> m_MinimumDepth;
         private readonly Field<float> m_MaximumDepth;

@@ -1,4 +1,5 @@
 // Stand-in for the maker's Delta logger library (Valmebex.Logger.DeltaSeries.Commands): the commands of digital channels, their events and totalisers.
+using System;
 using DalleRex.CommonData;
 using Valmebex.Logger.DeltaSeries.Additions;
 using Valmebex.Logger.DeltaSeries.Fields;
@@ -75,11 +76,12 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The meter readings of a digital channel's two inputs: "#TTn=...".
     /// </summary>
-    public class Totaliser : CommandBase
+    public class Totaliser : DeltaCommand
     {
-        public Totaliser(string channel, string sendPrefix, string receivePrefix)
+        public Totaliser(int number, string channel, string sendPrefix, string receivePrefix)
             : base("TT" + channel, sendPrefix, receivePrefix)
         {
+            Number = number;
             CurrentValueA = Add(new Field<long>());
             FractionalA = Add(new Field<float>());
             TCALA = Add(new Field<float>(1));
@@ -89,6 +91,11 @@ namespace Valmebex.Logger.DeltaSeries.Commands
             TCALB = Add(new Field<float>(1));
             VolumeUnitsB = Add(new TotaliserUnitField());
         }
+
+        /// <summary>
+        /// Gets the number of the digital channel that the totaliser counts.
+        /// </summary>
+        public int Number { get; private set; }
 
         public Field<long> CurrentValueA { get; private set; }
 
@@ -113,7 +120,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// What the events of one input of a digital channel record: "#EVnA=..." or "#EVnB=...".
     /// </summary>
-    public class EventConfiguration : CommandBase
+    public class EventConfiguration : DeltaCommand
     {
         public EventConfiguration(string channel, string sendPrefix, string receivePrefix)
             : base("EV" + channel, sendPrefix, receivePrefix)
@@ -136,7 +143,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The extended event logging of one input of a digital channel: "#XEnA=..." or "#XEnB=...".
     /// </summary>
-    public class ConfigureEventChannel : CommandBase
+    public class ConfigureEventChannel : DeltaCommand
     {
         public ConfigureEventChannel(string channel, string sendPrefix, string receivePrefix)
             : base("XE" + channel, sendPrefix, receivePrefix)
@@ -190,32 +197,66 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     }
 
     /// <summary>
-    /// The flow rates of the pumps on the digital inputs: "#PFR=D1A,D1B,D2A,D2B".
+    /// The flow rates of the pumps on the digital inputs, alone and running together (D1A_D1B: pumps D1A and D1B
+    /// together): "#PFR=D1A,D1B,D1A_D1B,...".
     /// </summary>
-    public class PumpFlowRates : CommandBase
+    public class PumpFlowRates : DeltaCommand
     {
         public PumpFlowRates(string sendPrefix, string receivePrefix)
             : base("PFR", sendPrefix, receivePrefix)
         {
             D1A = Add(new Field<float>());
             D1B = Add(new Field<float>());
+            D1A_D1B = Add(new Field<float>());
             D2A = Add(new Field<float>());
+            D1A_D2A = Add(new Field<float>());
+            D1B_D2A = Add(new Field<float>());
+            D1A_D1B_D2A = Add(new Field<float>());
             D2B = Add(new Field<float>());
+            D2B_D1A = Add(new Field<float>());
+            D2B_D1B = Add(new Field<float>());
+            D2B_D1B_D1A = Add(new Field<float>());
+            D2B_D2A = Add(new Field<float>());
+            D2B_D2A_D1A = Add(new Field<float>());
+            D2B_D2A_D1B = Add(new Field<float>());
+            D2B_D2A_D1B_D1A = Add(new Field<float>());
         }
 
         public Field<float> D1A { get; private set; }
 
         public Field<float> D1B { get; private set; }
 
+        public Field<float> D1A_D1B { get; private set; }
+
         public Field<float> D2A { get; private set; }
 
+        public Field<float> D1A_D2A { get; private set; }
+
+        public Field<float> D1B_D2A { get; private set; }
+
+        public Field<float> D1A_D1B_D2A { get; private set; }
+
         public Field<float> D2B { get; private set; }
+
+        public Field<float> D2B_D1A { get; private set; }
+
+        public Field<float> D2B_D1B { get; private set; }
+
+        public Field<float> D2B_D1B_D1A { get; private set; }
+
+        public Field<float> D2B_D2A { get; private set; }
+
+        public Field<float> D2B_D2A_D1A { get; private set; }
+
+        public Field<float> D2B_D2A_D1B { get; private set; }
+
+        public Field<float> D2B_D2A_D1B_D1A { get; private set; }
     }
 
     /// <summary>
     /// The running times of the pumps on the digital inputs: "#PRT=...".
     /// </summary>
-    public class PumpRunningTime : CommandBase
+    public class PumpRunningTime : DeltaCommand
     {
         public PumpRunningTime(string sendPrefix, string receivePrefix)
             : base("PRT", sendPrefix, receivePrefix)
@@ -245,12 +286,23 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         public Field<uint> D2b_Hours { get; private set; }
 
         public Field<byte> D2b_Minutes { get; private set; }
+
+        /// <summary>
+        /// Gets how long the pump on an input of a digital channel has run.
+        /// </summary>
+        public TimeSpan GetValue(int channelNumber, SubChannel subChannel)
+        {
+            bool isB = subChannel == SubChannel.B;
+            Field<uint> hours = channelNumber == 1 ? (isB ? D1b_Hours : D1a_Hours) : (isB ? D2b_Hours : D2a_Hours);
+            Field<byte> minutes = channelNumber == 1 ? (isB ? D1b_Minutes : D1a_Minutes) : (isB ? D2b_Minutes : D2a_Minutes);
+            return new TimeSpan((int)hours.Value, minutes.Value, 0);
+        }
     }
 
     /// <summary>
     /// Settings that the logger keeps for the software: "#ADI=...".
     /// </summary>
-    public class AdditionalInformation : CommandBase
+    public class AdditionalInformation : DeltaCommand
     {
         public AdditionalInformation(string sendPrefix, string receivePrefix)
             : base("ADI", sendPrefix, receivePrefix)

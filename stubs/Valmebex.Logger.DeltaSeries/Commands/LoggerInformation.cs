@@ -6,7 +6,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The logger's identity and fitted options: "#LI=serial number,has modem,logger type".
     /// </summary>
-    public class LoggerInformation : CommandBase
+    public class LoggerInformation : DeltaCommand
     {
         public LoggerInformation(string sendPrefix, string receivePrefix)
             : base("LI", sendPrefix, receivePrefix)

@@ -59,7 +59,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The settings of one value that a Doppler sensor measures: "#CODE=logging,messaging,units,data type,SMS code,calibration".
     /// </summary>
-    public abstract class DopplerCommand : CommandBase
+    public abstract class DopplerCommand : DeltaCommand
     {
         protected DopplerCommand(string code, string sendPrefix, string receivePrefix)
             : base(code, sendPrefix, receivePrefix)

@@ -8,7 +8,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// When the modem transmits, receives and stands by, and how it sends its data: "#MPS=...". Each window has a
     /// start and end time, the days it opens on (Monday first) and, for transmit and receive, how often it opens.
     /// </summary>
-    public class ModemPowerSchedule : CommandBase
+    public class ModemPowerSchedule : DeltaCommand
     {
         public ModemPowerSchedule(string sendPrefix, string receivePrefix)
             : base("MPS", sendPrefix, receivePrefix)
@@ -61,7 +61,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The numbers that the logger's SMS messages go to: "#SMC=host 1,host 2,host 3,alarm 1,alarm 2".
     /// </summary>
-    public class SMSConfiguration : CommandBase
+    public class SMSConfiguration : DeltaCommand
     {
         public SMSConfiguration(string sendPrefix, string receivePrefix)
             : base("SMC", sendPrefix, receivePrefix)
@@ -87,7 +87,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The FTP server that the logger sends its files to: "#FTP=server,user name,password".
     /// </summary>
-    public class FTPConfiguration : CommandBase
+    public class FTPConfiguration : DeltaCommand
     {
         public FTPConfiguration(string sendPrefix, string receivePrefix)
             : base("FTP", sendPrefix, receivePrefix)
@@ -107,7 +107,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// The web script that the logger sets its clock from over GPRS: "#GSD=URL,port".
     /// </summary>
-    public class GPRSSyncDetails : CommandBase
+    public class GPRSSyncDetails : DeltaCommand
     {
         public GPRSSyncDetails(string sendPrefix, string receivePrefix)
             : base("GSD", sendPrefix, receivePrefix)
@@ -124,7 +124,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// Whether the logger corrects its clock, and whether it ignores daylight saving: "#TSY=sync,ignore DST".
     /// </summary>
-    public class TimeSync : CommandBase
+    public class TimeSync : DeltaCommand
     {
         public TimeSync(string sendPrefix, string receivePrefix)
             : base("TSY", sendPrefix, receivePrefix)

@@ -7,7 +7,6 @@ using System.Windows;
 using Valmebex.Logger.DeltaSeries;
 using Valmebex.Logger.DeltaSeries.Fields;
 using Valmebex.Logger.DeltaSeries.Commands;
-using Valmebex.Logger.DeltaSeries.UI.Properties;
 using System.Threading;
 
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Collections.Specialized;
 using System.Collections.Generic;
 using DalleRex.CommonData;
-using DalleRex.Diagnostics;
 using Valmebex.Logger.DeltaSeries;
 using Valmebex.MVVM;
 using Valmebex.MVVM.Threading;

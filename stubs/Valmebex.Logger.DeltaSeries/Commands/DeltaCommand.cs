@@ -27,11 +27,11 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     /// <summary>
     /// A logger command: "#CODE=field,field,..." as sent, "dCODE=field,field,..." as answered.
     /// </summary>
-    public abstract class CommandBase
+    public abstract class DeltaCommand
     {
         private readonly FieldCollection m_Fields = new FieldCollection();
 
-        protected CommandBase(string code, string sendPrefix, string receivePrefix)
+        protected DeltaCommand(string code, string sendPrefix, string receivePrefix)
         {
             CommandPrefix = code;
             SendPrefix = sendPrefix;
