@@ -18,7 +18,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
     /// <item>"#ACAn=..." zeroes analogue channel n and answers the offset;</item>
     /// <item>"#TCOn=1" switches control output n on (the current state of its "COSn" setup);</item>
     /// <item>"#NWT=delay" starts a network test and "#NWR..." answers its state and results; "#SST=interval,count,delay"
-    /// starts a signal test and "#SSR..." answers its state and samples; "#ABT=" stops a test;</item>
+    /// starts a signal test (1 to 255 samples, at least a second apart) and "#SSR..." answers its state and samples; "#ABT=" stops a test;</item>
     /// </list>
     /// anything else is answered "dERR=code" (<see cref="ErrorCode"/>).
     /// </summary>
@@ -102,7 +102,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
                     {
                         string[] parts = fields.Split(',');
                         if (parts.Length < 2
-                            || !DateTime.TryParseExact(parts[0], DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+                            || !DateTime.TryParseExact(parts[0], new[] { DateFormat, TimeFormat }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
                             || !DateTime.TryParseExact(parts[1], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime time))
                         {
                             return Error(ErrorCode.InvalidValue);
@@ -129,7 +129,8 @@ namespace Valmebex.Logger.DeltaSeries.Device
                 case "SST":
                     string[] setupParts = (fields ?? string.Empty).Split(',');
                     if (setupParts.Length < 3 || !int.TryParse(setupParts[0], out m_SignalTestInterval)
-                        || !int.TryParse(setupParts[1], out m_SignalTestCount) || !ushort.TryParse(setupParts[2], out ushort wait))
+                        || !int.TryParse(setupParts[1], out m_SignalTestCount) || !ushort.TryParse(setupParts[2], out ushort wait)
+                        || m_SignalTestInterval < 1 || m_SignalTestCount < 1 || m_SignalTestCount > 255)
                     {
                         return Error(ErrorCode.InvalidValue);
                     }
