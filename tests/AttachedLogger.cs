@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
+using Valmebex.MVVM.Threading;
 
 namespace Valmebex.Logger.DeltaSeries.UI.Tests
 {
@@ -13,7 +15,28 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
         {
             manager = new DeltaManager(new DeltaProperties(), false);
             manager.Start();
-            return manager.AttachedLoggers.First();
+            DeltaLogger logger = manager.AttachedLoggers.First();
+            WaitFor(() => logger.ConfigPopulated && !logger.Process.IsProcessing);
+            return logger;
+        }
+
+        /// <summary>
+        /// Gets the context of a dispatcher that runs on its own thread, as the control panel's does.
+        /// </summary>
+        public static IContext RunningContext()
+        {
+            Dispatcher dispatcher = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                dispatcher = Dispatcher.CurrentDispatcher;
+                ready.Set();
+                Dispatcher.PushFrame(new DispatcherFrame());
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            return new DispatcherContext(dispatcher);
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using Valmebex.Communications.FTP;
 using Valmebex.Logger.DeltaSeries.Additions;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.Fields;
-using Valmebex.Logger.DeltaSeries.Resources;
 using Valmebex.Logger.DeltaSeries.UI.ViewModels;
 using Valmebex.MVVM;
 using Valmebex.MVVM.Threading;

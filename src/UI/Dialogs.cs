@@ -114,7 +114,8 @@ namespace Valmebex.Logger.DeltaSeries.UI
     }
 
     /// <summary>
-    /// A dialog: a header, content and buttons; whoever shows it can wait for the button that closes it.
+    /// A dialog: a header, content and buttons; whoever shows it can wait for the button that closes it. Once closed,
+    /// it asks its host to take it away.
     /// </summary>
     public class DialogViewModel : ViewModelBase
     {
@@ -200,6 +201,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             {
                 Closed(this, EventArgs.Empty);
             }
+            RequestClose();
         }
     }
 }

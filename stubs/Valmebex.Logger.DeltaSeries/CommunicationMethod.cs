@@ -2,19 +2,19 @@
 namespace Valmebex.Logger.DeltaSeries
 {
     /// <summary>
-    /// How the software talks to a logger: on its local line (USB, serial or Ethernet), by SMS over the cellular
-    /// network (GSM), by FTP (its data link), or by whichever of the remote ways the logger uses.
+    /// How the software talks to a logger: on its local line (USB or Ethernet), by SMS over the cellular network
+    /// (GSM), by FTP (its serial data link), or by whichever of the remote ways the logger uses.
     /// </summary>
     public enum CommunicationMethod
     {
         Local = 0,
-        Serial = Local,
         Ethernet = Local,
         SMS = 1,
         GSM = SMS,
         Cellular = SMS,
         FTP = 2,
         DataLink = FTP,
+        Serial = FTP,
         Either = 3,
     }
 }

@@ -65,9 +65,33 @@ namespace Valmebex.Logger.DeltaSeries
         public event EventHandler IsImmediateValuesRunningChanged;
 
         /// <summary>
-        /// Raised when a readback has read the configuration from the logger.
+        /// Raised when the configuration has been read from the logger, or taken from a saved one.
         /// </summary>
-        public event EventHandler ReadbackCompleted;
+        public event EventDelegate ConfigPopulationSuccessful;
+
+        internal event TaskCompleteDelegate ReadbackCompleted;
+
+        internal event EventHandler<ProgramCompletedEventArgs> ProgramCompleted;
+
+        internal event EventReportDelegate ErrorsOccurred;
+
+        internal event RemoteCommandQueryDelegate RemoteQuery;
+
+        internal event EventHandler<SendCommandsRemoteEventArgs> SendRemote;
+
+        internal event EventHandler<AbortSignalTestEventArgs> TestInterruption;
+
+        internal event EventHandler<ConfigEventArgs> SaveConfigRequested;
+
+        /// <summary>
+        /// Gets whether the configuration has been read from the logger or taken from a saved one.
+        /// </summary>
+        public bool ConfigPopulated { get; private set; }
+
+        /// <summary>
+        /// Gets or sets whether the line to the logger is kept awake while it is being worked on.
+        /// </summary>
+        public bool KeepAlive { get; set; }
 
         /// <summary>
         /// Gets the logger's long tasks, one at a time.
@@ -100,6 +124,7 @@ namespace Valmebex.Logger.DeltaSeries
         /// Gets the logger's configuration.
         /// </summary>
         public DeltaConfig Config { get; private set; }
+
 
         /// <summary>
         /// Gets the line to the logger, or null where it has never been attached.
@@ -214,6 +239,11 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public void Readback(ReadbackOptions options)
         {
+            ReadConfigProcess(options, true);
+        }
+
+        private void ReadConfigProcess(ReadbackOptions options, bool isReadback)
+        {
             Process.StartProcess(options, "Readback", string.Empty, options, (process, args, output) =>
             {
                 process.IsCancellable = true;
@@ -224,12 +254,160 @@ namespace Valmebex.Logger.DeltaSeries
                     SendCommand(commands[i], CommandFormat.Read);
                     process.Update(i + 1, commands[i].CommandPrefix);
                 }
-                if (!process.IsCancelled && IsConnected)
+                bool success = !process.IsCancelled && IsConnected;
+                if (success)
                 {
                     Config.HostBlock.LastRead.Value = DateTime.Now;
-                    ReadbackCompleted?.Invoke(this, EventArgs.Empty);
+                    OnConfigPopulated();
+                }
+                if (isReadback)
+                {
+                    ReadbackCompleted?.Invoke(this, new TaskCompleteEventArgs(this, success));
                 }
             });
+        }
+
+        /// <summary>
+        /// Reads the logger's identity and then its whole configuration from it; tells <paramref name="failed"/>
+        /// where the logger does not answer.
+        /// </summary>
+        internal void ReadConfig(Action<EventReport> failed)
+        {
+            if (!SendCommand(Config.LoggerInformation, CommandFormat.Read))
+            {
+                failed(new EventReport("Connection", "The logger's configuration could not be read."));
+                return;
+            }
+            ReadConfigProcess(new ReadbackOptions(ReadbackOptions.ReadbackType.LastReadback, DateTime.Now, DateTime.Now), false);
+        }
+
+        /// <summary>
+        /// Takes a saved configuration as the logger's.
+        /// </summary>
+        public void PopulateFromExistingConfig(DeltaConfig config)
+        {
+            Config = config;
+            OnConfigPopulated();
+        }
+
+        /// <summary>
+        /// Asks the host to save the logger's configuration.
+        /// </summary>
+        public void RequestSaveConfig()
+        {
+            SaveConfigRequested?.Invoke(this, new ConfigEventArgs(Config));
+        }
+
+        /// <summary>
+        /// Programs the logger: only the changed commands or all of them, setting its clock where asked.
+        /// </summary>
+        public void Program(bool changesOnly, bool synchroniseTime)
+        {
+            Program(new ProgramArgs(changesOnly, false, synchroniseTime, CommunicationMethod.Either));
+        }
+
+        /// <summary>
+        /// Programs the logger as its process. An attached logger is sent each command in turn; to one that is not,
+        /// the commands go by SMS (after asking whether so many may be sent) or FTP, through the host. A signal test
+        /// running on the logger is stopped first where the user agrees, else nothing is programmed.
+        /// </summary>
+        public void Program(ProgramArgs args)
+        {
+            if (args.SaveOnly)
+            {
+                RequestSaveConfig();
+                return;
+            }
+            if (SignalTest.IsTesting)
+            {
+                var interruption = new AbortSignalTestEventArgs(this);
+                TestInterruption?.Invoke(this, interruption);
+                if (!interruption.Cancel)
+                {
+                    return;
+                }
+                Process.IsCancelled = true;
+                while (Process.IsProcessing)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            Process.StartProcess(args, "Programming", string.Empty, args, (process, state, output) =>
+            {
+                DeltaCommand[] commands = Config.GetAllCommands().Where(c => !args.ChangesOnly || c.HasChanges).ToArray();
+                bool success = IsConnected ? ProgramLocal(process, commands, args) : ProgramRemote(commands, args);
+                if (success)
+                {
+                    RequestSaveConfig();
+                }
+                ProgramCompleted?.Invoke(this, new ProgramCompletedEventArgs(this, success, commands.Length > 0));
+            });
+        }
+
+        private bool ProgramLocal(ProcessWorker process, DeltaCommand[] commands, ProgramArgs args)
+        {
+            var reports = new List<EventReport>();
+            process.MaxProgress = commands.Length + 1;
+            for (int i = 0; i < commands.Length; i++)
+            {
+                SendCommand(commands[i], reports);
+                process.Update(i + 1, commands[i].CommandPrefix);
+            }
+            if (args.SynchroniseTime)
+            {
+                var clock = new DateAndTime("#", "d");
+                clock.LoggerDate.Value = clock.LoggerTime.Value = DateTime.Now;
+                SendCommand(clock, reports);
+            }
+            if (reports.Count > 0)
+            {
+                ErrorsOccurred?.Invoke(this, new ErrorEventArgs(this, reports));
+            }
+            return reports.Count == 0 && IsConnected;
+        }
+
+        private bool ProgramRemote(DeltaCommand[] commands, ProgramArgs args)
+        {
+            CommunicationMethod method = args.CommsMode == CommunicationMethod.Either
+                ? (Config.ModemPowerSchedule.IsFTPEnabled.Value == true ? CommunicationMethod.FTP : CommunicationMethod.SMS)
+                : args.CommsMode;
+            if (method == CommunicationMethod.SMS)
+            {
+                var query = new RemoteQueryEventArgs(this, commands.Length);
+                RemoteQuery?.Invoke(this, query);
+                if (query.Cancel)
+                {
+                    return false;
+                }
+            }
+            var remote = new SendCommandsRemoteEventArgs(this, method, commands.Select(c => c.ToString()).ToArray())
+            {
+                FTPAddress = args.FTPAddress,
+                FTPCredentials = args.FTPCredential,
+            };
+            SendRemote?.Invoke(this, remote);
+            if (remote.Success)
+            {
+                foreach (DeltaCommand command in commands)
+                {
+                    command.AcceptChanges();
+                }
+            }
+            return remote.Success;
+        }
+
+        private void OnConfigPopulated()
+        {
+            ConfigPopulated = true;
+            ConfigPopulationSuccessful?.Invoke(this);
+        }
+
+        /// <summary>
+        /// Gets the logger's site name and serial number.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Format("{0} ({1})", Config.SiteName, Config.SerialNumber);
         }
 
         /// <summary>

@@ -24,7 +24,13 @@ namespace Valmebex.Logger.DeltaSeries
         public LoggerConnectedEventArgs(DeltaLogger changedLogger)
             : base(changedLogger)
         {
+            PopulateConfig = true;
         }
+
+        /// <summary>
+        /// Gets or sets whether the logger's configuration is to be read from it.
+        /// </summary>
+        public bool PopulateConfig { get; set; }
     }
 
     public delegate void LoggerConnectedDelegate(object sender, LoggerConnectedEventArgs e);
@@ -51,6 +57,7 @@ namespace Valmebex.Logger.DeltaSeries
         public const string SimulatedLoggersSetting = "DELTA_SIMULATED_LOGGERS";
 
         private readonly List<DeltaLogger> m_AttachedLoggers = new List<DeltaLogger>();
+        private readonly List<DeltaLogger> m_CachedLoggers = new List<DeltaLogger>();
 
         /// <summary>
         /// Creates the manager; the simulated loggers have no functions for developers only, so
@@ -70,6 +77,45 @@ namespace Valmebex.Logger.DeltaSeries
         /// Raised when an attached logger is disconnected.
         /// </summary>
         public event LoggerStateChangedDelegate LocalLoggerDisconnected;
+
+        /// <summary>
+        /// Raised when a logger answers with errors.
+        /// </summary>
+        public event EventReportDelegate LoggerErrorsOccurred;
+
+        /// <summary>
+        /// Raised when the configuration of an attached logger cannot be read from it.
+        /// </summary>
+        public event EventReportDelegate FailedToPopulateLogger;
+
+        /// <summary>
+        /// Raised to ask whether commands may go to a logger by SMS.
+        /// </summary>
+        public event RemoteCommandQueryDelegate QueryRemoteMessaging;
+
+        /// <summary>
+        /// Raised for the host to send commands to a logger that is not attached.
+        /// </summary>
+        public event EventHandler<SendCommandsRemoteEventArgs> SendRemoteRequest;
+
+        public event EventHandler<ProgramCompletedEventArgs> LoggerProgramCompleted;
+
+        public event TaskCompleteDelegate LoggerReadbackCompleted;
+
+        /// <summary>
+        /// Raised to ask whether a signal test may be stopped.
+        /// </summary>
+        public event EventHandler<AbortSignalTestEventArgs> AbortCurrentTest;
+
+        /// <summary>
+        /// Raised for the host to save a logger's configuration.
+        /// </summary>
+        public event EventHandler<ConfigEventArgs> SaveConfig;
+
+        /// <summary>
+        /// Raised for the host to tell whether a new site clashes with one it has.
+        /// </summary>
+        public event EventHandler<CheckConflictsEventArgs> CheckLoggerConflicts;
 
         public DeltaProperties Properties { get; private set; }
 
@@ -106,10 +152,69 @@ namespace Valmebex.Logger.DeltaSeries
             }
         }
 
-        private void Attach(USBDevice device)
+        /// <summary>
+        /// Asks the host whether a new site clashes with one it has; without an answer, it does not.
+        /// </summary>
+        public DeltaSaveResponseArgs CheckForLoggerConflicts(NewLoggerArguments arguments)
+        {
+            var check = new CheckConflictsEventArgs(arguments);
+            CheckLoggerConflicts?.Invoke(this, check);
+            return check.Response ?? new DeltaSaveResponseArgs(DeltaSaveResponse.Ok, string.Empty);
+        }
+
+        /// <summary>
+        /// Creates the logger of a new site and keeps it with the loggers known.
+        /// </summary>
+        public DeltaLogger CreateNewLogger(NewLoggerArguments arguments)
         {
             var logger = new DeltaLogger();
+            logger.Config.SiteName = arguments.SiteName;
+            logger.Config.LoggerInformation.SerialNumber.Value = arguments.SerialNumber;
+            logger.Config.LoggerInformation.LoggerType.Value = arguments.LoggerType.Name;
+            logger.Config.LoggerInformation.HasModem.Value = arguments.LoggerType.HasModem;
+            logger.Config.HostBlock.PhoneNumber.Value = arguments.PhoneNumber;
+            AddLoggerToCache(logger);
+            return logger;
+        }
+
+        /// <summary>
+        /// Keeps a logger with the loggers known, and passes on what it tells.
+        /// </summary>
+        public void AddLoggerToCache(DeltaLogger logger)
+        {
+            lock (m_CachedLoggers)
+            {
+                if (m_CachedLoggers.Contains(logger))
+                {
+                    return;
+                }
+                m_CachedLoggers.Add(logger);
+            }
+            logger.ErrorsOccurred += (sender, e) => LoggerErrorsOccurred?.Invoke(this, e);
+            logger.RemoteQuery += (sender, e) => QueryRemoteMessaging?.Invoke(this, e);
+            logger.SendRemote += (sender, e) => SendRemoteRequest?.Invoke(this, e);
+            logger.ProgramCompleted += (sender, e) => LoggerProgramCompleted?.Invoke(this, e);
+            logger.ReadbackCompleted += (sender, e) => LoggerReadbackCompleted?.Invoke(this, e);
+            logger.TestInterruption += (sender, e) => AbortCurrentTest?.Invoke(this, e);
+            logger.SaveConfigRequested += (sender, e) => SaveConfig?.Invoke(this, e);
+        }
+
+        /// <summary>
+        /// Finds a known logger by its serial number, or null.
+        /// </summary>
+        public DeltaLogger FindCachedLogger(string serialNumber)
+        {
+            lock (m_CachedLoggers)
+            {
+                return m_CachedLoggers.FirstOrDefault(l => l.Config.SerialNumber == serialNumber);
+            }
+        }
+
+        private void Attach(USBDevice device)
+        {
+            var logger = FindCachedLogger(device.SerialNumber) ?? new DeltaLogger();
             logger.Config.LoggerInformation.SerialNumber.Value = device.SerialNumber;
+            AddLoggerToCache(logger);
             logger.Attach(device);
             lock (m_AttachedLoggers)
             {
@@ -123,7 +228,12 @@ namespace Valmebex.Logger.DeltaSeries
                 }
                 LocalLoggerDisconnected?.Invoke(this, new ConnectionChangedEventArgs(logger));
             };
-            LocalLoggerDetected?.Invoke(this, new LoggerConnectedEventArgs(logger));
+            var detected = new LoggerConnectedEventArgs(logger);
+            LocalLoggerDetected?.Invoke(this, detected);
+            if (detected.PopulateConfig)
+            {
+                logger.ReadConfig(error => FailedToPopulateLogger?.Invoke(this, new ErrorEventArgs(logger, new List<EventReport> { error })));
+            }
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Valmebex.Logger.DeltaSeries
                     for (int waited = 0; !process.IsCancelled; waited++)
                     {
                         process.Update(waited, string.Empty);
-                        if (m_Logger.SendCommand(results) && results.TestStatus.Value != SignalStatus.Busy)
+                        if (m_Logger.SendCommand(results) && results.TestStatus.Value != SignalStatus.Testing)
                         {
                             break;
                         }

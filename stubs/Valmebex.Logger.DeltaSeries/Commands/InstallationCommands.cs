@@ -170,11 +170,13 @@ namespace Valmebex.Logger.DeltaSeries.Commands
     }
 
     /// <summary>
-    /// Where a test is.
+    /// Where a test is: finished, still testing, or refused because the modem is busy, has failed, or has no
+    /// service.
     /// </summary>
     public enum SignalStatus
     {
         Finished,
+        Testing,
         Busy,
         GeneralError,
         ServiceNotModified,
@@ -298,5 +300,27 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         {
             get { return m_Samples.Value.Count == 0 ? 0 : m_Samples.Value.Average(); }
         }
+    }
+}
+
+namespace Valmebex.Logger.DeltaSeries.Commands
+{
+    using Valmebex.Logger.DeltaSeries.Fields;
+
+    /// <summary>
+    /// Deletes a directory of the logger's card: "#RMD=name,recursive".
+    /// </summary>
+    public class RemoveDirectory : DeltaCommand
+    {
+        public RemoveDirectory(string sendPrefix, string receivePrefix, string directory, bool recursive)
+            : base("RMD", sendPrefix, receivePrefix)
+        {
+            Directory = Add(new Field<string>(directory));
+            Recursive = Add(new Field<bool?>(recursive));
+        }
+
+        public Field<string> Directory { get; private set; }
+
+        public Field<bool?> Recursive { get; private set; }
     }
 }

@@ -4,7 +4,7 @@ using Valmebex.Logger.DeltaSeries.Fields;
 namespace Valmebex.Logger.DeltaSeries.Commands
 {
     /// <summary>
-    /// The logger's identity and fitted options: "#LI=serial number,has modem,logger type".
+    /// The logger's identity and fitted options: "#LI=serial number,has modem,logger type,eco".
     /// </summary>
     public class LoggerInformation : DeltaCommand
     {
@@ -14,6 +14,7 @@ namespace Valmebex.Logger.DeltaSeries.Commands
             SerialNumber = Add(new Field<string>(string.Empty));
             HasModem = Add(new Field<bool?>(false));
             LoggerType = Add(new Field<string>(string.Empty));
+            EcoFlag = Add(new Field<bool>());
         }
 
         public Field<string> SerialNumber { get; private set; }
@@ -24,5 +25,10 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         /// Gets the logger's model, such as "PrimeFlo3".
         /// </summary>
         public Field<string> LoggerType { get; private set; }
+
+        /// <summary>
+        /// Gets whether the logger is an economy model, on a smaller battery.
+        /// </summary>
+        public Field<bool> EcoFlag { get; private set; }
     }
 }

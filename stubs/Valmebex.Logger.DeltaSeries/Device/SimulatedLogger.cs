@@ -40,7 +40,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
         public SimulatedLogger(string serialNumber)
         {
             SerialNumber = serialNumber;
-            m_Commands["LI"] = serialNumber + ",1,Delta";
+            m_Commands["LI"] = serialNumber + ",1,Delta,0";
         }
 
         public string SerialNumber { get; private set; }
@@ -191,7 +191,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
             }
             if (clock < start.AddSeconds(2))
             {
-                return (int)Commands.SignalStatus.Busy + "," + when + ",";
+                return (int)Commands.SignalStatus.Testing + "," + when + ",";
             }
             return (int)Commands.SignalStatus.Finished + "," + when + ","
                 + string.Join(";", s_Networks.Select((network, i) => network + ":" + (SignalStrength(start, i) - 6 * i)));
@@ -205,7 +205,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
             }
             DateTime start = m_SignalTestStart.Value;
             int taken = Math.Min(m_SignalTestCount, Math.Max(0, (int)((clock - start).TotalSeconds / Math.Max(1, m_SignalTestInterval)) + 1));
-            var status = taken < m_SignalTestCount || clock < start ? Commands.SignalStatus.Busy : Commands.SignalStatus.Finished;
+            var status = taken < m_SignalTestCount || clock < start ? Commands.SignalStatus.Testing : Commands.SignalStatus.Finished;
             return (int)status + "," + start.ToString(TimeFormat, CultureInfo.InvariantCulture) + "," + s_Networks[0] + ","
                 + string.Join(";", Enumerable.Range(0, clock < start ? 0 : taken).Select(i => SignalStrength(start, i).ToString(CultureInfo.InvariantCulture)));
         }

@@ -1,5 +1,7 @@
 // Stand-in for the maker's MVVM library (Valmebex.MVVM.Threading): the context of a WindowsBase dispatcher.
 using System;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Threading;
 
 namespace Valmebex.MVVM.Threading
@@ -42,14 +44,38 @@ namespace Valmebex.MVVM.Threading
             }
             else
             {
-                m_Dispatcher.Invoke(action);
+                // Queued and waited for, rather than the dispatcher's own Invoke, which does not return under Mono.
+                Exception error = null;
+                using (var done = new ManualResetEvent(false))
+                {
+                    m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    {
+                        try
+                        {
+                            action();
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    }));
+                    done.WaitOne();
+                }
+                if (error != null)
+                {
+                    throw new TargetInvocationException(error);
+                }
             }
         }
 
         /// <inheritdoc/>
         public void BeginInvoke(Action action)
         {
-            m_Dispatcher.BeginInvoke(action);
+            m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
     }
 }
