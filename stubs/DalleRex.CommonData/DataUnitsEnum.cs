@@ -98,6 +98,7 @@ namespace DalleRex.CommonData
         NUK_MACF,
         LBph,
         LBpm,
+        Ltr,
         PercentageRelativeHumidity,
     }
 }

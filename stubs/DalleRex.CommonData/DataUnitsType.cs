@@ -51,6 +51,7 @@ namespace DalleRex.CommonData
             { DataUnitsEnum.CubicMetres, new Scale("Volume", 1) },
             { DataUnitsEnum.Litres, new Scale("Volume", 0.001) },
             { DataUnitsEnum.Liters_l, new Scale("Volume", 0.001) },
+            { DataUnitsEnum.Ltr, new Scale("Volume", 0.001) },
             { DataUnitsEnum.UnitsCubicMetres, new Scale("Volume", 1) },
             { DataUnitsEnum.CubicFeet, new Scale("Volume", 0.0283168466) },
             { DataUnitsEnum.UnitsUSGallons, new Scale("Volume", 0.003785411784) },
@@ -139,7 +140,7 @@ namespace DalleRex.CommonData
         /// <summary>
         /// Gets the unit of an enumeration value.
         /// </summary>
-        public static explicit operator DataUnitsType(DataUnitsEnum units)
+        public static implicit operator DataUnitsType(DataUnitsEnum units)
         {
             return new DataUnitsType(units);
         }

@@ -32,6 +32,26 @@ namespace DalleRex.CommonData
             return type.m_Type;
         }
 
+        public static bool operator ==(LoggingFunctionType a, LoggingFunctionType b)
+        {
+            return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && !ReferenceEquals(b, null) && a.m_Type == b.m_Type);
+        }
+
+        public static bool operator !=(LoggingFunctionType a, LoggingFunctionType b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is LoggingFunctionType other && other.m_Type == m_Type;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_Type.GetHashCode();
+        }
+
         /// <summary>
         /// Gets the data type's name.
         /// </summary>

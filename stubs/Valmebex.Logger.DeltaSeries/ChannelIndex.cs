@@ -23,6 +23,7 @@ namespace Valmebex.Logger.DeltaSeries
         B,
         BOTH,
         Off,
+        All = BOTH,
         ChannelA = A,
         Primary = A,
         Low = A,
@@ -73,6 +74,39 @@ namespace Valmebex.Logger.DeltaSeries
             int sub = (value >> 4) & 3;
             return new ChannelIndex(value & 0x0F, (ChannelType)(value >> 6),
                 sub == 1 ? SubChannel.A : sub == 2 ? SubChannel.B : SubChannel.Channel, false);
+        }
+
+        /// <summary>
+        /// Gets the channel of a short name made by <see cref="ToString"/>, such as "A1" or "D2B", or null.
+        /// </summary>
+        public static ChannelIndex FromString(string name)
+        {
+            name = (name ?? string.Empty).Trim();
+            bool isShadow = name.EndsWith("S", System.StringComparison.Ordinal) && name.Length > 2;
+            if (isShadow)
+            {
+                name = name.Substring(0, name.Length - 1);
+            }
+            SubChannel sub = SubChannel.Channel;
+            if (name.EndsWith("A", System.StringComparison.Ordinal) || name.EndsWith("B", System.StringComparison.Ordinal))
+            {
+                sub = name.EndsWith("A", System.StringComparison.Ordinal) ? SubChannel.A : SubChannel.B;
+                name = name.Substring(0, name.Length - 1);
+            }
+            ChannelType? type = null;
+            foreach (ChannelType candidate in System.Enum.GetValues(typeof(ChannelType)))
+            {
+                if (name.Length > 1 && candidate.ToString()[0] == name[0])
+                {
+                    type = candidate;
+                }
+            }
+            int number;
+            if (type == null || !int.TryParse(name.Substring(1), out number))
+            {
+                return null;
+            }
+            return new ChannelIndex(number, type.Value, sub, isShadow);
         }
 
         public override bool Equals(object obj)

@@ -1,6 +1,9 @@
 // Stand-in for the maker's Delta logger library (Valmebex.Logger.DeltaSeries): a logger's whole configuration, as its commands.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
+using PrimeWorks.CommonData;
 using Valmebex.Logger.DeltaSeries.Commands;
 
 namespace Valmebex.Logger.DeltaSeries
@@ -8,7 +11,7 @@ namespace Valmebex.Logger.DeltaSeries
     /// <summary>
     /// The configuration of a Delta logger: its information and its channels (analogue, digital, one Modbus and one serial), each kept as commands.
     /// </summary>
-    public class DeltaConfig
+    public class DeltaConfig : LoggerConfig
     {
         /// <summary>
         /// The number of analogue channels of a Delta logger.
@@ -90,21 +93,28 @@ namespace Valmebex.Logger.DeltaSeries
 
         public CommisioningMode CommisioningMode { get; private set; }
 
-        public string SiteName
+        public override string SiteName
         {
             get { return Name.SiteName.Value; }
             set { Name.SiteName.Value = value; }
         }
 
-        public string SiteID
+        public override string SiteID
         {
             get { return FTPFileDetails.SiteID.Value; }
             set { FTPFileDetails.SiteID.Value = value; }
         }
 
-        public string SerialNumber
+        public override string SerialNumber
         {
             get { return LoggerInformation.SerialNumber.Value; }
+            set { LoggerInformation.SerialNumber.Value = value; }
+        }
+
+        public override string PhoneNumber
+        {
+            get { return HostBlock.PhoneNumber.Value; }
+            set { HostBlock.PhoneNumber.Value = value; }
         }
 
         public string Notes
@@ -147,6 +157,71 @@ namespace Valmebex.Logger.DeltaSeries
         public IEnumerable<DigitalChannel> DigitalChannels
         {
             get { return m_Channels.OfType<DigitalChannel>(); }
+        }
+
+        /// <summary>
+        /// Gets a channel (or a secondary logging) by its index, or null.
+        /// </summary>
+        public Channel FindChannel(ChannelIndex index)
+        {
+            return m_Channels.Concat(DigitalChannels.Select(c => (Channel)c.ShadowChannel)).FirstOrDefault(c => c.Index.Equals(index));
+        }
+
+        /// <summary>
+        /// Gets the command of a code, or null.
+        /// </summary>
+        internal DeltaCommand FindCommand(string code)
+        {
+            return GetAllCommands().FirstOrDefault(c => string.Equals(c.CommandPrefix, code, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Brings the channel commands to the version of the logger's firmware; this library has one version of
+        /// each, so there is nothing to change.
+        /// </summary>
+        public void ApplyChannelCommandVersionInfo()
+        {
+        }
+
+        /// <summary>
+        /// Rebuilds the channels from the logger's information; every Delta model here has the same channels, so
+        /// they stay.
+        /// </summary>
+        public void RefreshChannelLayout()
+        {
+        }
+
+        /// <summary>
+        /// Gets the configuration as the logger's answers, a line each.
+        /// </summary>
+        public override string Save()
+        {
+            return string.Join("\n", GetAllCommands().Select(c => c.ToString(CommandFormat.Response)));
+        }
+
+        /// <summary>
+        /// Reads the configuration from the logger's answers, a line each; false where a line is of no command or
+        /// its values are wrong.
+        /// </summary>
+        public override bool Load(string text)
+        {
+            bool valid = true;
+            foreach (string line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int equals = line.IndexOf('=');
+                DeltaCommand command = equals > 1 ? FindCommand(line.Substring(1, equals - 1)) : null;
+                valid &= command != null && command.Parse(line);
+            }
+            return valid;
+        }
+
+        /// <summary>
+        /// Reads the configuration from a remote database's document: a "Command" element for each answer.
+        /// </summary>
+        public bool LoadXMLData(XmlDocument document)
+        {
+            XmlNodeList commands = document.GetElementsByTagName("Command");
+            return commands.Count > 0 && Load(string.Join("\n", commands.Cast<XmlNode>().Select(n => n.InnerText)));
         }
 
         /// <summary>

@@ -23,6 +23,11 @@ namespace Valmebex.Logger.DeltaSeries
     }
 
     /// <summary>
+    /// Handles the results of a remote signal strength test.
+    /// </summary>
+    public delegate void SignalStrengthResultsDelegate(DeltaLogger logger, SignalStrengthResults results);
+
+    /// <summary>
     /// A Delta Series logger and its configuration; when attached, the line to it.
     /// </summary>
     public class DeltaLogger
@@ -69,7 +74,14 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public event EventDelegate ConfigPopulationSuccessful;
 
+        /// <summary>
+        /// Raised when the logger reports the results of a signal strength test.
+        /// </summary>
+        public event SignalStrengthResultsDelegate SignalStrengthResults;
+
         internal event TaskCompleteDelegate ReadbackCompleted;
+
+        internal event EventHandler<LoggedDataReceivedEventArgs> DataRead;
 
         internal event EventHandler<ProgramCompletedEventArgs> ProgramCompleted;
 
@@ -255,6 +267,10 @@ namespace Valmebex.Logger.DeltaSeries
                     process.Update(i + 1, commands[i].CommandPrefix);
                 }
                 bool success = !process.IsCancelled && IsConnected;
+                if (success && isReadback)
+                {
+                    ReadData(options);
+                }
                 if (success)
                 {
                     Config.HostBlock.LastRead.Value = DateTime.Now;
@@ -279,6 +295,69 @@ namespace Valmebex.Logger.DeltaSeries
                 return;
             }
             ReadConfigProcess(new ReadbackOptions(ReadbackOptions.ReadbackType.LastReadback, DateTime.Now, DateTime.Now), false);
+        }
+
+        /// <summary>
+        /// Takes a message that the logger sent: an answer to one of its commands goes into the configuration, and
+        /// signal strength results are passed on.
+        /// </summary>
+        public void ProcessIncomingCommand(string message)
+        {
+            DeltaCommand command;
+            ProcessIncomingCommand(message, true, out command, true);
+        }
+
+        /// <summary>
+        /// Takes a line that the logger sent. Where <paramref name="updateConfig"/>, an answer to one of its commands
+        /// goes into the configuration (<paramref name="command"/>, else null); where
+        /// <paramref name="raiseEvents"/>, signal strength results are passed on.
+        /// </summary>
+        public bool ProcessIncomingCommand(string line, bool updateConfig, out DeltaCommand command, bool raiseEvents)
+        {
+            command = null;
+            line = (line ?? string.Empty).Trim();
+            var results = new SignalStrengthResults("#", "d");
+            if (results.Parse(line))
+            {
+                if (raiseEvents)
+                {
+                    SignalStrengthResults?.Invoke(this, results);
+                }
+                command = results;
+                return true;
+            }
+            int equals = line.IndexOf('=');
+            DeltaCommand held = equals > 1 ? Config.FindCommand(line.Substring(1, equals - 1)) : null;
+            if (held == null || !updateConfig || !held.Parse(line))
+            {
+                return false;
+            }
+            command = held;
+            return true;
+        }
+
+        /// <summary>
+        /// Reads the logged data of the readback's dates: "#LOG=start,end", answered "dLOG=" and the records of a
+        /// log data file separated by '|'.
+        /// </summary>
+        private void ReadData(ReadbackOptions options)
+        {
+            DateTime lastRead = Config.HostBlock.LastRead.Value == default(DateTime) ? DateTime.Now.AddDays(-1) : Config.HostBlock.LastRead.Value;
+            DateTime start = options.Type == ReadbackOptions.ReadbackType.UserDates ? options.Start : lastRead;
+            DateTime end = options.Type == ReadbackOptions.ReadbackType.UserDates ? options.End : DateTime.Now;
+            string answer = CommsDevice.Send(string.Format("#LOG={0},{1}",
+                start.ToString(Additions.DeltaFile.TimeFormat, System.Globalization.CultureInfo.InvariantCulture),
+                end.ToString(Additions.DeltaFile.TimeFormat, System.Globalization.CultureInfo.InvariantCulture)));
+            if (answer == null || !answer.StartsWith("dLOG=", StringComparison.Ordinal))
+            {
+                return;
+            }
+            var file = new Additions.ReadLogDataFile("readback");
+            file.SetDataBlocks(new Additions.DeltaFile(new List<byte>(System.Text.Encoding.ASCII.GetBytes(answer.Substring(5).Replace('|', '\n'))), answer.Length));
+            if (file.Datablocks.Count > 0 || file.Eventblocks.Count > 0)
+            {
+                DataRead?.Invoke(this, new LoggedDataReceivedEventArgs(this, file, null));
+            }
         }
 
         /// <summary>

@@ -38,10 +38,45 @@ namespace Valmebex.Logger.DeltaSeries
     public delegate void LoggerStateChangedDelegate(object sender, ConnectionChangedEventArgs e);
 
     /// <summary>
-    /// The settings that the manager keeps for the host.
+    /// The settings that the manager keeps through the host.
     /// </summary>
-    public class DeltaProperties
+    public class DeltaProperties : PrimeWorks.PlugIn.PluginProperties
     {
+    }
+
+    /// <summary>
+    /// The results of a remote signal strength test of a logger.
+    /// </summary>
+    public class SignalStrengthResultsEventArgs : EventArgs
+    {
+        public SignalStrengthResultsEventArgs(DeltaLogger logger, Commands.SignalStrengthResults results)
+        {
+            Logger = logger;
+            Results = results;
+        }
+
+        public DeltaLogger Logger { get; private set; }
+
+        public Commands.SignalStrengthResults Results { get; private set; }
+    }
+
+    /// <summary>
+    /// Data read from a logger.
+    /// </summary>
+    public class LoggedDataReceivedEventArgs : EventArgs
+    {
+        public LoggedDataReceivedEventArgs(DeltaLogger logger, Additions.ReadLogDataFile dataFile, Additions.ControlOutputDataFile controlOutputData)
+        {
+            Logger = logger;
+            DataFile = dataFile;
+            ControlOutputData = controlOutputData;
+        }
+
+        public DeltaLogger Logger { get; private set; }
+
+        public Additions.ReadLogDataFile DataFile { get; private set; }
+
+        public Additions.ControlOutputDataFile ControlOutputData { get; private set; }
     }
 
     /// <summary>
@@ -117,6 +152,16 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public event EventHandler<CheckConflictsEventArgs> CheckLoggerConflicts;
 
+        /// <summary>
+        /// Raised when a logger reports the results of a signal strength test.
+        /// </summary>
+        public event EventHandler<SignalStrengthResultsEventArgs> SignalStrengthResultsReceived;
+
+        /// <summary>
+        /// Raised when data has been read from a logger.
+        /// </summary>
+        public event EventHandler<LoggedDataReceivedEventArgs> LoggedDataRecieved;
+
         public DeltaProperties Properties { get; private set; }
 
         /// <summary>
@@ -178,6 +223,17 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
+        /// Creates the logger of a saved configuration and keeps it with the loggers known.
+        /// </summary>
+        public DeltaLogger CreateNewLogger(DeltaConfig config)
+        {
+            var logger = new DeltaLogger();
+            logger.PopulateFromExistingConfig(config);
+            AddLoggerToCache(logger);
+            return logger;
+        }
+
+        /// <summary>
         /// Keeps a logger with the loggers known, and passes on what it tells.
         /// </summary>
         public void AddLoggerToCache(DeltaLogger logger)
@@ -197,6 +253,9 @@ namespace Valmebex.Logger.DeltaSeries
             logger.ReadbackCompleted += (sender, e) => LoggerReadbackCompleted?.Invoke(this, e);
             logger.TestInterruption += (sender, e) => AbortCurrentTest?.Invoke(this, e);
             logger.SaveConfigRequested += (sender, e) => SaveConfig?.Invoke(this, e);
+            logger.SignalStrengthResults += (sender, results) =>
+                SignalStrengthResultsReceived?.Invoke(this, new SignalStrengthResultsEventArgs(sender, results));
+            logger.DataRead += (sender, e) => LoggedDataRecieved?.Invoke(this, e);
         }
 
         /// <summary>

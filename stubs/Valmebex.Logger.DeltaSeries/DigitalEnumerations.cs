@@ -68,6 +68,9 @@ namespace Valmebex.Logger.DeltaSeries
         Event_Meter_24_Hour,
         Pump_Pulse_Input,
         Meter_Pulse_Input,
+        ManualTipping,
+        BubbleLevel,
+        SystemEvents,
         Pump = Pump_Pulse_Input,
     }
 

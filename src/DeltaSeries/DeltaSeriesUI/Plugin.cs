@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 
 using PrimeWorks.CommonData;
+using DalleRex.CommonData;
 using PrimeWorks.PlugIn;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;

@@ -324,3 +324,59 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         public Field<bool?> Recursive { get; private set; }
     }
 }
+
+namespace Valmebex.Logger.DeltaSeries.Commands
+{
+    using System;
+    using Valmebex.Logger.DeltaSeries.Fields;
+
+    /// <summary>
+    /// Asks a logger to send again by SMS the data of a channel from a day: "#RSD<channel>=date,time".
+    /// </summary>
+    public class RetrieveSMSData : DeltaCommand
+    {
+        public RetrieveSMSData(ChannelIndex channel, string sendPrefix, string receivePrefix)
+            : base("RSD" + channel, sendPrefix, receivePrefix)
+        {
+            Date = Add(new Field<DateTime>());
+            Time = Add(new Field<DateTime>());
+        }
+
+        public Field<DateTime> Date { get; private set; }
+
+        public Field<DateTime> Time { get; private set; }
+    }
+
+    /// <summary>
+    /// The results of a remote signal strength test: "dSGR=date,time,strength (0 to 31)".
+    /// </summary>
+    public class SignalStrengthResults : DeltaCommand
+    {
+        public SignalStrengthResults(string sendPrefix, string receivePrefix)
+            : base("SGR", sendPrefix, receivePrefix)
+        {
+            StartDate = Add(new Field<DateTime>());
+            StartTime = Add(new Field<DateTime>());
+            SignalStrength = Add(new Field<int>());
+        }
+
+        public Field<DateTime> StartDate { get; private set; }
+
+        public Field<DateTime> StartTime { get; private set; }
+
+        public Field<int> SignalStrength { get; private set; }
+
+        public int Percentage
+        {
+            get { return SignalStrength.Value * 100 / 31; }
+        }
+
+        /// <summary>
+        /// Gets how good the signal is.
+        /// </summary>
+        public string GetSignalStrengthMessage()
+        {
+            return SignalStrength.Value > 25 ? "Suitable" : SignalStrength.Value > 20 ? "Borderline" : "Fail";
+        }
+    }
+}

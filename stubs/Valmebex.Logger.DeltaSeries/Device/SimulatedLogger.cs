@@ -15,6 +15,8 @@ namespace Valmebex.Logger.DeltaSeries.Device
     /// <item>"#DAT=date,time" sets its clock, "#DAT?" reads it;</item>
     /// <item>"#IMV?", "#DRV?" and "#ISV?" read its live values: its batteries, its signal and a reading of each
     /// enabled analogue and digital channel, which change with its clock;</item>
+    /// <item>"#LOG=from,to" reads the readings of each enabled analogue channel at its log interval between the
+    /// two times, as the records of a log data file separated by '|';</item>
     /// <item>"#ACAn=..." zeroes analogue channel n and answers the offset;</item>
     /// <item>"#TCOn=1" switches control output n on (the current state of its "COSn" setup);</item>
     /// <item>"#NWT=delay" starts a network test and "#NWR..." answers its state and results; "#SST=interval,count,delay"
@@ -143,6 +145,17 @@ namespace Valmebex.Logger.DeltaSeries.Device
                     m_SignalTestStart = null;
                     return Answer(name, string.Empty);
             }
+            if (name == "LOG")
+            {
+                string[] dates = (fields ?? string.Empty).Split(',');
+                if (dates.Length < 2
+                    || !DateTime.TryParseExact(dates[0], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime from)
+                    || !DateTime.TryParseExact(dates[1], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime to))
+                {
+                    return Error(ErrorCode.InvalidValue);
+                }
+                return Answer(name, LogData(from, to));
+            }
             if (name.StartsWith("ACA", StringComparison.Ordinal) && int.TryParse(name.Substring(3), out int channel))
             {
                 return Answer(name, (-Reading(channel, clock)).ToString(CultureInfo.InvariantCulture));
@@ -175,6 +188,38 @@ namespace Valmebex.Logger.DeltaSeries.Device
                 readings.Add(string.Format(CultureInfo.InvariantCulture, "{0}:{1}:{2}", channel, value, parts[2]));
             }
             return string.Join(";", readings);
+        }
+
+        // A data record of each enabled analogue channel: its readings at its log interval (at most 1000).
+        private string LogData(DateTime from, DateTime to)
+        {
+            var records = new List<string>();
+            foreach (KeyValuePair<string, string> command in m_Commands.Where(c => c.Key.StartsWith("AC", StringComparison.OrdinalIgnoreCase)))
+            {
+                string[] parts = command.Value.Split(',');
+                if (!int.TryParse(command.Key.Substring(2), out int channel) || parts.Length < 5 || parts[0] != "1"
+                    || !int.TryParse(parts[4], out int interval))
+                {
+                    continue;
+                }
+                TimeSpan step = ((TimeInterval)interval).ToTimeSpan();
+                if (step <= TimeSpan.Zero || to <= from)
+                {
+                    continue;
+                }
+                DateTime start = new DateTime(from.Ticks - from.Ticks % step.Ticks).Add(step);
+                var values = new List<string>();
+                for (DateTime t = start; t <= to && values.Count < 1000; t += step)
+                {
+                    values.Add(Reading(channel, t).ToString(CultureInfo.InvariantCulture));
+                }
+                if (values.Count > 0)
+                {
+                    records.Add(string.Format(CultureInfo.InvariantCulture, "DATA,A{0},{1},{2},{3},{4},{5}", channel,
+                        start.ToString(TimeFormat, CultureInfo.InvariantCulture), interval, parts[1], parts[2], string.Join(";", values)));
+                }
+            }
+            return string.Join("|", records);
         }
 
         private string NetworkResults(DateTime clock)
