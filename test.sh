@@ -13,6 +13,7 @@ if [ ${#missing[@]} -gt 0 ]; then
 fi
 
 dotnet build tests/Valmebex.Logger.DeltaSeries.UI.Tests.csproj -nologo -v q
+dotnet build example/ExampleHost.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 log=$(mktemp)
 status=0
