@@ -27,7 +27,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
     public class SimulatedLogger
     {
         private const string DateFormat = "dd/MM/yy";
-        private const string TimeFormat = "dd/MM/yy HH:mm:ss";
+        private const string TimeFormat = Additions.DeltaFile.TimeFormat;
         private static readonly string[] s_Networks = { "Simulated Network A", "Simulated Network B" };
 
         private readonly Dictionary<string, string> m_Commands = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -149,8 +149,8 @@ namespace Valmebex.Logger.DeltaSeries.Device
             {
                 string[] dates = (fields ?? string.Empty).Split(',');
                 if (dates.Length < 2
-                    || !DateTime.TryParseExact(dates[0], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime from)
-                    || !DateTime.TryParseExact(dates[1], TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime to))
+                    || !Additions.DeltaFile.TryParseTime(dates[0], out DateTime from)
+                    || !Additions.DeltaFile.TryParseTime(dates[1], out DateTime to))
                 {
                     return Error(ErrorCode.InvalidValue);
                 }

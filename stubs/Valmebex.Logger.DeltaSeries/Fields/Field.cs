@@ -104,7 +104,7 @@ namespace Valmebex.Logger.DeltaSeries.Fields
             }
             if (boxed is DateTime time)
             {
-                return time.ToString(typeof(T) == typeof(DateTime) ? "dd/MM/yy HH:mm:ss" : "dd/MM/yy", CultureInfo.InvariantCulture);
+                return time.ToString(typeof(T) == typeof(DateTime) ? Additions.DeltaFile.TimeFormat : "dd/MM/yy", CultureInfo.InvariantCulture);
             }
             if (boxed is TimeSpan span)
             {
@@ -150,7 +150,7 @@ namespace Valmebex.Logger.DeltaSeries.Fields
                 }
                 else if (type == typeof(DateTime))
                 {
-                    result = DateTime.ParseExact(text, new[] { "dd/MM/yy HH:mm:ss", "dd/MM/yy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
+                    result = DateTime.ParseExact(text, new[] { Additions.DeltaFile.TimeFormat, "dd/MM/yy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 }
                 else if (type == typeof(TimeSpan))
                 {
