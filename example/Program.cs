@@ -7,7 +7,8 @@ namespace ExampleHost
 {
     /// <summary>
     /// Loads the Delta Series plug-in as PrimeWorks does: it gives the plug-in its host, starts it, tells it that
-    /// every plug-in has started, opens its form, and stops it when the form is closed.
+    /// every plug-in has started, opens its form, and stops it when the host's main window is closed (closing the
+    /// plug-in's form only hides it).
     /// </summary>
     public static class Program
     {
@@ -22,8 +23,7 @@ namespace ExampleHost
                 Console.WriteLine("Loaded {0} {1}", plugin.Name, plugin.Version);
                 plugin.Init();
                 plugin.Exec(new PlugCmd(plugin, plugin.PlugID, "postinitall", null));
-                var form = (Form)host.CreatePlugInForm(plugin, 0, null);
-                form.FormClosed += (sender, e) => mainForm.Close();
+                host.CreatePlugInForm(plugin, 0, null);
                 Application.Run(mainForm);
                 plugin.Term();
                 return 0;

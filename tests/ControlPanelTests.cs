@@ -89,6 +89,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
                 Assert.True(AttachedLogger.WaitFor(() => programmed != null));
                 Assert.Same(target, programmed);
                 Assert.Equal(ProgramState.Success, offered.State);
+                Assert.Equal(100, new ProcessViewModel(target.Process).ProcessProgress);
                 Assert.Equal("dTSY=1,0", target.CommsDevice.Send("#TSY?"));
                 Assert.StartsWith("dAC2=1,", target.CommsDevice.Send("#AC2?"));
                 Assert.Equal("DS000002", target.Config.SerialNumber);

@@ -43,11 +43,18 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             var process = new ProcessViewModel(logger.Process);
             bool sawProcessing = false;
             process.PropertyChanged += (s, e) => sawProcessing |= process.IsProcessing;
+            TaskCompleteEventArgs completed = null;
+            bool processingWhenCompleted = true;
+            manager.LoggerReadbackCompleted += (s, e) => { processingWhenCompleted = logger.Process.IsProcessing; completed = e; };
 
             Assert.Equal(CommunicationMethod.Local, readback.SelectedCommsMethod);
-            logger.Readback(readback.GetReadBackOptions());
+            ReadbackOptions options = readback.GetReadBackOptions();
+            Assert.Equal(CommunicationMethod.Either, options.CommunicationMode);
+            logger.Readback(options);
 
-            Assert.True(AttachedLogger.WaitFor(() => sawProcessing && !process.IsProcessing));
+            Assert.True(AttachedLogger.WaitFor(() => sawProcessing && !process.IsProcessing && completed != null));
+            Assert.True(completed.Success);
+            Assert.False(processingWhenCompleted);
             Assert.Equal(100, process.ProcessProgress);
             Assert.Equal("+447700900999", logger.Config.SMSConfiguration.HostNumber1.Value);
             Assert.False(logger.Config.SMSConfiguration.HasChanges);

@@ -1293,6 +1293,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     m_LoggerDialogs.Remove(logger);
                     foreach (var dialog in dialogs)
                     {
+                        dialog.Close();
                         GetDialogHost().Dialogs.Remove(dialog);
                     }
                 }

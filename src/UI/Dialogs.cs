@@ -22,19 +22,34 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class DialogCommand : ICommand
     {
+        #region Fields
+
         private readonly Action m_Action;
         private readonly Predicate<object> m_CanExecute;
 
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// Creates a button that closes its dialog with a result.
+        /// </summary>
         public DialogCommand(string text, object result)
             : this(text, result, null, null)
         {
         }
 
+        /// <summary>
+        /// Creates a button that runs an action and closes its dialog with a result.
+        /// </summary>
         public DialogCommand(string text, object result, Action action)
             : this(text, result, action, null)
         {
         }
 
+        /// <summary>
+        /// Creates a button that runs an action and closes its dialog with a result, where it can be pressed.
+        /// </summary>
         public DialogCommand(string text, object result, Action action, Predicate<object> canExecute)
         {
             Text = text;
@@ -43,6 +58,13 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_CanExecute = canExecute;
         }
 
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Raised when whether the button can be pressed may have changed.
+        /// </summary>
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }
@@ -64,11 +86,21 @@ namespace Valmebex.Logger.DeltaSeries.UI
         /// </summary>
         public DialogViewModel Dialog { get; internal set; }
 
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Gets whether the button can be pressed.
+        /// </summary>
         public bool CanExecute(object parameter)
         {
             return m_CanExecute == null || m_CanExecute(parameter);
         }
 
+        /// <summary>
+        /// Runs the button's action and closes its dialog with its result.
+        /// </summary>
         public void Execute(object parameter)
         {
             if (m_Action != null)
@@ -80,6 +112,8 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 Dialog.Close(this);
             }
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -87,26 +121,41 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public static class DialogButtonFactory
     {
+        /// <summary>
+        /// Gets an OK button.
+        /// </summary>
         public static DialogCommand GetOk()
         {
             return new DialogCommand(Resources.String_Dialog_OK, DialogResult.Ok);
         }
 
+        /// <summary>
+        /// Gets a Cancel button.
+        /// </summary>
         public static DialogCommand GetCancel()
         {
             return new DialogCommand(Resources.String_Dialog_Cancel, DialogResult.Cancel);
         }
 
+        /// <summary>
+        /// Gets a Yes button.
+        /// </summary>
         public static DialogCommand GetYes()
         {
             return new DialogCommand(Resources.String_Dialog_Yes, DialogResult.Yes);
         }
 
+        /// <summary>
+        /// Gets a No button.
+        /// </summary>
         public static DialogCommand GetNo()
         {
             return new DialogCommand(Resources.String_Dialog_No, DialogResult.No);
         }
 
+        /// <summary>
+        /// Gets a Yes and a No button.
+        /// </summary>
         public static DialogCommand[] GetYesNo()
         {
             return new[] { GetYes(), GetNo() };
@@ -119,39 +168,56 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class DialogViewModel : ViewModelBase
     {
+        #region Fields
+
         private readonly ManualResetEvent m_Closed = new ManualResetEvent(false);
         private object m_Content;
         private object m_Header;
         private object m_Result;
 
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates a dialog with its buttons; one made without buttons gets an OK button.
+        /// </summary>
         public DialogViewModel(object content, object header, params DialogCommand[] commands)
         {
             m_Content = content;
             m_Header = header;
-            Commands = commands;
-            foreach (DialogCommand command in commands)
+            Commands = commands.Length > 0 ? commands : new[] { DialogButtonFactory.GetOk() };
+            foreach (DialogCommand command in Commands)
             {
                 command.Dialog = this;
             }
         }
 
-        /// <summary>
-        /// Raised when the dialog closes.
-        /// </summary>
-        public event EventHandler Closed;
+        #endregion
 
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets what the dialog shows.
+        /// </summary>
         public object Content
         {
             get { return m_Content; }
             set { m_Content = value; OnPropertyChanged("Content"); }
         }
 
+        /// <summary>
+        /// Gets or sets the dialog's title.
+        /// </summary>
         public object Header
         {
             get { return m_Header; }
             set { m_Header = value; OnPropertyChanged("Header"); }
         }
 
+        /// <summary>
+        /// Gets the dialog's buttons.
+        /// </summary>
         public DialogCommand[] Commands { get; private set; }
 
         /// <summary>
@@ -163,7 +229,14 @@ namespace Valmebex.Logger.DeltaSeries.UI
             private set { m_Result = value; OnPropertyChanged("Result"); }
         }
 
+        /// <summary>
+        /// Gets whether the dialog has closed.
+        /// </summary>
         public bool IsClosed { get; private set; }
+
+        #endregion
+
+        #region Methods
 
         /// <summary>
         /// Waits until the dialog closes, and gets its result.
@@ -197,11 +270,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 IsClosed = true;
             }
             m_Closed.Set();
-            if (Closed != null)
-            {
-                Closed(this, EventArgs.Empty);
-            }
             RequestClose();
         }
+
+        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.UI.ViewModels;
 using Valmebex.MVVM;
@@ -12,11 +13,17 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class ProgrammedLoggedArgs : EventArgs
     {
+        /// <summary>
+        /// Creates the arguments of a logger that was programmed.
+        /// </summary>
         public ProgrammedLoggedArgs(DeltaLogger logger)
         {
             Logger = logger;
         }
 
+        /// <summary>
+        /// Gets the logger that was programmed.
+        /// </summary>
         public DeltaLogger Logger { get; private set; }
     }
 
@@ -26,14 +33,21 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class MultiProgramController
     {
+        #region Fields
+
         private readonly DeltaManager m_Manager;
-        private readonly IContext m_Context;
         private bool m_Enabled;
 
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates the controller of the manager's attached loggers, its view model in the given context.
+        /// </summary>
         public MultiProgramController(DeltaManager manager, IContext context)
         {
             m_Manager = manager;
-            m_Context = context;
             ViewModel = new MultiProgramViewModel(context);
             ViewModel.ProgramAllCommand = new RelayCommand(p => ProgramAll(), p => Enabled && ViewModel.HasCompatibleLoggers);
             m_Manager.LocalLoggerDetected += Manager_LocalLoggerDetected;
@@ -41,11 +55,18 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_Manager.LoggerProgramCompleted += Manager_LoggerProgramCompleted;
         }
 
+        #endregion
+
+        #region Events and Properties
+
         /// <summary>
         /// Raised when a logger has been programmed from the source.
         /// </summary>
         public event EventHandler<ProgrammedLoggedArgs> LoggerProgrammed;
 
+        /// <summary>
+        /// Gets the view model of the loggers offered and their programming.
+        /// </summary>
         public MultiProgramViewModel ViewModel { get; private set; }
 
         /// <summary>
@@ -61,6 +82,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 RefreshLoggers();
             }
         }
+
+        #endregion
+
+        #region Methods
 
         /// <summary>
         /// Sets the logger whose configuration is programmed into the others.
@@ -131,8 +156,12 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 }
             }
             target.State = ProgramState.Working;
-            target.Logger.Program(false, true);
+            ThreadPool.QueueUserWorkItem(state => target.Logger.Program(false, true));
         }
+
+        #endregion
+
+        #region Manager Events
 
         private void Manager_LoggerProgramCompleted(object sender, ProgramCompletedEventArgs e)
         {
@@ -182,5 +211,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 }
             }
         }
+
+        #endregion
     }
 }

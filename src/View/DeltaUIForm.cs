@@ -23,6 +23,19 @@ namespace Valmebex.Logger.DeltaSeries.UI.View
         public ControlPanelViewControl ControlPanel { get; private set; }
 
         /// <summary>
+        /// Hides the form when the user closes it, so that the plug-in can show it again; it closes with the host.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>
         /// Stops the control panel: its windows and dialogs close.
         /// </summary>
         public void Stop()

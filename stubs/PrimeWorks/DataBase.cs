@@ -288,7 +288,8 @@ namespace PrimeWorks.DataBaseLibrary
         }
 
         /// <summary>
-        /// Saves a configuration as its site's, making the site where there is none.
+        /// Saves a configuration as its site's, making the site where there is none; a site of no logger family
+        /// takes the configuration's: the last part of its type's namespace ("DeltaSeries").
         /// </summary>
         public void SetConfigData(LoggerConfig config)
         {
@@ -299,6 +300,10 @@ namespace PrimeWorks.DataBaseLibrary
                 site.SerialNumber = config.SerialNumber ?? string.Empty;
                 site.SiteID = config.SiteID ?? string.Empty;
                 site.PhoneNumber = config.PhoneNumber ?? string.Empty;
+                if (site.LoggerFamily.Length == 0)
+                {
+                    site.LoggerFamily = config.GetType().Namespace.Split('.').Last();
+                }
                 m_Configs[site] = new KeyValuePair<Type, string>(config.GetType(), config.Save());
             }
         }
@@ -338,7 +343,7 @@ namespace PrimeWorks.DataBaseLibrary
 
         /// <summary>
         /// Saves a logging function's readings; those of a function already saved under its name and site are
-        /// added to it.
+        /// added to it, unless it is that very function.
         /// </summary>
         public void AddLoggingFunction(LoggingFunction function, bool isFTPDownload)
         {
@@ -350,7 +355,7 @@ namespace PrimeWorks.DataBaseLibrary
                 {
                     m_LoggingFunctions.Add(function);
                 }
-                else
+                else if (existing != function)
                 {
                     foreach (LoggedDataBlock block in function.Blocks)
                     {

@@ -62,10 +62,9 @@ namespace Valmebex.Communications.FTP
                 catch (WebException ex)
                 {
                     var response = ex.Response as FtpWebResponse;
-                    m_LastException = response == null ? ex
-                        : new WebException(response.StatusDescription.Trim().Length > 0 && char.IsDigit(response.StatusDescription[0])
-                            ? response.StatusDescription.Trim()
-                            : (int)response.StatusCode + " " + response.StatusDescription, ex);
+                    string description = response == null ? string.Empty : (response.StatusDescription ?? string.Empty).Trim();
+                    m_LastException = description.Length == 0 ? ex
+                        : new WebException(char.IsDigit(description[0]) ? description : (int)response.StatusCode + " " + description, ex);
                 }
                 catch (UriFormatException ex)
                 {

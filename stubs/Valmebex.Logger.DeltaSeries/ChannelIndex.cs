@@ -14,7 +14,7 @@ namespace Valmebex.Logger.DeltaSeries
 
     /// <summary>
     /// The part of a channel. Input A of a digital channel is also its primary, low or first part; input B its
-    /// secondary, high or second part.
+    /// secondary, high or second part. ChannelA is a whole channel, such as an analogue channel, as its first part.
     /// </summary>
     public enum SubChannel
     {
@@ -24,7 +24,7 @@ namespace Valmebex.Logger.DeltaSeries
         BOTH,
         Off,
         All = BOTH,
-        ChannelA = A,
+        ChannelA = Channel,
         Primary = A,
         Low = A,
         Secondary = B,

@@ -15,6 +15,6 @@ namespace Valmebex.Logger.DeltaSeries
         FTP = 2,
         DataLink = FTP,
         Serial = FTP,
-        Either = 3,
+        Either = Local,
     }
 }

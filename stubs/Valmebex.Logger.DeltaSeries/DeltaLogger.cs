@@ -247,7 +247,8 @@ namespace Valmebex.Logger.DeltaSeries
 
         /// <summary>
         /// Reads the configuration back from the logger as its process: each command that the logger holds is read
-        /// into the configuration, and the logger's last read time is set.
+        /// into the configuration, the logged data of the selected channels is read, and the logger's last read
+        /// time is set. For a logger that is not attached, an FTP or SMS readback is a request handed to the host.
         /// </summary>
         public void Readback(ReadbackOptions options)
         {
@@ -256,9 +257,21 @@ namespace Valmebex.Logger.DeltaSeries
 
         private void ReadConfigProcess(ReadbackOptions options, bool isReadback)
         {
+            bool success = false;
             Process.StartProcess(options, "Readback", string.Empty, options, (process, args, output) =>
             {
                 process.IsCancellable = true;
+                if (isReadback && !IsConnected && options.CommunicationMode != CommunicationMethod.Either)
+                {
+                    var remote = new SendCommandsRemoteEventArgs(this, options.CommunicationMode, new[] { LogDataRequest(options) })
+                    {
+                        FTPAddress = options.FTPUri,
+                        FTPCredentials = options.FTPCredentials,
+                    };
+                    SendRemote?.Invoke(this, remote);
+                    success = remote.Success;
+                    return;
+                }
                 DeltaCommand[] commands = Config.GetAllCommands().ToArray();
                 process.MaxProgress = commands.Length;
                 for (int i = 0; i < commands.Length && !process.IsCancelled && IsConnected; i++)
@@ -266,7 +279,7 @@ namespace Valmebex.Logger.DeltaSeries
                     SendCommand(commands[i], CommandFormat.Read);
                     process.Update(i + 1, commands[i].CommandPrefix);
                 }
-                bool success = !process.IsCancelled && IsConnected;
+                success = !process.IsCancelled && IsConnected;
                 if (success && isReadback)
                 {
                     ReadData(options);
@@ -276,6 +289,8 @@ namespace Valmebex.Logger.DeltaSeries
                     Config.HostBlock.LastRead.Value = DateTime.Now;
                     OnConfigPopulated();
                 }
+            }, () =>
+            {
                 if (isReadback)
                 {
                     ReadbackCompleted?.Invoke(this, new TaskCompleteEventArgs(this, success));
@@ -337,23 +352,36 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
-        /// Reads the logged data of the readback's dates: "#LOG=start,end", answered "dLOG=" and the records of a
-        /// log data file separated by '|'.
+        /// Gets the request for the logged data of the readback's dates: "#LOG=start,end".
         /// </summary>
-        private void ReadData(ReadbackOptions options)
+        private string LogDataRequest(ReadbackOptions options)
         {
             DateTime lastRead = Config.HostBlock.LastRead.Value == default(DateTime) ? DateTime.Now.AddDays(-1) : Config.HostBlock.LastRead.Value;
             DateTime start = options.Type == ReadbackOptions.ReadbackType.UserDates ? options.Start : lastRead;
             DateTime end = options.Type == ReadbackOptions.ReadbackType.UserDates ? options.End : DateTime.Now;
-            string answer = CommsDevice.Send(string.Format("#LOG={0},{1}",
+            return string.Format("#LOG={0},{1}",
                 start.ToString(Additions.DeltaFile.TimeFormat, System.Globalization.CultureInfo.InvariantCulture),
-                end.ToString(Additions.DeltaFile.TimeFormat, System.Globalization.CultureInfo.InvariantCulture)));
+                end.ToString(Additions.DeltaFile.TimeFormat, System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// Reads the logged data of the readback's dates, answered "dLOG=" and the records of a log data file
+        /// separated by '|', and keeps that of the selected channels.
+        /// </summary>
+        private void ReadData(ReadbackOptions options)
+        {
+            string answer = CommsDevice.Send(LogDataRequest(options));
             if (answer == null || !answer.StartsWith("dLOG=", StringComparison.Ordinal))
             {
                 return;
             }
             var file = new Additions.ReadLogDataFile("readback");
             file.SetDataBlocks(new Additions.DeltaFile(new List<byte>(System.Text.Encoding.ASCII.GetBytes(answer.Substring(5).Replace('|', '\n'))), answer.Length));
+            if (options.SelectedChannels != null)
+            {
+                file.Datablocks.RemoveAll(block => !options.SelectedChannels.Any(channel => channel.Index.Equals(block.Channel)));
+                file.Eventblocks.RemoveAll(block => !options.SelectedChannels.Any(channel => channel.Index.Equals(block.Channel)));
+            }
             if (file.Datablocks.Count > 0 || file.Eventblocks.Count > 0)
             {
                 DataRead?.Invoke(this, new LoggedDataReceivedEventArgs(this, file, null));
@@ -361,11 +389,14 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
-        /// Takes a saved configuration as the logger's.
+        /// Loads a saved configuration into the logger's own.
         /// </summary>
         public void PopulateFromExistingConfig(DeltaConfig config)
         {
-            Config = config;
+            if (config != Config)
+            {
+                Config.Load(config.Save());
+            }
             OnConfigPopulated();
         }
 
@@ -411,22 +442,23 @@ namespace Valmebex.Logger.DeltaSeries
                     Thread.Sleep(100);
                 }
             }
+            bool success = false;
+            DeltaCommand[] commands = null;
             Process.StartProcess(args, "Programming", string.Empty, args, (process, state, output) =>
             {
-                DeltaCommand[] commands = Config.GetAllCommands().Where(c => !args.ChangesOnly || c.HasChanges).ToArray();
-                bool success = IsConnected ? ProgramLocal(process, commands, args) : ProgramRemote(commands, args);
+                commands = Config.GetAllCommands().Where(c => !args.ChangesOnly || c.HasChanges).ToArray();
+                success = IsConnected ? ProgramLocal(process, commands, args) : ProgramRemote(commands, args);
                 if (success)
                 {
                     RequestSaveConfig();
                 }
-                ProgramCompleted?.Invoke(this, new ProgramCompletedEventArgs(this, success, commands.Length > 0));
-            });
+            }, () => ProgramCompleted?.Invoke(this, new ProgramCompletedEventArgs(this, success, commands.Length > 0)));
         }
 
         private bool ProgramLocal(ProcessWorker process, DeltaCommand[] commands, ProgramArgs args)
         {
             var reports = new List<EventReport>();
-            process.MaxProgress = commands.Length + 1;
+            process.MaxProgress = commands.Length + (args.SynchroniseTime ? 1 : 0);
             for (int i = 0; i < commands.Length; i++)
             {
                 SendCommand(commands[i], reports);
@@ -437,6 +469,7 @@ namespace Valmebex.Logger.DeltaSeries
                 var clock = new DateAndTime("#", "d");
                 clock.LoggerDate.Value = clock.LoggerTime.Value = DateTime.Now;
                 SendCommand(clock, reports);
+                process.Update(process.MaxProgress, clock.CommandPrefix);
             }
             if (reports.Count > 0)
             {

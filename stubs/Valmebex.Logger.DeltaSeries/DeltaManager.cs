@@ -212,14 +212,13 @@ namespace Valmebex.Logger.DeltaSeries
         /// </summary>
         public DeltaLogger CreateNewLogger(NewLoggerArguments arguments)
         {
-            var logger = new DeltaLogger();
-            logger.Config.SiteName = arguments.SiteName;
-            logger.Config.LoggerInformation.SerialNumber.Value = arguments.SerialNumber;
-            logger.Config.LoggerInformation.LoggerType.Value = arguments.LoggerType.Name;
-            logger.Config.LoggerInformation.HasModem.Value = arguments.LoggerType.HasModem;
-            logger.Config.HostBlock.PhoneNumber.Value = arguments.PhoneNumber;
-            AddLoggerToCache(logger);
-            return logger;
+            var config = new DeltaConfig();
+            config.SiteName = arguments.SiteName;
+            config.LoggerInformation.SerialNumber.Value = arguments.SerialNumber;
+            config.LoggerInformation.LoggerType.Value = arguments.LoggerType.Name;
+            config.LoggerInformation.HasModem.Value = arguments.LoggerType.HasModem;
+            config.HostBlock.PhoneNumber.Value = arguments.PhoneNumber;
+            return CreateNewLogger(config);
         }
 
         /// <summary>
@@ -259,14 +258,22 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
-        /// Finds a known logger by its serial number, or null.
+        /// Finds a known logger by its serial number or its phone number (local or international), or null.
         /// </summary>
         public DeltaLogger FindCachedLogger(string serialNumber)
         {
             lock (m_CachedLoggers)
             {
-                return m_CachedLoggers.FirstOrDefault(l => l.Config.SerialNumber == serialNumber);
+                return m_CachedLoggers.FirstOrDefault(l => l.Config.SerialNumber == serialNumber)
+                    ?? m_CachedLoggers.FirstOrDefault(l => NationalNumber(l.Config.PhoneNumber).Length > 0
+                                                           && NationalNumber(l.Config.PhoneNumber) == NationalNumber(serialNumber));
             }
+        }
+
+        private static string NationalNumber(string phoneNumber)
+        {
+            phoneNumber = (phoneNumber ?? string.Empty).Trim();
+            return phoneNumber.StartsWith("+44", StringComparison.Ordinal) ? phoneNumber.Substring(3) : phoneNumber.TrimStart('0');
         }
 
         private void Attach(USBDevice device)
@@ -291,7 +298,7 @@ namespace Valmebex.Logger.DeltaSeries
             LocalLoggerDetected?.Invoke(this, detected);
             if (detected.PopulateConfig)
             {
-                logger.ReadConfig(error => FailedToPopulateLogger?.Invoke(this, new ErrorEventArgs(logger, new List<EventReport> { error })));
+                logger.ReadConfig(error => FailedToPopulateLogger?.Invoke(logger, new ErrorEventArgs(logger, new List<EventReport> { error })));
             }
         }
     }

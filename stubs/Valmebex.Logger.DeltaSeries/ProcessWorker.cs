@@ -94,9 +94,10 @@ namespace Valmebex.Logger.DeltaSeries
         }
 
         /// <summary>
-        /// Starts a process unless one is running; false where one is.
+        /// Starts a process unless one is running; false where one is. <paramref name="completed"/>, where given,
+        /// runs once the process has ended.
         /// </summary>
-        public bool StartProcess(object token, string name, string comments, object args, ProcessWorkerDelegate work)
+        public bool StartProcess(object token, string name, string comments, object args, ProcessWorkerDelegate work, Action completed = null)
         {
             lock (m_Lock)
             {
@@ -123,6 +124,7 @@ namespace Valmebex.Logger.DeltaSeries
                 {
                     IsProcessing = false;
                 }
+                completed?.Invoke();
             });
             thread.IsBackground = true;
             thread.Start();

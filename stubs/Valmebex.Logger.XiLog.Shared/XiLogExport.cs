@@ -69,7 +69,8 @@ namespace Valmebex.Logger.XiLog.Shared
     {
         /// <summary>
         /// Writes a site's data as a WINS file in a folder: "&lt;site&gt;_&lt;yyyyMMddHHmmss&gt;.csv", the site's
-        /// header lines and then a line for each reading: channel, type, time, value; false where it cannot.
+        /// header lines and then, for each channel, a line for each reading between its start and end of its average,
+        /// minimum, maximum and total series, where set: channel, series, time, value; false where it cannot.
         /// </summary>
         public static bool ExportWINS(string loggerModel, XiLogExportSiteData site, string location)
         {
@@ -87,12 +88,23 @@ namespace Valmebex.Logger.XiLog.Shared
                     string type = string.IsNullOrEmpty(channel.CustomDataTypeString) ? channel.Type.ToString() : channel.CustomDataTypeString;
                     lines.Add(string.Format(CultureInfo.InvariantCulture, "Channel,{0},{1},{2}", channel.Channel, type,
                         channel.OutputCalibration ? channel.Calibration.ToString(CultureInfo.InvariantCulture) : string.Empty));
-                    foreach (LoggedDataBlock block in channel.Average.Blocks)
+                    var series = new Dictionary<string, LoggingFunction>
                     {
-                        for (int i = 0; i < block.Values.Length; i++)
+                        { "Average", channel.Average }, { "Minimum", channel.Minimum }, { "Maximum", channel.Maximum }, { "Total", channel.Total },
+                    };
+                    foreach (KeyValuePair<string, LoggingFunction> function in series.Where(f => f.Value != null))
+                    {
+                        foreach (LoggedDataBlock block in function.Value.Blocks)
                         {
-                            DateTime time = block.Start + TimeSpan.FromTicks(channel.Average.DataInterval.Ticks * i);
-                            lines.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1:dd/MM/yyyy HH:mm:ss},{2}", channel.Channel, time, block.Values[i]));
+                            for (int i = 0; i < block.Values.Length; i++)
+                            {
+                                DateTime time = block.Start + TimeSpan.FromTicks(function.Value.DataInterval.Ticks * i);
+                                if (time >= channel.Start && time <= channel.End)
+                                {
+                                    lines.Add(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2:dd/MM/yyyy HH:mm:ss},{3}",
+                                        channel.Channel, function.Key, time, block.Values[i]));
+                                }
+                            }
                         }
                     }
                 }

@@ -7,6 +7,8 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class DeltaPropertiesPage : UserControl
     {
+        #region Fields
+
         private readonly DeltaSettings m_Settings;
         private readonly CheckBox m_ExportEnabled = new CheckBox { Text = "Export data for WINS", AutoSize = true };
         private readonly TextBox m_ExportLocation = new TextBox { Width = 300 };
@@ -14,6 +16,13 @@ namespace Valmebex.Logger.DeltaSeries.UI
         private readonly CheckBox m_ExportAlarms = new CheckBox { Text = "Export alarms", AutoSize = true };
         private readonly TextBox m_AlarmLocation = new TextBox { Width = 300 };
 
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates the page showing the settings' values.
+        /// </summary>
         public DeltaPropertiesPage(DeltaSettings settings)
         {
             m_Settings = settings;
@@ -27,6 +36,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_AlarmLocation.Text = settings.AlarmExportLocation;
         }
 
+        #endregion
+
+        #region Methods
+
         /// <summary>
         /// Takes the page's values into the settings and saves them.
         /// </summary>
@@ -39,5 +52,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_Settings.AlarmExportLocation = m_AlarmLocation.Text;
             m_Settings.Save();
         }
+
+        #endregion
     }
 }

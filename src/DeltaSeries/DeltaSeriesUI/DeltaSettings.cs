@@ -10,12 +10,12 @@ namespace Valmebex.Logger.DeltaSeries.UI
     /// </summary>
     public class DeltaSettings
     {
-        /// <summary>
-        /// Gets or sets the settings file.
-        /// </summary>
-        [XmlIgnore]
-        public string FileName { get; set; }
+        #region Constructor
 
+        /// <summary>
+        /// Creates the settings with their defaults, kept in "PrimeWorks\DeltaSeries.settings.xml" in the user's
+        /// application data.
+        /// </summary>
         public DeltaSettings()
         {
             FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PrimeWorks", "DeltaSeries.settings.xml");
@@ -23,11 +23,24 @@ namespace Valmebex.Logger.DeltaSeries.UI
             AlarmExportLocation = string.Empty;
         }
 
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the settings file.
+        /// </summary>
+        [XmlIgnore]
+        public string FileName { get; set; }
+
         /// <summary>
         /// Gets or sets whether the data received is exported for WINS.
         /// </summary>
         public bool IsExportEnabled { get; set; }
 
+        /// <summary>
+        /// Gets or sets the folder that the WINS export is written to.
+        /// </summary>
         public string ExportLocation { get; set; }
 
         /// <summary>
@@ -40,7 +53,14 @@ namespace Valmebex.Logger.DeltaSeries.UI
         /// </summary>
         public bool ExportAlarms { get; set; }
 
+        /// <summary>
+        /// Gets or sets the folder that the alarms are written to.
+        /// </summary>
         public string AlarmExportLocation { get; set; }
+
+        #endregion
+
+        #region Methods
 
         /// <summary>
         /// Reads the settings from their file; where there is none, they keep their defaults.
@@ -73,5 +93,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 new XmlSerializer(typeof(DeltaSettings)).Serialize(stream, this);
             }
         }
+
+        #endregion
     }
 }

@@ -87,7 +87,7 @@ namespace Valmebex.Logger.DeltaSeries.Additions
         }
 
         /// <summary>
-        /// Gets whether a message answers a command of a logger's configuration, or where
+        /// Gets whether a message answers a command of a logger's configuration or is its signal strength results, or where
         /// <paramref name="anyCommand"/>, any command at all ("dCODE=...").
         /// </summary>
         public static bool IsCommandResponse(string message, DeltaLogger logger, bool anyCommand)
@@ -97,7 +97,7 @@ namespace Valmebex.Logger.DeltaSeries.Additions
                 return false;
             }
             string code = message.Substring(1, message.IndexOf('=') - 1);
-            return anyCommand || logger.Config.FindCommand(code) != null;
+            return anyCommand || logger.Config.FindCommand(code) != null || code == new SignalStrengthResults("#", "d").CommandPrefix;
         }
 
         public static string ConvertBytesToHexString(byte[] bytes)

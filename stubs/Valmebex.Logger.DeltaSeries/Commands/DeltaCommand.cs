@@ -16,7 +16,8 @@ namespace Valmebex.Logger.DeltaSeries.Commands
         Response,
         /// <summary>A request to read the command back: the send prefix, the code and '?'.</summary>
         Read,
-        /// <summary>As sent, for a channel's command; this library's text carries no address.</summary>
+        /// <summary>As sent, for a channel's command, with only the changed fields: the others are left empty and
+        /// the logger keeps its values for them; this library's text carries no address.</summary>
         Channel,
         /// <summary>As sent, without an address; this library's text carries none.</summary>
         NoAddress,
@@ -129,7 +130,8 @@ namespace Valmebex.Logger.DeltaSeries.Commands
                 return SendPrefix + CommandPrefix + "?";
             }
             string prefix = format == CommandFormat.Response ? ReceivePrefix : SendPrefix;
-            return prefix + CommandPrefix + "=" + string.Join(",", m_Fields.Select(f => f.ToString(false)));
+            return prefix + CommandPrefix + "=" + string.Join(",", m_Fields.Select(f =>
+                format == CommandFormat.Channel && !f.IsChanged ? string.Empty : f.ToString(false)));
         }
 
         public override string ToString()

@@ -10,7 +10,7 @@ namespace Valmebex.Logger.DeltaSeries.Device
     /// <summary>
     /// A simulated Delta logger. It answers each command line with a line:
     /// <list type="bullet">
-    /// <item>"#CODE=fields" programs the command and is echoed as "dCODE=fields"; "#CODE?" reads it back as
+    /// <item>"#CODE=fields" programs the command (a field sent empty keeps its value) and is echoed as "dCODE=fields"; "#CODE?" reads it back as
     /// "dCODE=fields";</item>
     /// <item>"#DAT=date,time" sets its clock, "#DAT?" reads it;</item>
     /// <item>"#IMV?", "#DRV?" and "#ISV?" read its live values: its batteries, its signal and a reading of each
@@ -82,6 +82,10 @@ namespace Valmebex.Logger.DeltaSeries.Device
                 {
                     return m_Commands.TryGetValue(name, out string held) ? Answer(name, held) : Error(ErrorCode.UnknownCommand);
                 }
+                if (m_Commands.TryGetValue(name, out string current))
+                {
+                    fields = KeepEmptyFields(fields, current);
+                }
                 m_Commands[name] = fields;
                 if (name.StartsWith("TCO", StringComparison.OrdinalIgnoreCase) && fields.Split(',')[0] == "1"
                     && m_Commands.TryGetValue("COS" + name.Substring(3), out string setup))
@@ -92,6 +96,23 @@ namespace Valmebex.Logger.DeltaSeries.Device
                 }
                 return Answer(name, fields);
             }
+        }
+
+        /// <summary>
+        /// Gets the fields programmed, where each field sent empty keeps the value that the logger holds.
+        /// </summary>
+        private static string KeepEmptyFields(string fields, string current)
+        {
+            string[] sent = fields.Split(',');
+            string[] held = current.Split(',');
+            for (int i = 0; i < sent.Length && i < held.Length; i++)
+            {
+                if (sent[i].Length == 0)
+                {
+                    sent[i] = held[i];
+                }
+            }
+            return string.Join(",", sent);
         }
 
         private string Special(string name, string fields)

@@ -12,14 +12,24 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
     /// </summary>
     public class CalibrationUnitsViewModel : ViewModelBase
     {
+        #region Fields
+
         private LoggingFunctionEnum m_DataType;
         private IEnumerable<CalibrationUnit> m_Selection = new CalibrationUnit[0];
         private CalibrationUnit m_SelectedCalibrationUnit;
+
+        #endregion
+
+        #region Events
 
         /// <summary>
         /// Raised when the selected calibration unit changes.
         /// </summary>
         public event EventHandler UnitChanged;
+
+        #endregion
+
+        #region Properties
 
         /// <summary>
         /// Gets or sets the data type whose calibration units are offered.
@@ -65,6 +75,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             }
         }
 
+        #endregion
+
+        #region Methods
+
         /// <summary>
         /// Offers the calibration units of the data type, keeping the one chosen where it is among them.
         /// </summary>
@@ -92,5 +106,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             return m_SelectedCalibrationUnit.Inverse(DataUnitsType.ConvertUnits(value, units, m_SelectedCalibrationUnit.DataUnit));
         }
+
+        #endregion
     }
 }
