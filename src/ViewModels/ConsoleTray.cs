@@ -122,6 +122,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
       NextInputCommand = new RelayCommand(p => NextInputCommandExecuted());
       AutoScroll = true;
       ReuseInput = true;
+      DisplayName = Resources.String_TrayTitle_Diagnostic;
     }
 
     #endregion

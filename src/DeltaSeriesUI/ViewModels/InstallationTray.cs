@@ -179,6 +179,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 throw new ArgumentNullException(GetPropertyNameFromExpression(() => logger));
 
             m_ViewModel = vm;
+            DisplayName = Resources.String_CurrentValues_TrayTitle;
             m_DialogHost = dialogHost;
 
             this.SignalTestViewModel = new SignalTestViewModel(logger, context);
