@@ -263,13 +263,7 @@ namespace Valmebex.Logger.DeltaSeries
                 process.IsCancellable = true;
                 if (isReadback && !IsConnected && options.CommunicationMode != CommunicationMethod.Either)
                 {
-                    var remote = new SendCommandsRemoteEventArgs(this, options.CommunicationMode, new[] { LogDataRequest(options) })
-                    {
-                        FTPAddress = options.FTPUri,
-                        FTPCredentials = options.FTPCredentials,
-                    };
-                    SendRemote?.Invoke(this, remote);
-                    success = remote.Success;
+                    success = SendRemoteCommands(options.CommunicationMode, new[] { LogDataRequest(options) }, options.FTPUri, options.FTPCredentials);
                     return;
                 }
                 DeltaCommand[] commands = Config.GetAllCommands().ToArray();
@@ -492,19 +486,28 @@ namespace Valmebex.Logger.DeltaSeries
                     return false;
                 }
             }
-            var remote = new SendCommandsRemoteEventArgs(this, method, commands.Select(c => c.ToString()).ToArray())
-            {
-                FTPAddress = args.FTPAddress,
-                FTPCredentials = args.FTPCredential,
-            };
-            SendRemote?.Invoke(this, remote);
-            if (remote.Success)
+            bool success = SendRemoteCommands(method, commands.Select(c => c.ToString()).ToArray(), args.FTPAddress, args.FTPCredential);
+            if (success)
             {
                 foreach (DeltaCommand command in commands)
                 {
                     command.AcceptChanges();
                 }
             }
+            return success;
+        }
+
+        /// <summary>
+        /// Hands command lines for the logger to the host, to send by SMS or FTP; true where the host sent them.
+        /// </summary>
+        private bool SendRemoteCommands(CommunicationMethod method, string[] commands, Uri ftpAddress, System.Net.NetworkCredential ftpCredentials)
+        {
+            var remote = new SendCommandsRemoteEventArgs(this, method, commands)
+            {
+                FTPAddress = ftpAddress,
+                FTPCredentials = ftpCredentials,
+            };
+            SendRemote?.Invoke(this, remote);
             return remote.Success;
         }
 
