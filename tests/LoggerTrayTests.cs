@@ -47,6 +47,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             bool processingWhenCompleted = true;
             manager.LoggerReadbackCompleted += (s, e) => { processingWhenCompleted = logger.Process.IsProcessing; completed = e; };
 
+            Assert.Equal("Local Recorder", readback.CommsMethods.Single().DisplayString);
             Assert.Equal(CommunicationMethod.Local, readback.SelectedCommsMethod);
             ReadbackOptions options = readback.GetReadBackOptions();
             Assert.Equal(CommunicationMethod.Either, options.CommunicationMode);
@@ -61,6 +62,23 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal("Delta", logger.Config.LoggerInformation.LoggerType.Value);
             Assert.True(DateTime.Now - logger.Config.HostBlock.LastRead.Value < TimeSpan.FromMinutes(1));
             manager.Stop();
+        }
+
+        [Fact]
+        public void ALoggerThatIsNotAttachedIsReadBackByFtpOrSms()
+        {
+            var manager = new DeltaManager(new DeltaProperties(), false);
+            var create = new CreateSiteViewModel(new DispatcherContext(), manager);
+            create.SelectedLoggerType = create.AvaliableLoggerTypes.First(t => t.HasModem);
+            create.SiteName = "Outfall";
+            create.SerialNumber = "123457";
+            create.PhoneNumber = "+447700900124";
+            DeltaLogger logger = manager.CreateNewLogger(create.GetSiteArgs());
+
+            var readback = new ReadbackViewModel(logger, new RemoteDataTray(logger, new DispatcherContext()), new DispatcherContext());
+
+            Assert.Equal(new[] { "FTP Delivery", "SMS Delivery" }, readback.CommsMethods.Select(m => m.DisplayString));
+            Assert.Equal(CommunicationMethod.SMS, readback.SelectedCommsMethod);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 // Stand-in for the maker's UI library (Valmebex.UILibrary): an enumeration value shown with its localised text.
+using System;
+using System.Linq;
 using System.Resources;
 
 namespace Valmebex.UILibrary
@@ -9,12 +11,16 @@ namespace Valmebex.UILibrary
     public class EnumUIObject
     {
         /// <summary>
-        /// Creates the object; its text is the resource named prefix + value, or the value's name where there is none.
+        /// Creates the object; its text is the resource named prefix + value, trying each name that an enumeration
+        /// value has, or the value's name where there is none.
         /// </summary>
         public EnumUIObject(object value, ResourceManager resourceManager, string prefix)
         {
             Value = value;
-            DisplayString = resourceManager.GetString(prefix + value) ?? value.ToString();
+            var names = new[] { value.ToString() }.AsEnumerable();
+            if (value is Enum)
+                names = names.Concat(Enum.GetNames(value.GetType()).Where(n => Enum.Parse(value.GetType(), n).Equals(value)));
+            DisplayString = names.Select(n => resourceManager.GetString(prefix + n)).FirstOrDefault(s => s != null) ?? value.ToString();
         }
 
         /// <summary>
