@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DalleRex.CommonData;
 using Valmebex.Logger.DeltaSeries.Commands;
 using Valmebex.Logger.DeltaSeries.UI.ViewModels;
 using Valmebex.MVVM.Threading;
@@ -38,11 +39,31 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
         }
 
         [Fact]
+        public void PopulateShowsTheEventGatesThatTheCommandsHold()
+        {
+            var logger = new DeltaLogger();
+            ControlOutputConfig config = logger.Config.ControlOutputs[0];
+            config.RegularOutput.EventGate.TriggerState = true;
+            config.AutomaticOutput.EventGate.EventChannel = 2;
+            config.AutomaticOutput.EventGate.TriggerState = true;
+
+            ControlOutputConfigViewModel output = FirstOutput(logger);
+
+            Assert.True(output.RegularConfig.EventGateTriggerState);
+            Assert.True(output.AutomaticConfig.EventGateTriggerState);
+            Assert.Equal(2, config.AutomaticOutput.EventGate.EventChannel);
+            Assert.True(config.AutomaticOutput.EventGate.TriggerState);
+            Assert.Equal(2, output.AutomaticConfig.SelectedEventGateChannel.Index);
+        }
+
+        [Fact]
         public void AutomaticOutputTakesItsThresholdsAndTriggerSourceFromTheMonitorChannels()
         {
             var logger = new DeltaLogger();
             AnalogueChannel source = logger.Config.AnalogueChannels.ElementAt(1);
             source.Configuration.Enabled.Value = true;
+            source.Configuration.ChannelDescriptionEnum.Value = LoggingFunctionEnum.FlowRate;
+            source.Configuration.UnitsEnum.Value = DataUnitsEnum.Sm3ph_15;
             ControlOutputConfigViewModel output = FirstOutput(logger);
             AutomaticControlOutputConfig automatic = output.AutomaticConfig;
 
@@ -61,6 +82,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal("1001", command.ThresholdTriggerMask.ToString());
             Assert.True(command.QuanitityThresholdFlag.Value);
             Assert.True(automatic.LowThresholdEnabled);
+            Assert.Equal(DataUnitsEnum.Cm, automatic.UnitsView.SelectedUnits);
             Assert.Empty(automatic.Errors);
         }
 
@@ -82,6 +104,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal(2, tray.GetValidationErrors().Count());
 
             DigitalChannel gate = output.RegularConfig.SelectedEventGateChannel.Channel;
+            output.RegularConfig.SelectedEventGateChannel = output.RegularConfig.SelectedEventGateChannel;
             gate.Configuration.Enabled.Value = true;
             gate.DigitalCommand.SensorType.DigitalEventsA = EventType.DIGITAL_RISING;
             Assert.DoesNotContain("SelectedEventGateChannel", output.RegularConfig.Errors.Keys);

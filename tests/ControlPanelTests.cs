@@ -93,6 +93,14 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
                 Assert.Equal("dTSY=1,0", target.CommsDevice.Send("#TSY?"));
                 Assert.StartsWith("dAC2=1,", target.CommsDevice.Send("#AC2?"));
                 Assert.Equal("DS000002", target.Config.SerialNumber);
+
+                // A logger that is busy is not programmed again.
+                target.SignalTest.StartSignalTest();
+                Assert.True(AttachedLogger.WaitFor(() => target.Process.IsProcessing));
+                controller.ViewModel.ProgramAllCommand.Execute(null);
+                Assert.Equal(ProgramState.Success, offered.State);
+                target.Process.IsCancelled = true;
+                Assert.True(AttachedLogger.WaitFor(() => !target.Process.IsProcessing));
                 controller.Close();
                 manager.Stop();
             }

@@ -48,6 +48,30 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
         }
 
         [Fact]
+        public void AnIncompleteRowIsLeftOutAndDeletingTheLastRowEmptiesTheFile()
+        {
+            var logger = new DeltaLogger();
+            AnalogueChannel channel = logger.Config.AnalogueChannels.Last();
+            DepthToFlowConversionViewModel table = new AnalogueChannelViewModel(new DispatcherContext(), logger, channel).DepthToFlowConversion;
+            var incomplete = new FlowDepth();
+            table.FlowTableList.Add(incomplete);
+            incomplete.Depth = 5;
+
+            FlowDepth point = AddPoint(table, 10, 1.5);
+            Assert.Equal("10,1.5\r\n", channel.ADDFileCommand.Entries);
+            Assert.Equal(1, channel.ADDFileCommand.NumberEntries);
+            Assert.Equal(10f, channel.ADDFileCommand.MinimumDepth);
+
+            table.SelectedFlowItem = incomplete;
+            table.DeleteItem.Execute(null);
+            table.SelectedFlowItem = point;
+            table.DeleteItem.Execute(null);
+            Assert.Empty(table.FlowTableList);
+            Assert.Equal(string.Empty, channel.ADDFileCommand.Entries);
+            Assert.Equal(0, channel.ADDFileCommand.NumberEntries);
+        }
+
+        [Fact]
         public void ABadPointIsReported()
         {
             var logger = new DeltaLogger();

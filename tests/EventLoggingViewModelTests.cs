@@ -72,6 +72,19 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
         }
 
         [Fact]
+        public void PopulateKeepsTheSensorTypeThatTheCommandHolds()
+        {
+            var logger = new DeltaLogger();
+            DigitalChannel channel = logger.Config.DigitalChannels.First();
+            channel.ExtendedEventConfigurationA.SensorType.Value = ExtendedEventSensorType.Pump;
+
+            ExtendedEventLoggingViewModel vm = CreateEventLogging(logger, channel, SubChannel.A).ExtendedEventLoggingVM;
+
+            Assert.Equal(ExtendedEventSensorType.Pump, vm.SensorType);
+            Assert.Equal(ExtendedEventSensorType.Pump, channel.ExtendedEventConfigurationA.SensorType.Value);
+        }
+
+        [Fact]
         public void ExtendedEventLoggingOfAPumpLandsInItsCommand()
         {
             var logger = new DeltaLogger();

@@ -28,6 +28,15 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal("+447700900123", logger.Config.HostBlock.PhoneNumber.Value);
             Assert.Equal(string.Empty, logger.Config.HostBlock.Notes.Value);
             Assert.Equal(new[] { "LoggingStartTime", "Notes" }, tray.Errors.Keys.OrderBy(k => k));
+
+            // Starting immediately opens the period to the last date, and stopping it brings back the dates chosen.
+            tray.LoggingStartTime = new DateTime(2027, 1, 1, 6, 30, 0);
+            tray.StartImmediatly = true;
+            Assert.Equal(DateTime.Today, logger.Config.LoggingControl.StartDate.Value.Date);
+            tray.StartImmediatly = false;
+            tray.StartImmediatly = true;
+            tray.StartImmediatly = false;
+            Assert.Equal(new DateTime(2027, 1, 1, 6, 30, 0), tray.LoggingStartDate.Date + tray.LoggingStartTime.TimeOfDay);
             manager.Stop();
         }
 
@@ -79,6 +88,16 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
 
             Assert.Equal(new[] { "FTP Delivery", "SMS Delivery" }, readback.CommsMethods.Select(m => m.DisplayString));
             Assert.Equal(CommunicationMethod.SMS, readback.SelectedCommsMethod);
+
+            readback.StartDate = new DateTime(2026, 3, 1);
+            readback.StartTime = new DateTime(2026, 3, 1, 8, 0, 0);
+            readback.ReadbackType = ReadbackOptions.ReadbackType.LastReadback;
+            readback.ReadbackType = ReadbackOptions.ReadbackType.UserDates;
+            readback.SelectedCommsMethod = CommunicationMethod.FTP;
+            readback.FtpDetails.FtpAddress = "ftp://ftp.example.org";
+            ReadbackOptions options = readback.GetReadBackOptions();
+            Assert.Equal(new DateTime(2026, 3, 1, 8, 0, 0), options.Start);
+            Assert.Equal(new Uri("ftp://ftp.example.org/"), options.FTPUri);
         }
 
         [Fact]

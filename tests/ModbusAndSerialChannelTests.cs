@@ -67,6 +67,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             vm.TemperatureViewModel.OnPopulate();
             vm.FlowViewModel.OnPopulate();
             vm.FlowViewModel.PipeDiameter = 300;
+            vm.DepthViewModel.OnPopulate();
             vm.ChannelDesc = SerialChannelDescription.Flow;
 
             Assert.True(channel.DepthCommand.LoggingEnable.Value);
@@ -75,6 +76,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal(MessageTypeCode.TemperatureCode, channel.TemperatureCommand.SMSMessageType.Value);
             Assert.Equal(LoggingFunctionEnum.Flow, channel.FlowCommand.ChannelDescriptionEnum.Value);
             Assert.Equal(0.3f, channel.FlowCommand.PipeDiameter.Value, 5);
+            Assert.Equal(DataUnitsEnum.Meters_m, channel.DepthCommand.UnitsEnum.Value);
             Assert.Same(channel.FlowAlarm, channel.Alarm);
             Assert.False(vm.IsEnabled);
         }
@@ -105,6 +107,25 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal("0.5,1\r\n", channel.PipeFileCommand.Entries);
             Assert.Equal(0.5f, channel.PipeFileCommand.MaximumDepth);
             Assert.StartsWith("#PIP1=0.5,0.5,1,0.5:1", channel.PipeFileCommand.ToString());
+
+            // A row without its flow is left out of the file until it is complete, and may be deleted.
+            var incomplete = new FlowDepth();
+            flow.WidthDepthList.Add(incomplete);
+            incomplete.Depth = 1.5;
+            var last = new FlowDepth();
+            flow.WidthDepthList.Add(last);
+            last.Depth = 2.0;
+            last.Flow = 4.0;
+            Assert.Equal("0.5,1\r\n2,7\r\n", channel.PipeFileCommand.Entries);
+            Assert.Equal(2, channel.PipeFileCommand.NumberEntries);
+            foreach (FlowDepth item in flow.WidthDepthList.ToArray())
+            {
+                flow.SelectedAreaItem = item;
+                flow.DeleteItem.Execute(null);
+            }
+            Assert.Empty(flow.WidthDepthList);
+            Assert.Equal(string.Empty, channel.PipeFileCommand.Entries);
+            Assert.Equal(0, channel.PipeFileCommand.NumberEntries);
         }
     }
 }

@@ -56,6 +56,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             Assert.Equal(TimeInterval.Daily, schedule.TransmitInterval.Value);
             Assert.Equal("1111111", schedule.TransmitWindowDayFlags.ToString());
             Assert.Equal(new TimeSpan(6, 5, 0), schedule.TransmitWindowEnd.Value.TimeOfDay);
+            Assert.True(CreateTray(logger).TransmitDaily);
         }
 
         [Fact]
@@ -90,6 +91,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             tray.UseXMS = true;
             Assert.Equal(tray.AvaliableCarrierNumbers[0].Number, sms.HostNumber1.Value);
             Assert.Equal(string.Empty, sms.AlarmNumber1.Value);
+            tray.UseXMS = false;
+            Assert.Equal("+447700900123", sms.HostNumber1.Value);
+            Assert.Equal("07700900456", sms.AlarmNumber1.Value);
         }
 
         [Fact]

@@ -561,9 +561,13 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     for (int i = 0; i < vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList.ToList().Count; i++)
                     {
                         var flowDepth = vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList.ToList()[i];
+                        if (flowDepth.Depth == null || flowDepth.Flow == null)
+                        {
+                            continue;
+                        }
                         var dp = (double)flowDepth.Depth.Value;
                         var fl = (double)flowDepth.Flow.Value;
-                        var str = dp.ToString() + " " + fl.ToString();
+                        var str = dp.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + fl.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         writer.WriteLine(str);
                     }
                     writer.Close();
@@ -661,8 +665,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
                         writer.Close();
                     }
                 }
-                catch
-                {}
+                catch (Exception ex)
+                {
+                    System.Windows.Forms.MessageBox.Show(m_Plugin.Host.GetAppInfo().FormTop, ex.Message, Resources.String_DigitalChanConfig_ExportPumpFlowRates, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                }
             }
         }
 
@@ -1069,13 +1075,16 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 {
                     if (!viewModel.Logger.IsConnected)
                     {
-                        m_LoggerViewModels.Remove(viewModel.Logger);
+                        lock (loggerViewModelLock)
+                        {
+                            m_LoggerViewModels.Remove(viewModel.Logger);
+                        }
                         ControlPanelViewModel.Loggers.Remove(viewModel);
                         viewModel.Logger.ConfigPopulationSuccessful -= new EventDelegate(logger_ConfigPopulationSuccessful);
                         viewModel.RequestingClose -= LoggerViewModel_RequestClose;
                         viewModel.UnhookEvents();
                         viewModel.Dispose();
-                        m_Context.Invoke(new Action(() =>
+                        m_CommandOverviewDispatcher.Invoke(new Action(() =>
                         {
                             if (m_CommandOverViewWindows.ContainsKey(viewModel.Logger))
                             {
@@ -1276,12 +1285,15 @@ namespace Valmebex.Logger.DeltaSeries.UI
             GetDialogHost().Dialogs.Add(dialog);
             if (logger != null)
             {
-                if (!m_LoggerDialogs.ContainsKey(logger))
+                lock (m_LoggerDialogs)
                 {
-                    m_LoggerDialogs.Add(logger, new List<DialogViewModel>());
-                }
+                    if (!m_LoggerDialogs.ContainsKey(logger))
+                    {
+                        m_LoggerDialogs.Add(logger, new List<DialogViewModel>());
+                    }
 
-                m_LoggerDialogs[logger].Add(dialog);
+                    m_LoggerDialogs[logger].Add(dialog);
+                }
             }
         }
 
@@ -1289,8 +1301,12 @@ namespace Valmebex.Logger.DeltaSeries.UI
         {
                 if (logger != null && m_LoggerDialogs.ContainsKey(logger))
                 {
-                    var dialogs = m_LoggerDialogs[logger].ToArray();
-                    m_LoggerDialogs.Remove(logger);
+                    DialogViewModel[] dialogs;
+                    lock (m_LoggerDialogs)
+                    {
+                        dialogs = m_LoggerDialogs[logger].ToArray();
+                        m_LoggerDialogs.Remove(logger);
+                    }
                     foreach (var dialog in dialogs)
                     {
                         dialog.Close();
@@ -1472,7 +1488,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
                         ShowDialog(Resources.String_Programming_NoChangesTitle,
                             string.Format(Resources.String_Programming_NoChangesContent, subject));
                     }
-                    ShowLowBatteryWarning(vm);
+                    if (vm != null)
+                    {
+                        ShowLowBatteryWarning(vm);
+                    }
                 }
                 
             }//End of Program Success
@@ -1604,7 +1623,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     var val = array[i];
                     if (i == 0)
                     {
-                        if (!double.TryParse(val, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out depth))
+                        if (!double.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out depth))
                         {
                             return false;
                         }
@@ -1612,7 +1631,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     }
                     else if (i == 1)
                     {
-                        if (!double.TryParse(val, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out flow))
+                        if (!double.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out flow))
                         {
                             return false;
                         }

@@ -132,7 +132,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
         private void ProgramAll()
         {
-            foreach (MultiProgramLoggerViewModel vm in ViewModel.Loggers.Where(l => l.IsCompatible).ToArray())
+            foreach (MultiProgramLoggerViewModel vm in ViewModel.Loggers.Where(l => l.ProgramCommand.CanExecute(null)).ToArray())
             {
                 Program(vm);
             }

@@ -173,7 +173,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
     private void NextInputCommandExecuted()
     {
-      if (m_InputHistoryLocation - 1 > 0)
+      if (m_InputHistoryLocation - 1 >= 0)
       {
         m_InputHistoryLocation--;
         Input = m_InputHistory[m_InputHistoryLocation];
@@ -272,7 +272,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             AppendToOutput(Environment.NewLine + data);
           }
 
-          m_LastOutputWasData = false;
+          m_LastOutputWasData = true;
           break;
 
         }

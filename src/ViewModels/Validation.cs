@@ -34,12 +34,17 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         }
 
         /// <summary>
-        /// Checks that a text is an absolute URL with a host; one without a host passes only where empty is allowed.
+        /// Checks that a text is an absolute URL with a host; an empty text, or one without a host, passes only where
+        /// empty is allowed.
         /// </summary>
         public static bool ValidatetURL(ViewModelBase viewModel, string propertyName, string localisedName, string url,
             bool allowEmpty)
         {
             System.Uri uri;
+            if (string.IsNullOrEmpty(url) && allowEmpty)
+            {
+                return true;
+            }
             if (System.Uri.TryCreate(url, System.UriKind.Absolute, out uri) && (uri.Host.Length > 0 || allowEmpty))
             {
                 return true;

@@ -226,6 +226,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         private void CalibrationUnits_CurrentChanged(object sender, EventArgs e)
         {
+            m_calibrationunit = (CalibrationUnit)m_CalibrationUnitsViewSource.View.CurrentItem;
            OnCalibrationUnitChanged();
 
             OnPropertyChanged("SelectedCalibrationUnit");
@@ -726,6 +727,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             EventLoggingBModel = new DigitalEventLoggingViewModel(Context, logger, channel, SubChannel.B, new ExtendedEventLoggingViewModel(logger, channel, channel.ExtendedEventConfigurationB));
             EventLoggingAModel.ExtendedEventLoggingVM.LoggingIntervalChanged += new EventHandler(ExtendedEventLoggingVM_LoggingIntervalChanged);
             EventLoggingAModel.ExtendedEventLoggingVM.EnabledChanged += new EventHandler(ExtendedEventLoggingVM_EnabledChanged);
+            EventLoggingBModel.ExtendedEventLoggingVM.LoggingIntervalChanged += new EventHandler(ExtendedEventLoggingVM_LoggingIntervalChanged);
+            EventLoggingBModel.ExtendedEventLoggingVM.EnabledChanged += new EventHandler(ExtendedEventLoggingVM_EnabledChanged);
 
 
             _AvailableEventTypes = new ContextCollection<DigitalEventType>(context);
@@ -1217,8 +1220,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (UnitsView.SelectedDataType == LoggingFunctionEnum.MeterVolume_L)
                     baseUnits = DataUnitsEnum.Litres;
 
-                fcalAVal = DataUnitsType.ConvertUnits(FCALA, baseUnits, viewUnits);
-                fcalBVal = DataUnitsType.ConvertUnits(FCALB, baseUnits, viewUnits);
+                fcalAVal = DataUnitsType.ConvertUnits(fcalAVal, baseUnits, viewUnits);
+                fcalBVal = DataUnitsType.ConvertUnits(fcalBVal, baseUnits, viewUnits);
 
                 _Channel.DigitalCommand.FCALA.Value = Convert.ToSingle(fcalAVal);
                 _Channel.DigitalCommand.FCALB.Value = Convert.ToSingle(_DisplayTwoCalFactors ? fcalBVal : fcalAVal);
@@ -1394,8 +1397,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             else UnitsView.SelectedDataType = LoggingFunctionEnum.MeterVolume_L;
             ContinuousPower = _Channel.DigitalCommand.ContinuousPower.Value.Value;
 
-            TotaliserReadingA = Convert.ToDecimal(_Channel.Totaliser.CurrentValueA.Value + _Channel.Totaliser.FractionalA.Value);
-            TotaliserReadingB = Convert.ToDecimal(_Channel.Totaliser.CurrentValueB.Value + _Channel.Totaliser.FractionalB.Value);
+            TotaliserReadingA = Convert.ToDecimal(_Channel.Totaliser.CurrentValueA.Value) + Convert.ToDecimal(_Channel.Totaliser.FractionalA.Value);
+            TotaliserReadingB = Convert.ToDecimal(_Channel.Totaliser.CurrentValueB.Value) + Convert.ToDecimal(_Channel.Totaliser.FractionalB.Value);
 
             if (_Channel.Totaliser.VolumeUnitsA.Value != null)
                 SelectedTotaliserAUnit = EnsureValidVolumeUnit(_Channel.Totaliser.VolumeUnitsA.Value);

@@ -51,6 +51,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
         private bool m_Shutdown = false;
         private Valmebex.Utilities.ListMsgBox m_SignalStrengthMessageBox;
         private string m_currentFileName;
+        private readonly object m_FtpFileLock = new object();
         private PWContextMenuItem[] m_ContextMenuItems;
         private IHostBI m_Host;
 
@@ -253,7 +254,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             if (averageLog.Type == LoggingFunctionEnum.FlowRate || averageLog.Type == LoggingFunctionEnum.Velocity)
             {
                 LoggingFunction totLog = new LoggingFunction();
-                totLog.SiteName = logger.Config.SiteName;
+                totLog.SiteName = averageLog.SiteName;
                 totLog.DataUnits = totaliserUnits;
                 totLog.DataInterval = new TimeSpan(1, 0, 0, 0, 0);
                 DateTime timeStamp = new DateTime(
@@ -878,7 +879,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
         {
             try
             {
-                lock (details)
+                lock (m_FtpFileLock)
                 {
                     if (details.LoggerType == FTP_NAME)
                     {
@@ -1015,8 +1016,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Host.ErrorMessage(string.Format("{0} : {1} : {2}", "FTP File Receive Error", details.Source, ex.Message));
             }
         }
 
@@ -1469,12 +1471,12 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
                 try
                 {
-                    result = FireMessageForSMSService(messages, selectedSite.PhoneNumber);
+                    result &= FireMessageForSMSService(messages, selectedSite.PhoneNumber);
                 }
                 catch
                 {
                     result = false;
-                    iMessagesSent = 0;
+                    iMessagesSent -= messages.Count;
                 }
             }
 

@@ -67,8 +67,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
       get { return m_SelectedEventGateChannel; }
       set
       {
-        ToggleChannelEvents(m_SelectedEventGateChannel);
-        ToggleChannelEvents(value);
+        if (value != m_SelectedEventGateChannel)
+        {
+          ToggleChannelEvents(m_SelectedEventGateChannel);
+          ToggleChannelEvents(value);
+        }
 
         m_SelectedEventGateChannel = value;
         ValidateEventGateChannel();

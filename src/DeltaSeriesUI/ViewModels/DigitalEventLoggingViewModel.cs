@@ -55,7 +55,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 m_AllowExtendedEvent = value;
                 if (!m_AllowExtendedEvent)
                 {
-                    m_PreferExtendedEvent = ExtendedEventLoggingVM.IsEnabled;
+                    if (isDifferent)
+                        m_PreferExtendedEvent = ExtendedEventLoggingVM.IsEnabled;
                     ExtendedEventLoggingVM.IsEnabled = false;
                 }
                 else
@@ -474,7 +475,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             ChannelDescription = _AlarmDescriptions.ChannelDescription;
             if (ChannelDescription == null)
-                ChannelDescription = String.Format("{0} {1}{2}", _Channel.Index.ChannelType, _Channel.Index.ChannelNumber, _Channel.Index.SubChannel.ToString().ToLower());
+                ChannelDescription = String.Format("{0} {1}{2}", _Channel.Index.ChannelType, _Channel.Index.ChannelNumber, _SubChannel.ToString().ToLower());
 
             HighStateDescription = _AlarmDescriptions.HighStateDescription;
             LowStateDescription = _AlarmDescriptions.LowStateDescription;

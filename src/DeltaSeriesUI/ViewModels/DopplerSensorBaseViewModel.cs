@@ -48,7 +48,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             {
                 m_IsLoggingEnable = value;
 
-                LoggingEnabledChanged(this, value);
+                if (LoggingEnabledChanged != null)
+                    LoggingEnabledChanged(this, value);
                 OnChangeLoggingEnabled();
 
                 this.OnPropertyChanged(() => IsLoggingEnable);

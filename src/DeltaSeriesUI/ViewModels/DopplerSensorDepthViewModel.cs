@@ -18,7 +18,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             this.m_DepthCommand = DepthCommand;
             this.UnitsView = new UnitsViewModel();
+            this.UnitsView.FilterDataTypes += UnitsView_FilterDataTypes;
             this.UnitsView.SelectedDataType = DalleRex.CommonData.LoggingFunctionEnum.Depth;
+            this.UnitsView.RefreshDataTypes();
         }
 
         /// <summary>
@@ -29,8 +31,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             m_DepthCommand.SMSMessageType.Value = MessageTypeCode.DepthWaterLevel;
             this.IsLoggingEnable = m_DepthCommand.LoggingEnable.Value.Value;
             this.MessagingEnable = m_DepthCommand.MessagingEnabled.Value.Value;
-            this.UnitsView.SelectedUnits = DataUnitsEnum.LITRES_PER_SECOND;
-            m_DepthCommand.UnitsEnum.Value = DataUnitsEnum.LITRES_PER_SECOND;
+            this.UnitsView.SelectedUnits = DataUnitsEnum.Meters_m;
+            m_DepthCommand.UnitsEnum.Value = DataUnitsEnum.Meters_m;
             m_DepthCommand.CAL.Value = 1000.0f;
 
             if (m_UnitsView.DataTypes.Contains(m_DepthCommand.ChannelDescriptionEnum.Value) && m_DepthCommand.ChannelDescriptionEnum.Value != DalleRex.CommonData.LoggingFunctionEnum.IntensityDoppler)

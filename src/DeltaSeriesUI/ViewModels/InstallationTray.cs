@@ -258,6 +258,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         public override void UnhookEvents()
         {
             Logger.SignalTest.IsTestingChanged -= new EventHandler(SignalTest_IsTestingChanged);
+            Logger.IsImmediateValuesRunningChanged -= new EventHandler(Logger_IsImmediateValuesRunningChanged);
+
+            this.Logger.Disconnected -= Logger_Disconnected;
 
             RequestingClose -= new EventHandler(InstallationTray_RequestingClose);
 
@@ -406,7 +409,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                                         subLevelValueRun.DisplayName = digitalEventA.HasSubChannel ? Resources.String_DigiChanConfig_PumpRunningTimeA : Resources.String_DigiChanConfig_PumpRunningTime;
                                         subLevelValueRun.UseCustomValueString = true;
                                         TimeSpan time = args.PumpRunningTime.GetValue(model.Index.ChannelNumber, SubChannel.ChannelA);
-                                        subLevelValueRun.CustomValueString = String.Format("{0}:{1}", time.Hours, time.Minutes);
+                                        subLevelValueRun.CustomValueString = String.Format("{0}:{1:00}", (int)time.TotalHours, time.Minutes);
                                         values.Add(subLevelValueRun);
                                     }
 
@@ -435,8 +438,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                                         ChannelValue subLevelValueRun = new ChannelValue();
                                         subLevelValueRun.DisplayName = Resources.String_DigiChanConfig_PumpRunningTimeB;
                                         subLevelValueRun.UseCustomValueString = true;
-                                        TimeSpan time = args.PumpRunningTime.GetValue(model.Index.ChannelNumber, SubChannel.ChannelA);
-                                        subLevelValueRun.CustomValueString = String.Format("{0}:{1}", time.Hours, time.Minutes);
+                                        TimeSpan time = args.PumpRunningTime.GetValue(model.Index.ChannelNumber, SubChannel.B);
+                                        subLevelValueRun.CustomValueString = String.Format("{0}:{1:00}", (int)time.TotalHours, time.Minutes);
                                         values.Add(subLevelValueRun);
                                     }
                                 }
@@ -513,7 +516,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                         model.Values = values;
                     }                
                 }
-                else if (i == chanValues.Count + 1 && serialValues.Count > 0)
+                else if (i == chanValues.Count && serialValues.Count > 0)
                 {
                     model.DisplayName = "Serial";
 

@@ -143,7 +143,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
     protected override void OnPopulate()
     {
       Enabled = Command.Enabled.Value.Value;
-      EventGateTriggerState = false;
+      EventGateTriggerState = Command.EventGate.TriggerState;
 
       WindowStart = Command.WindowStart.Value;
       WindowEnd = Command.WindowEnd.Value;

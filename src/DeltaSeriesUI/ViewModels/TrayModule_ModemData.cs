@@ -29,7 +29,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         private DeltaLogger m_logger;
         private Boolean m_IsExpanded;
         private Boolean m_HasModem;
-        private Boolean m_BackedUpNumbers = true;
+        private Boolean m_BackedUpNumbers = false;
         private String m_BackupAdditionalHostNumberOne = String.Empty;
         private String m_BackupAdditionalHostNumberTwo = String.Empty;
         private String m_BackupAlarmNumber = String.Empty;
@@ -573,6 +573,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_TransmitInterval = value;
+                RemovePropertyErrors("TransmitInterval");
                 Boolean validSelection = IsIntervalValid(value);
 
                 if ((m_IsPopulating == false) && validSelection)
@@ -650,7 +651,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
                 if (this.TransmitInterval != TimeInterval.Daily)
                 {
-                    m_BackupTransmitEndTime = new DateTime(value.Ticks);
+                    m_BackupTransmitEndTime = new DateTime(m_TransmitEnd.Ticks);
                 }
 
                 if (this.TransmitDaily == false)
@@ -702,6 +703,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_ReceiveInterval = value;
+                RemovePropertyErrors("ReceiveInterval");
                 Boolean validSelection = IsIntervalValid(value);
 
                 if ((m_IsPopulating == false) && validSelection)
@@ -884,6 +886,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             m_IsPopulating = true;
 
+            this.HasModem = Logger.Config.LoggerInformation.HasModem.Value.Value;
             UseFTP = Logger.Config.ModemPowerSchedule.IsFTPEnabled.Value.Value;
             IgnoreDST = Logger.Config.TimeSync.IgnoreDST.Value.Value;
             UseClockCorrection = Logger.Config.TimeSync.DoSync.Value.Value;
@@ -903,8 +906,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             SyncScriptPort = Logger.Config.GPRSSyncDetails.Port.Value;
             FtpAddress = Logger.Config.FTPConfiguration.FTPServerUrl.Value;
             FtpUsername = Logger.Config.FTPConfiguration.Username.Value;
-
-            this.HasModem = Logger.Config.LoggerInformation.HasModem.Value.Value;
 
             this.UseXMS = TryMatchCarrierOptions();
 
@@ -936,7 +937,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             TransmitStart = Logger.Config.ModemPowerSchedule.TransmitWindowStart.Value;
             TransmitInterval = Logger.Config.ModemPowerSchedule.TransmitInterval.Value;
 
-            if ((TransmitStart.Hour == TransmitEnd.Hour) && (TransmitStart.Minute == TransmitEnd.Minute) && (TransmitInterval == TimeInterval.Daily))
+            if ((GetEndTime(TransmitStart).Hour == TransmitEnd.Hour) && (GetEndTime(TransmitStart).Minute == TransmitEnd.Minute) && (TransmitInterval == TimeInterval.Daily))
             {
                 TransmitDaily = true;
             }
@@ -974,7 +975,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
             if (UseFTP && UseClockCorrection)
             {
-                if (m_RealSyncScriptURL.Length == 0)
+                if (m_SyncScriptUrl.Length == 0)
                 {
                     AddError("SyncScriptUrl", Resources.String_ErrorDescriptionGPRSTimeSyncEmpty, false);
                     syncScriptURLIsValid = false;

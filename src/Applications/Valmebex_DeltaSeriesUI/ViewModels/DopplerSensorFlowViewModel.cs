@@ -177,19 +177,28 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             int Size = WidthDepthList.Count;
             if (Size == 0)
             {
+                m_channel.PipeFileCommand.MinimumDepth = 0;
+                m_channel.PipeFileCommand.MaximumDepth = 0;
+                m_channel.PipeFileCommand.NumberEntries = 0;
+                m_channel.PipeFileCommand.Entries = tmpStr;
                 return;
             }
             double[,] SectorList = new double[Size, 2];
             int i = 0;
             List<double> Width = new List<double>();
             List<double> Area = new List<double>();
-            Width.Insert(0, WidthDepthList[0].Depth.Value);
-            Area.Insert(0, WidthDepthList[0].Depth.Value * WidthDepthList[0].Flow.Value);
+            // An incomplete row has no width or area, and no line in the file.
+            bool firstComplete = WidthDepthList[0].Depth != null && WidthDepthList[0].Flow != null;
+            Width.Insert(0, firstComplete ? WidthDepthList[0].Depth.Value : 0);
+            Area.Insert(0, firstComplete ? WidthDepthList[0].Depth.Value * WidthDepthList[0].Flow.Value : 0);
             int q = 0;
 
-            SectorList[i, 0] = (double)m_WidthDepthList[i].Depth.Value;
-            SectorList[i, 1] = (double)m_WidthDepthList[i].Depth.Value * (double)m_WidthDepthList[i].Flow.Value;
-            tmpStr += SectorList[i, 0].ToString(CultureInfo.InvariantCulture) + "," + SectorList[i, 1].ToString(CultureInfo.InvariantCulture) + "\r\n";
+            if (firstComplete)
+            {
+                SectorList[i, 0] = (double)m_WidthDepthList[i].Depth.Value;
+                SectorList[i, 1] = (double)m_WidthDepthList[i].Depth.Value * (double)m_WidthDepthList[i].Flow.Value;
+                tmpStr += SectorList[i, 0].ToString(CultureInfo.InvariantCulture) + "," + SectorList[i, 1].ToString(CultureInfo.InvariantCulture) + "\r\n";
+            }
             if (m_WidthDepthList.Count > 1)
             {
                 WidthDepthList[i].NextDepth = WidthDepthList[i + 1].Depth;
@@ -197,9 +206,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 {
                     double a1 = Width.Sum();
 
-                    double c = m_WidthDepthList[q].Depth.Value - a1;
+                    bool complete = m_WidthDepthList[q].Depth != null && m_WidthDepthList[q].Flow != null;
+                    double c = complete ? m_WidthDepthList[q].Depth.Value - a1 : 0;
                     Width.Add(c);
-                    double A = c * m_WidthDepthList[q].Flow.Value;
+                    double A = c * m_WidthDepthList[q].Flow.GetValueOrDefault();
                     Area.Add(A);
                 }
 
@@ -233,9 +243,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 }
    
             }
-            m_channel.PipeFileCommand.MinimumDepth = (float)(m_WidthDepthList.Min(p => p.Depth)).Value;
-            m_channel.PipeFileCommand.MaximumDepth = (float)(m_WidthDepthList.Max(p => p.Depth)).Value;
-            m_channel.PipeFileCommand.NumberEntries = m_WidthDepthList.Count;
+            m_channel.PipeFileCommand.MinimumDepth = (float)(m_WidthDepthList.Where(p => p.Flow != null).Min(p => p.Depth)).GetValueOrDefault();
+            m_channel.PipeFileCommand.MaximumDepth = (float)(m_WidthDepthList.Where(p => p.Flow != null).Max(p => p.Depth)).GetValueOrDefault();
+            m_channel.PipeFileCommand.NumberEntries = m_WidthDepthList.Count(p => p.Depth != null && p.Flow != null);
             m_channel.PipeFileCommand.Entries = tmpStr;
         }
         public override void OnPopulate()
@@ -300,8 +310,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     {
                         double Area;
                         double Width;
-                        double.TryParse(parts[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out Width);
-                        double.TryParse(parts[1],NumberStyles.AllowDecimalPoint,CultureInfo.InvariantCulture, out Area);
+                        double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out Width);
+                        double.TryParse(parts[1],NumberStyles.Float,CultureInfo.InvariantCulture, out Area);
                         a2.Add(Area);
 
                         double previousWidth = 0;
@@ -387,7 +397,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         public void Execute(object parameter)
         {
             FlowDepth item = m_ViewModel.SelectedAreaItem;
-            if (item.Depth!=null && item.Flow != null)
+            if (item != null)
             {
                 m_ViewModel.WidthDepthList.Remove(item);
             }

@@ -12,6 +12,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             m_TemperatureCommand = TemperatureCommand;
             UnitsView = new UnitsViewModel();
+            UnitsView.FilterDataTypes += UnitsView_FilterDataTypes;
             UnitsView.SelectedDataType = LoggingFunctionEnum.Temperature;
             UnitsView.RefreshDataTypes();
             UnitsView.RefreshUnits();

@@ -242,7 +242,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         public Uri GetFTPUri()
         {
-            UriBuilder ftpUri = new UriBuilder("ftp", FtpAddress);
+            UriBuilder ftpUri = new UriBuilder("ftp", FtpAddress.StartsWith("ftp://") ? FtpAddress.Substring("ftp://".Length) : FtpAddress);
             Uri webPath = ftpUri.Uri;
             return webPath;
         }

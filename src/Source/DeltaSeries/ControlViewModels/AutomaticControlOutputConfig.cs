@@ -501,7 +501,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             Enabled = Command.Enabled.Value.Value;
 
-            Command.EventGate.Value = 0;
             EventGateTriggerState = Command.EventGate.TriggerState;
 
             HighThreshold = Command.HighThreshold.Value;
@@ -579,6 +578,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 case CommonShared.DataUnitsEnum.Cmpm:
                 case CommonShared.DataUnitsEnum.Cmps:
                 case CommonShared.DataUnitsEnum.Sm3ph:
+                case CommonShared.DataUnitsEnum.Sm3ph_15:
 
                     return CommonShared.DataUnitsEnum.Cm;
 
@@ -588,13 +588,12 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 case CommonShared.DataUnitsEnum.E_US_BPDoil:
                     return CommonShared.DataUnitsEnum.E_US_gal;
 
-                case CommonShared.DataUnitsEnum.E_UK_BPDoil:
-                case CommonShared.DataUnitsEnum.Sm3ph_15:
                 case CommonShared.DataUnitsEnum.LBph:
                 case CommonShared.DataUnitsEnum.LBpm:
                     return CommonShared.DataUnitsEnum.LB;
 
                 case CommonShared.DataUnitsEnum.NUK_MACF:
+                case CommonShared.DataUnitsEnum.E_UK_BPDoil:
                     return CommonShared.DataUnitsEnum.Imperial_gal;
 
                 default:

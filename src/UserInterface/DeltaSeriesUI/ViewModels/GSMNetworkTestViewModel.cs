@@ -276,6 +276,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 			}
 			catch (Exception e)
 			{
+				this.DialogHost.Dialogs.Add(new DialogViewModel(e.Message, Resources.String_NetworkTest, DialogButtonFactory.GetOk()));
 			}
 			finally
 			{

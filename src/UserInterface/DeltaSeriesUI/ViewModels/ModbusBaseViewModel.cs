@@ -14,7 +14,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             get { return m_IsLoggingEnable; }
             set {
-                   m_IsLoggingEnable = value; LoggingEnabledChanged(this,value);  OnPropertyChanged(() => IsLoggingEnable); }
+                   m_IsLoggingEnable = value; if (LoggingEnabledChanged != null) LoggingEnabledChanged(this,value);  OnPropertyChanged(() => IsLoggingEnable); }
         }
         public UnitsViewModel ModbusUnit
         {

@@ -177,13 +177,21 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
            
             int numberOfRows = FlowTableList.Count;
             if (numberOfRows == 0)
+            {
+                m_analogChannel.ADDFileCommand.MinimumDepth = 0;
+                m_analogChannel.ADDFileCommand.MaximumDepth = 0;
+                m_analogChannel.ADDFileCommand.NumberEntries = 0;
+                m_analogChannel.ADDFileCommand.Entries = entries;
                 return;
+            }
             double[,] values = new double [numberOfRows, 2]; // initialise the correct size dynamic array
             int index = 0;
-           
-                    values[index, 0] = (double)m_FlowTableList[index].Depth;
-                    values[index, 1] = (double)m_FlowTableList[index].Flow;
-            entries += values[index, 0].ToString(CultureInfo.InvariantCulture) + "," + values[index, 1].ToString(CultureInfo.InvariantCulture) + "\r\n";
+            if (m_FlowTableList[index].Depth != null && m_FlowTableList[index].Flow != null)
+            {
+                values[index, 0] = (double)m_FlowTableList[index].Depth;
+                values[index, 1] = (double)m_FlowTableList[index].Flow;
+                entries += values[index, 0].ToString(CultureInfo.InvariantCulture) + "," + values[index, 1].ToString(CultureInfo.InvariantCulture) + "\r\n";
+            }
             if (m_FlowTableList.Count > 1)
             {
                 this.FlowTableList[index].NextDepth = this.FlowTableList[index + 1].Depth;
@@ -208,9 +216,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     }
                 }
             }
-            m_analogChannel.ADDFileCommand.MinimumDepth = (float)FlowTableList.Min(p => p.Depth).Value;
-            m_analogChannel.ADDFileCommand.MaximumDepth = (float)FlowTableList.Max(p => p.Depth).Value;
-            m_analogChannel.ADDFileCommand.NumberEntries = m_FlowTableList.Count;
+            m_analogChannel.ADDFileCommand.MinimumDepth = (float)FlowTableList.Where(p => p.Flow != null).Min(p => p.Depth).GetValueOrDefault();
+            m_analogChannel.ADDFileCommand.MaximumDepth = (float)FlowTableList.Where(p => p.Flow != null).Max(p => p.Depth).GetValueOrDefault();
+            m_analogChannel.ADDFileCommand.NumberEntries = m_FlowTableList.Count(p => p.Depth != null && p.Flow != null);
             m_analogChannel.ADDFileCommand.Entries = entries;
             
         }
@@ -231,9 +239,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     {
                         {
                             double d;
-                            Double.TryParse(xy[0], System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out d);
+                            Double.TryParse(xy[0], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out d);
                             double f;
-                            Double.TryParse(xy[1], System.Globalization.NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out f);
+                            Double.TryParse(xy[1], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out f);
                             FlowDepth fd = new FlowDepth(d, f);
                             FlowTableList.Add(fd);
                         }
@@ -285,7 +293,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             FlowDepth item = m_ViewModel.SelectedFlowItem;
 
-            if (item.Depth != null && item.Flow != null)
+            if (item != null)
                 m_ViewModel.FlowTableList.Remove(item);
         }
 
@@ -339,7 +347,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                          return "Depth must be greater than zero";
                      if (PreviousDepth != null)
                      {
-                         if (index >= 73) // max is 72
+                         if (index >= 72) // max is 72, the 73rd entry has index 72
                              return "Maximum number of entries reached, this is set at 72, please remove this entry.";
                          if (Depth <= PreviousDepth)
                              return "Depth must be greater than previous depth.";

@@ -438,7 +438,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
 
             // Save old user selection if moving from user dates option
-            if (oldType != ReadbackOptions.ReadbackType.UserDates)
+            if (oldType == ReadbackOptions.ReadbackType.UserDates)
             {
                 BackupUserDates();
             }

@@ -326,16 +326,16 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             get { return m_CurrentLogger; }
             set
             {
-                // Mark that this logger is selected
-                if (value != null)
-                {
-                    value.IsSelected = true;
-                }
-
                 // Mark that the previous logger is no longer
                 if (m_CurrentLogger != null)
                 {
                     m_CurrentLogger.IsSelected = false;
+                }
+
+                // Mark that this logger is selected
+                if (value != null)
+                {
+                    value.IsSelected = true;
                 }
                 m_CurrentLogger = value;
 

@@ -43,7 +43,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_SaveFlowDataCommand = value;
-                LastAnalogueChannel.DepthToFlowConversion.SaveFlowDataCommand = value;
+                if (LastAnalogueChannel != null)
+                    LastAnalogueChannel.DepthToFlowConversion.SaveFlowDataCommand = value;
                 OnPropertyChanged(() => SaveFlowDataCommand);
             }
         }
@@ -58,7 +59,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_ReadFlowDataCommand = value;
-                LastAnalogueChannel.DepthToFlowConversion.ReadFlowDataCommand = value;
+                if (LastAnalogueChannel != null)
+                    LastAnalogueChannel.DepthToFlowConversion.ReadFlowDataCommand = value;
                 OnPropertyChanged(() => ReadFlowDataCommand);
             }
         }
@@ -136,8 +138,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             {
                 module.Populate();
             }
-            LastAnalogueChannel.DepthToFlowConversion.FlowTableList.Clear();
-            LastAnalogueChannel.DepthToFlowConversion.OnPopulate();
+            if (LastAnalogueChannel != null)
+            {
+                LastAnalogueChannel.DepthToFlowConversion.FlowTableList.Clear();
+                LastAnalogueChannel.DepthToFlowConversion.OnPopulate();
+            }
         }
 
         public override bool IsValid()

@@ -75,7 +75,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 {
                     if (provider != null)
                         Logger.Config.SiteID = provider.ToString();
-                    Logger.Config.SiteID = m_SiteID;
+                    else
+                        Logger.Config.SiteID = m_SiteID;
                 }
 
                 OnPropertyChanged("SiteID");
@@ -273,13 +274,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
 	            if (value)
 	            {
-	                m_StartTimeBackup = m_LoggingStartDate.AddTicks(m_LoggingStartTime.TimeOfDay.Ticks);
-	                m_EndTimeBackup = m_LoggingEndDate.AddTicks(m_LoggingEndTime.TimeOfDay.Ticks);
+	                m_StartTimeBackup = m_LoggingStartDate.Date.AddTicks(m_LoggingStartTime.TimeOfDay.Ticks);
+	                m_EndTimeBackup = m_LoggingEndDate.Date.AddTicks(m_LoggingEndTime.TimeOfDay.Ticks);
 	                hasBackupDates = true;
-	                LoggingStartDate = DateTime.Now;
-	                LoggingStartTime = DateTime.Now;
 	                LoggingEndDate = LoggingControl.MAX_DATE;
 	                LoggingEndTime = LoggingControl.MAX_DATE;
+	                LoggingStartDate = DateTime.Now;
+	                LoggingStartTime = DateTime.Now;
 	            }
 	            else if (hasBackupDates)
 	            {

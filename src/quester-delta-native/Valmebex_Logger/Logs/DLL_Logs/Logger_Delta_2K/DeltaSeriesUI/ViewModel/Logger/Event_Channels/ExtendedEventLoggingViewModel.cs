@@ -92,7 +92,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 m_PumpRunningTimeMinutes = value;
                 if (!IsPopulating)
                 {
-                    SetPumpRunningTime(Math.Min(Convert.ToUInt32(PumpRunningTimeHours), UInt32.MaxValue), Math.Min(Convert.ToByte(value), Byte.MaxValue));
+                    SetPumpRunningTime(Convert.ToUInt32(Math.Max(PumpRunningTimeHours, 0)), Convert.ToByte(Math.Min(Math.Max(value, 0), Byte.MaxValue)));
                 }
                 OnPropertyChanged(() => this.PumpRunningTimeMinutes);
             }
@@ -109,7 +109,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 m_PumpRunningTimeHours = value;
                 if (!IsPopulating)
                 {
-                    SetPumpRunningTime(Math.Min(Convert.ToUInt32(value), UInt32.MaxValue), Math.Min(Convert.ToByte(PumpRunningTimeMinutes), Byte.MaxValue));
+                    SetPumpRunningTime(Convert.ToUInt32(Math.Max(value, 0)), Convert.ToByte(Math.Min(Math.Max(PumpRunningTimeMinutes, 0), Byte.MaxValue)));
                 }
                 OnPropertyChanged(() => this.PumpRunningTimeHours);
             }
@@ -347,9 +347,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             }
             set
             {
+                m_SensorType = value;
                 if (!IsPopulating)
                 {
-                    m_SensorType = value;
                     m_EventCommand.SensorType.Value = value;
                 }
                 OnPropertyChanged(() => this.SensorType);
