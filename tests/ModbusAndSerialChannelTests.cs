@@ -88,7 +88,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.Tests
             RS485Channel channel = logger.Config.Channels.OfType<RS485Channel>().Single();
             DopplerSensorFlowViewModel flow = new SerialChannelViewModel(new DispatcherContext(), logger, channel).FlowViewModel;
 
-            flow.ShowAreaDephTable = true;
+            flow.ShowAreaDepthTable = true;
             foreach (var point in new[] { new[] { 0.5, 2.0 }, new[] { 1.0, 3.0 } })
             {
                 var item = new FlowDepth();

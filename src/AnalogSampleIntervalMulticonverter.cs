@@ -9,8 +9,8 @@ namespace Valmebex.Logger.DeltaSeries.UI {
         public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture) {
             if ((value is TimeInterval)) {
                 object[] convertedValues = new object[3];
-                convertedValues[0] = ((TimeInterval)(value));
-                switch (((TimeInterval)(convertedValues[0]))) {
+                convertedValues[0] = value;
+                switch ((TimeInterval)value) {
                     case TimeInterval.OnePerMinuteStartAtTime:
                         convertedValues[1] = TimeInterval.OnePerMinuteStartAtTime;
                         break;

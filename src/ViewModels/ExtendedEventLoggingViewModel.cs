@@ -464,7 +464,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
             IsPopulating = false;
 
-            if (LoggingInterval == 0)
+            if (LoggingInterval == TimeInterval.None)
             {
                 LoggingInterval = TimeInterval.Interval15;
             }
@@ -563,22 +563,22 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             if ((m_Channel.Index.ChannelNumber == 1) && (m_subChannel == SubChannel.A))
             {
                 PumpRunningTimeHours   = (int) this.Logger.Config.PumpRunningTime.D1a_Hours.Value;
-                PumpRunningTimeMinutes = (int) this.Logger.Config.PumpRunningTime.D1a_Minutes.Value;
+                PumpRunningTimeMinutes = this.Logger.Config.PumpRunningTime.D1a_Minutes.Value;
             }
             else if ((m_Channel.Index.ChannelNumber == 1) && (m_subChannel == SubChannel.B))
             {
                 PumpRunningTimeHours   = (int) this.Logger.Config.PumpRunningTime.D1b_Hours.Value;
-                PumpRunningTimeMinutes = (int) this.Logger.Config.PumpRunningTime.D1b_Minutes.Value;
+                PumpRunningTimeMinutes = this.Logger.Config.PumpRunningTime.D1b_Minutes.Value;
             }
             else if ((m_Channel.Index.ChannelNumber == 2) && (m_subChannel == SubChannel.A))
             {
                 PumpRunningTimeHours   = (int) this.Logger.Config.PumpRunningTime.D2a_Hours.Value;
-                PumpRunningTimeMinutes = (int) this.Logger.Config.PumpRunningTime.D2a_Minutes.Value;
+                PumpRunningTimeMinutes = this.Logger.Config.PumpRunningTime.D2a_Minutes.Value;
             }
             else if ((m_Channel.Index.ChannelNumber == 2) && (m_subChannel == SubChannel.B))
             {
                 PumpRunningTimeHours   = (int) this.Logger.Config.PumpRunningTime.D2b_Hours.Value;
-                PumpRunningTimeMinutes = (int) this.Logger.Config.PumpRunningTime.D2b_Minutes.Value;
+                PumpRunningTimeMinutes = this.Logger.Config.PumpRunningTime.D2b_Minutes.Value;
             }
         }
 

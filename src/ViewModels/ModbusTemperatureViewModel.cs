@@ -1,11 +1,11 @@
 using DalleRex.CommonData;
 namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 {
-  public class ModbusTemperatureiewModel : ModbusBaseViewModel
+  public class ModbusTemperatureViewModel : ModbusBaseViewModel
   {
     private bool m_TempEnabled;
     
-    public ModbusTemperatureiewModel(bool temperatureEnabled)
+    public ModbusTemperatureViewModel(bool temperatureEnabled)
     {
       m_TempEnabled = temperatureEnabled;
       ModbusUnit = new UnitsViewModel();

@@ -234,16 +234,15 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
            entries.Split(new char[] { '\r', '\n' },
                              StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string[] xy = item.Split(new char[] { ',' });
+                    string[] depthAndFlow = item.Split(new char[] { ',' });
                     try
                     {
                         {
-                            double d;
-                            Double.TryParse(xy[0], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out d);
-                            double f;
-                            Double.TryParse(xy[1], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out f);
-                            FlowDepth fd = new FlowDepth(d, f);
-                            FlowTableList.Add(fd);
+                            double depth;
+                            Double.TryParse(depthAndFlow[0], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out depth);
+                            double flow;
+                            Double.TryParse(depthAndFlow[1], System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out flow);
+                            FlowTableList.Add(new FlowDepth(depth, flow));
                         }
                     }
                     catch 

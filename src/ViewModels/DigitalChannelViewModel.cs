@@ -177,9 +177,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             }
         }
 
-        private static void PopuldateDebounceIntervals()
+        private static void PopulateDebounceIntervals()
         {
-            var vals = Enum.GetValues(typeof(TimeInterval))
+            AvailableDebounceIntervals = Enum.GetValues(typeof(TimeInterval))
                        .Cast<TimeInterval>()
                        .ToArray()
                        .Select(interval => new { interval, duration = TimeIntervalClass.ToTimeSpan(interval) })
@@ -187,8 +187,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                            || a.duration.Seconds >= 1 && a.duration.Seconds <= 30)
                        .OrderBy(a => a.duration)
                        .Select(a => new EnumUIObject(a.interval, EnumLocalisation.ResourceManager, "String_Enum_TimeInterval_")).ToArray();
-
-            AvailableDebounceIntervals = vals;
         }
         #endregion
 
@@ -197,7 +195,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         static DigitalChannelViewModel()
         {
             PopulateBaseSensorProfiles();
-            PopuldateDebounceIntervals();
+            PopulateDebounceIntervals();
         }
         #region Properties
 
@@ -1229,8 +1227,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             catch
             {
                 // Reset to 1.0F
-                _Channel.DigitalCommand.FCALA.Value = Convert.ToSingle(1.0);
-                _Channel.DigitalCommand.FCALB.Value = Convert.ToSingle(1.0);
+                _Channel.DigitalCommand.FCALA.Value = 1.0F;
+                _Channel.DigitalCommand.FCALB.Value = 1.0F;
             }
         }
 
@@ -1256,9 +1254,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         private decimal CalculateTCAL(decimal fcal, DataUnitsEnum baseUnits, DataUnitsEnum volumeUnits)
         {
-            decimal result = DataUnitsType.ConvertUnits(fcal, baseUnits, volumeUnits);
-
-            return result;
+            return DataUnitsType.ConvertUnits(fcal, baseUnits, volumeUnits);
         }
 
         private void CalculateAllTCALs()
@@ -1275,7 +1271,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                                                                                 SelectedTotaliserAUnit.Unit.DataUnitsEnum));
             }
             catch
-            { _Channel.Totaliser.TCALA.Value = Convert.ToSingle(1.0F); }
+            { _Channel.Totaliser.TCALA.Value = 1.0F; }
         }
 
         private void CalculateTCALB()
@@ -1287,7 +1283,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                                                                                 SelectedTotaliserBUnit.Unit.DataUnitsEnum));
             }
             catch
-            { _Channel.Totaliser.TCALB.Value = Convert.ToSingle(1.0F); }
+            { _Channel.Totaliser.TCALB.Value = 1.0F; }
         }
 
         bool _HasMadeUnProgrammedChanged = false;
@@ -1392,7 +1388,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             IsEnabled = _Channel.Configuration.Enabled.Value.Value;
 
             SelectedPulseDirection = _Channel.DigitalCommand.SensorType.DigitalSensorType;
-            if (_Channel.Configuration.ChannelDescriptionEnum.Value != (LoggingFunctionEnum)0x15) // Digital & Pulse set to volume unit - should never be the case.
+            if (_Channel.Configuration.ChannelDescriptionEnum.Value != LoggingFunctionEnum.Volume) // Digital & Pulse set to volume unit - should never be the case.
                 UnitsView.SelectedDataType = _Channel.Configuration.ChannelDescriptionEnum.Value;
             else UnitsView.SelectedDataType = LoggingFunctionEnum.MeterVolume_L;
             ContinuousPower = _Channel.DigitalCommand.ContinuousPower.Value.Value;
@@ -1410,9 +1406,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 VolumeLoggingEnabled = _Channel.DigitalCommand.RateLoggingEnum.AllowVolumeLogging;
                 SelectedDebounceTime = Channel.DigitalCommand.EventLogMinimumPeriod.Value;
 
-                var calb = AvaliableCalibrationUnits.FirstOrDefault(p => p.DataType == _Channel.DigitalCommand.ChannelDescriptionEnum.Value);
-                if (calb != null)
-                    SelectedCalibrationUnit = calb;
+                var calibrationUnit = AvaliableCalibrationUnits.FirstOrDefault(p => p.DataType == _Channel.DigitalCommand.ChannelDescriptionEnum.Value);
+                if (calibrationUnit != null)
+                    SelectedCalibrationUnit = calibrationUnit;
 
             }
             else

@@ -22,7 +22,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_ShowPipeDiameter = value;
-                ShowAreaDephTable = !value;
+                ShowAreaDepthTable = !value;
                 if (value)
                 {
                     m_FlowCommand.PipeAreaSource.Value = 1;
@@ -42,19 +42,19 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             }
         }
 
-        public bool ShowAreaDephTable
+        public bool ShowAreaDepthTable
         {
-            get { return m_ShowAreaDephTable; }
+            get { return m_ShowAreaDepthTable; }
             set
             {
-                m_ShowAreaDephTable = value;
+                m_ShowAreaDepthTable = value;
 
                 if (value)
                 {
                     m_FlowCommand.PipeAreaSource.Value = 0;
                 }
 
-                OnPropertyChanged(() => ShowAreaDephTable);
+                OnPropertyChanged(() => ShowAreaDepthTable);
             }
         }
 
@@ -145,8 +145,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
-               ObservableCollection<FlowDepth> listItems = (ObservableCollection<FlowDepth>)sender;
-
                foreach (FlowDepth item in e.NewItems)
                {
                    item.PropertyChanged += item_PropertyChanged;
@@ -195,8 +193,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
             if (firstComplete)
             {
-                SectorList[i, 0] = (double)m_WidthDepthList[i].Depth.Value;
-                SectorList[i, 1] = (double)m_WidthDepthList[i].Depth.Value * (double)m_WidthDepthList[i].Flow.Value;
+                SectorList[i, 0] = m_WidthDepthList[i].Depth.Value;
+                SectorList[i, 1] = m_WidthDepthList[i].Depth.Value * m_WidthDepthList[i].Flow.Value;
                 tmpStr += SectorList[i, 0].ToString(CultureInfo.InvariantCulture) + "," + SectorList[i, 1].ToString(CultureInfo.InvariantCulture) + "\r\n";
             }
             if (m_WidthDepthList.Count > 1)
@@ -204,13 +202,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 WidthDepthList[i].NextDepth = WidthDepthList[i + 1].Depth;
                 for (q = 1; q < m_WidthDepthList.Count; q++)
                 {
-                    double a1 = Width.Sum();
+                    double coveredDepth = Width.Sum();
 
                     bool complete = m_WidthDepthList[q].Depth != null && m_WidthDepthList[q].Flow != null;
-                    double c = complete ? m_WidthDepthList[q].Depth.Value - a1 : 0;
-                    Width.Add(c);
-                    double A = c * m_WidthDepthList[q].Flow.GetValueOrDefault();
-                    Area.Add(A);
+                    double sectionWidth = complete ? m_WidthDepthList[q].Depth.Value - coveredDepth : 0;
+                    Width.Add(sectionWidth);
+                    double sectionArea = sectionWidth * m_WidthDepthList[q].Flow.GetValueOrDefault();
+                    Area.Add(sectionArea);
                 }
 
                 for (i = 1; i < m_WidthDepthList.Count; i++)
@@ -218,7 +216,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     FlowDepth element = m_WidthDepthList[i];
                     if ((element.Depth != null) && (element.Flow != null))
                     {
-                        SectorList[i, 0] = (double)element.Depth.Value;
+                        SectorList[i, 0] = element.Depth.Value;
                         double tmpSum = 0;
                         for (int j = 0; j < (i+1); j++)
                         {
@@ -274,13 +272,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
             if (m_FlowCommand.PipeAreaSource.Value == 0)
             {
-                ShowAreaDephTable = true;
+                ShowAreaDepthTable = true;
                 ShowPipeDiameter = false;
             }
             else
             {
                 ShowPipeDiameter = true;
-                ShowAreaDephTable = false;
+                ShowAreaDepthTable = false;
             }
 
             if (m_FlowCommand.PipeDiameter.Value == 0)
@@ -300,7 +298,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             
             if (FileContents != null)
             {
-                List<double> a2 = new List<double>();
+                List<double> areas = new List<double>();
                 string[] lines = FileContents.Split(new char[] { '\r','\n'}, StringSplitOptions.RemoveEmptyEntries);
                 int i = 0;
                 foreach (string line in lines)
@@ -312,20 +310,20 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                         double Width;
                         double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out Width);
                         double.TryParse(parts[1],NumberStyles.Float,CultureInfo.InvariantCulture, out Area);
-                        a2.Add(Area);
+                        areas.Add(Area);
 
                         double previousWidth = 0;
-                        double A = 0;
+                        double previousArea = 0;
                         if (WidthDepthList.Count > 0)
                         {
                             previousWidth = WidthDepthList.Last().Depth.Value;
-                            A = a2[i];
+                            previousArea = areas[i];
                             i++;
                         }
                         double estimatedFlow = 0;
                         if ((Width - previousWidth)!=0)
                         {
-                            estimatedFlow = (Area - A) / (Width - previousWidth);
+                            estimatedFlow = (Area - previousArea) / (Width - previousWidth);
                         }
                         
                         FlowDepth tmpFlowDepth = new FlowDepth(Width, estimatedFlow);
@@ -362,7 +360,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         private bool m_ShowPipeDiameter = true;
         private ObservableCollection<FlowDepth> m_WidthDepthList;
-        private bool m_ShowAreaDephTable;
+        private bool m_ShowAreaDepthTable;
         private float m_PipeDiameter;
         private float m_SensorOffset;
         private string m_columnHeader = "Depth";

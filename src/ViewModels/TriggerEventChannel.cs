@@ -21,7 +21,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 SubChannel = subchannel;
                 if (subchannel == SubChannel.Channel2)
                     Index++;
-                ChannelIndex channelIndex = new ChannelIndex(Channel.Index.ChannelNumber, ChannelType.Digital, subchannel, false);
                 DisplayName = String.Format(Resources.String_DigitalChannel_ChannelHeader, Channel.Index.ChannelNumber.ToString() + SubChannel.ToString().ToLower());
 
             }

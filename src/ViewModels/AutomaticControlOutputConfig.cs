@@ -461,7 +461,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     {
                         OnDataSourceChannelUpdated();
                         //This should be handled in the TriggerChannelID but because the source channel was nool it was not setting the channel ID.
-                        Command.TriggerChannelID.Value =(int) SelectedTriggerSource.Index.ToByte();
+                        Command.TriggerChannelID.Value = SelectedTriggerSource.Index.ToByte();
                     }
 
                 }
@@ -509,8 +509,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             DebounceDelay = Command.DebounceDelay.Value;
 
             ChannelIndex triggerIndex = ChannelIndex.FromByte(Convert.ToByte(Command.TriggerChannelID.Value));
-            DataChannelBase sourceChannel = AvailableMonitorChannels.FirstOrDefault(p => p.Index.Equals(triggerIndex));
-            SelectedTriggerSource = sourceChannel;
+            SelectedTriggerSource = AvailableMonitorChannels.FirstOrDefault(p => p.Index.Equals(triggerIndex));
 
             HighThresholdOn = Command.ThresholdTriggerMask.Flags[0].Value.Value;
             HighThresholdClear = Command.ThresholdTriggerMask.Flags[1].Value.Value;
@@ -570,9 +569,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         /// </summary>
         private CommonShared.DataUnitsEnum ConvertFlowIntoVolumeUnitsType()
         {
-            CommonShared.DataUnitsEnum sURCEUNIT = m_SelectedTriggerSource.Units;
-
-            switch (sURCEUNIT)
+            switch (m_SelectedTriggerSource.Units)
             {
                 case CommonShared.DataUnitsEnum.Cmph:
                 case CommonShared.DataUnitsEnum.Cmpm:

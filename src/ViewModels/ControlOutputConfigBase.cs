@@ -193,12 +193,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
           case SubChannel.Primary:
             digitalEvents = SelectedEventGateChannel.Channel.DigitalCommand.SensorType.DigitalEventsA;
-            bool eventConfigA = SelectedEventGateChannel.Channel.ExtendedEventConfigurationA.Enabled.Value.Value;
             break;
           case SubChannel.Secondary:
             digitalEvents = SelectedEventGateChannel.Channel.DigitalCommand.SensorType.DigitalEventsB;
-            bool eventConfigB = 
-              SelectedEventGateChannel.Channel.ExtendedEventConfigurationB.Enabled.Value.Value;
             break;
         }
 

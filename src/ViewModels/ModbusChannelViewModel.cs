@@ -21,7 +21,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         private ModbusVelocityViewModel m_VelocityViewModel;
         private ModbusFlowViewModel m_FlowViewModel;
         private ModbusPressureViewModel m_PressureViewModel;
-        private ModbusTemperatureiewModel m_TemperatureViewModel;
+        private ModbusTemperatureViewModel m_TemperatureViewModel;
         private bool m_IsMessagingEnabled;
         private bool isPopulating = false;
         private ModbusChannelDescription _ChannelDesc;
@@ -87,7 +87,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         /// <summary>
         ///  Gets or sets the temperature view model for modbus channel temperature configuration. 
         /// </summary>
-        public ModbusTemperatureiewModel TemperatureViewModel
+        public ModbusTemperatureViewModel TemperatureViewModel
         {
             get { return m_TemperatureViewModel; }
             set 
@@ -138,7 +138,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             CumulativeTotalViewModel.LoggingEnabledChanged+=new OnModbusLoggingEnableChanged(CumulativeTotalViewModel_LoggingEnabledChanged);
             PressureViewModel = new ModbusPressureViewModel(modbusConfig.IsPressureEnabled.Value.Value);
             PressureViewModel.LoggingEnabledChanged += new OnModbusLoggingEnableChanged(PressureViewModel_LoggingEnabledChanged);
-            TemperatureViewModel = new ModbusTemperatureiewModel(modbusConfig.IsTemperatureEnabled.Value.Value);
+            TemperatureViewModel = new ModbusTemperatureViewModel(modbusConfig.IsTemperatureEnabled.Value.Value);
             TemperatureViewModel.LoggingEnabledChanged += new OnModbusLoggingEnableChanged(TemperatureViewModel_LoggingEnabledChanged);
             DisplayAlarmA = true;
             AlarmTitle = "Alarm Configuration " + _ChannelDesc.ToString(); // Initially Velocity will be set for alarm configuration.
@@ -150,7 +150,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         #region Methods
      
         /// <summary>
-        /// Commandption Channel Temperature logging Commandption Change Events.
+        /// Handles a change of the temperature logging enable.
         /// </summary>
         /// <param name="sender">ModbusChannel</param>
         /// <param name="isEnabled">True or False</param>
@@ -185,7 +185,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         }
 
         /// <summary>
-        /// Commandption Channel Pressure logging Commandption Change Events.
+        /// Handles a change of the pressure logging enable.
         /// </summary>
         /// <param name="sender">ModbusChannel</param>
         /// <param name="isEnabled">True or False</param>
@@ -222,7 +222,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         }
 
         /// <summary>
-        /// Commandption Channel Cumulative Total logging Commandption Change Events.
+        /// Handles a change of the cumulative total logging enable.
         /// </summary>
         /// <param name="sender">ModbusChannel</param>
         /// <param name="isEnabled">True or False</param>
@@ -259,7 +259,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
 
         /// <summary>
-        /// Commandption Channel Flow logging Commandption Change Events.
+        /// Handles a change of the flow logging enable.
         /// </summary>
         /// <param name="sender">ModbusChannel</param>
         /// <param name="isEnabled">True or False</param>
@@ -296,7 +296,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
 
         /// <summary>
-        /// Commandption Channel Velcoity logging Commandption Change Events.
+        /// Handles a change of the velocity logging enable.
         /// </summary>
         /// <param name="sender">ModbusChannel</param>
         /// <param name="isEnabled">True or False</param>

@@ -509,12 +509,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             EventGateChannels.Add(new TriggerEventChannel(null, SubChannel.Off));
 
-            foreach (DigitalChannel dch in Logger.Config.DigitalChannels)
+            foreach (DigitalChannel digitalChannel in Logger.Config.DigitalChannels)
             {
-                TriggerEventChannel chn = new TriggerEventChannel(dch, SubChannel.Low);
-                EventGateChannels.Add(chn);
-                chn = new TriggerEventChannel(dch, SubChannel.High);
-                EventGateChannels.Add(chn);
+                EventGateChannels.Add(new TriggerEventChannel(digitalChannel, SubChannel.Low));
+                EventGateChannels.Add(new TriggerEventChannel(digitalChannel, SubChannel.High));
             }
 
             foreach (TriggerEventChannel trigger in EventGateChannels)
