@@ -37,7 +37,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         /// Checks that a text is an absolute URL with a host; an empty text, or one without a host, passes only where
         /// empty is allowed.
         /// </summary>
-        public static bool ValidatetURL(ViewModelBase viewModel, string propertyName, string localisedName, string url,
+        public static bool ValidateURL(ViewModelBase viewModel, string propertyName, string localisedName, string url,
             bool allowEmpty)
         {
             System.Uri uri;

@@ -43,7 +43,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         private DateTime m_StartTime = DateTime.Now;
         private DateTime m_EndDate = DateTime.Now;
         private DateTime m_EndTime = DateTime.Now;
-        // Data sending commandting relaying to main window
+        // Commands of the page's readback and remote setup buttons
         private RelayCommand m_ReadbackCommand;
         private RelayCommand m_RequestRemoteSetupCommand;
         // Collection of channels for user selection windows
@@ -327,7 +327,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         {
             m_Channels.Clear();
                             
-            bool includes_digital = false;
+            bool includesDigital = false;
 
             foreach (var channel in this.Logger.Config.Channels)
             {
@@ -337,20 +337,20 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (channel is ACDCChannel)
                 {
                     if (channel is DigitalChannel)
-                        includes_digital = true;
+                        includesDigital = true;
 
                     if ((channel as ACDCChannel).HasShadowChannel)
                         m_Channels.Add(new ChannelReadbackViewModel((channel as ACDCChannel).ShadowChannel));
                 }
             }
 
-            if (includes_digital)
+            if (includesDigital)
             {
                 //Attach a second channel name containing the secondary data to allow user to put readback on secondary 
                 //only if it is a basic digital. 
-                ChannelReadbackViewModel shadow_channel = new ChannelReadbackViewModel(new DigitalChannel(new ChannelIndex(1, ChannelType.Digital, SubChannel.B, false)));
-                shadow_channel.DisplayName = "Digital 1 B";
-                m_Channels.Add(shadow_channel);
+                ChannelReadbackViewModel shadowChannel = new ChannelReadbackViewModel(new DigitalChannel(new ChannelIndex(1, ChannelType.Digital, SubChannel.B, false)));
+                shadowChannel.DisplayName = "Digital 1 B";
+                m_Channels.Add(shadowChannel);
             }
 
             UpdateStatus();

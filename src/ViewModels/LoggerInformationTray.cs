@@ -46,7 +46,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 // Remove current error
                 Errors.Remove("Name");
 
-                // Host App is responsible for command all configurations prior to this.
+                // Host App is responsible for programming all configurations prior to this.
                 if (!m_IsPopulating & hasNoErrors)
                 {
                     Logger.Config.SiteName = value;
@@ -100,7 +100,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
                 if (!m_IsPopulating && Validation.ValidatePhoneNumber(this, "PhoneNumber", m_PhoneNumber, MAX_PHONENUMBER_LENGTH, false))
                 { 
-                    // Host App is responsible for command all configurations prior to this.
+                    // Host App is responsible for programming all configurations prior to this.
                     Logger.Config.HostBlock.PhoneNumber.Value = value;
                 }
                 OnPropertyChanged("PhoneNumber");
@@ -252,7 +252,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (!Validation.ValidateStringLength(this, "Notes", m_Notes, Resources.String_LoggerInformation_Notes, MAX_NOTES_LENGTH, true))
                     hasNoErrors = false;
 
-                // Host App is responsible for command all configurations prior to this.
+                // Host App is responsible for programming all configurations prior to this.
                 if (!m_IsPopulating & hasNoErrors)
                     Logger.Config.HostBlock.Notes.Value = m_Notes;
 	            
@@ -380,9 +380,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 maskedProvider.Add(SiteID);
 
                 // Hack around MaskMaskProvider objects not notifying that a non-required substitutable character is empty.
-                bool isNotation = maskedProvider.EditPositionCount > 0 && string.IsNullOrEmpty(SiteID);
+                bool isMissing = maskedProvider.EditPositionCount > 0 && string.IsNullOrEmpty(SiteID);
 
-                if (!maskedProvider.VerifyString(SiteID) || !maskedProvider.MaskCompleted || isNotation)
+                if (!maskedProvider.VerifyString(SiteID) || !maskedProvider.MaskCompleted || isMissing)
                 {
                     AddError("SiteID", string.Format(Resources.String_ValidationError_SiteIDMaskMismatch, SiteIDMask), false);
                     valid = false;

@@ -203,12 +203,12 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 				worker.IsIndeterminate = false;
 				worker.IsCancellable = true;
 
-                NetworkTest cmdtest = new NetworkTest("#", "d");
-				cmdtest.Delay.Value = Convert.ToInt16(this.TimeToTestStart);
+                NetworkTest networkTest = new NetworkTest("#", "d");
+				networkTest.Delay.Value = Convert.ToInt16(this.TimeToTestStart);
 				
                 bool testRunning = true;
 
-                if (Logger.SendCommand(cmdtest))
+                if (Logger.SendCommand(networkTest))
 				{
 					NetworkResults results = new NetworkResults("#", "d");
 
@@ -257,7 +257,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 										}
                                     case SignalStatus.Busy:
 										{
-											Logger.SendCommand(cmdtest);
+											Logger.SendCommand(networkTest);
 											break;
 										}
                                     case SignalStatus.GeneralError:

@@ -375,11 +375,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                         if (digitalChanVal.HasSubChannel)
                         {
                             // add the sub channel B name & value
-                            ChannelValue subLevelValueA = new ChannelValue();
-                            subLevelValueA.DisplayName = Resources.String_CurrentValues_SubChannelB;
-                            subLevelValueA.Value = digitalChanVal.SubChannelValue;
-                            subLevelValueA.Units = (CommonData.DataUnitsType)digitalChanVal.SubChannelUnits;
-                            values.Add(subLevelValueA);
+                            ChannelValue subLevelValueB = new ChannelValue();
+                            subLevelValueB.DisplayName = Resources.String_CurrentValues_SubChannelB;
+                            subLevelValueB.Value = digitalChanVal.SubChannelValue;
+                            subLevelValueB.Units = (CommonData.DataUnitsType)digitalChanVal.SubChannelUnits;
+                            values.Add(subLevelValueB);
                         }
                         
 
@@ -531,7 +531,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
                             string name = "";
                             
-                            switch (((ChannelValueBase)serialChanVal).ChannelIndex)
+                            switch (serialChanVal.ChannelIndex)
                             {
                                 case 1:
                                     name = "Velocity";
@@ -552,8 +552,8 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                             ChannelValue topLevelValue = new ChannelValue();
 
                             // Setting the Units and Value
-                            topLevelValue.Units = (CommonData.DataUnitsType)((ChannelValueBase)serialChanVal).Units;
-                            topLevelValue.Value = ((ChannelValueBase)serialChanVal).Value;
+                            topLevelValue.Units = (CommonData.DataUnitsType)serialChanVal.Units;
+                            topLevelValue.Value = serialChanVal.Value;
 
                             topLevelValue.DisplayName = name;
 
@@ -599,7 +599,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 {
                     ChannelValueViewModel chanVM = state as ChannelValueViewModel;
 
-                    AnalogueChannel chan = Logger.Config.AnalogueChannels.First(p => IsAutoCalAvailable(p.Index) && (state as ChannelValueViewModel).Index.Equals(p.Index));
+                    AnalogueChannel chan = Logger.Config.AnalogueChannels.First(p => IsAutoCalAvailable(p.Index) && chanVM.Index.Equals(p.Index));
 
                     if (chan != null)
                     {
@@ -613,11 +613,11 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                             Logger.SendCommand(autocal);
 
                             // UPDATE USER OFFSET
-                            AnalogueChannelConfiguration changuiChan = new AnalogueChannelConfiguration(chan.Index.ChannelNumber, "#", "d");
-                            changuiChan.AcceptChanges();
-                            changuiChan.UserOffset.Value = chanVM.AutoCalOffset;
+                            AnalogueChannelConfiguration channelConfiguration = new AnalogueChannelConfiguration(chan.Index.ChannelNumber, "#", "d");
+                            channelConfiguration.AcceptChanges();
+                            channelConfiguration.UserOffset.Value = chanVM.AutoCalOffset;
 
-                            Logger.SendCommand(changuiChan, CommandFormat.Channel);
+                            Logger.SendCommand(channelConfiguration, CommandFormat.Channel);
 
                             foreach (AnalogueChannelViewModel analogChanVM in from p in m_ViewModel.ChannelsConfigTray.ChannelModules.OfType<AnalogueChannelViewModel>()
                                                                                where p.Channel.Index == chan.Index

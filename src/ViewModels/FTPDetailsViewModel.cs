@@ -85,13 +85,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     60,
                     true))
                 {
-                    string urlstr = m_FtpAddress;
-                    if (!(urlstr.StartsWith("ftp://")))
+                    string url = m_FtpAddress;
+                    if (!(url.StartsWith("ftp://")))
                     {
-                        urlstr = "ftp://" + urlstr;
+                        url = "ftp://" + url;
                     }
 
-                    Validation.ValidatetURL(this, "FtpAddress", Resources.String_Modem_FTPUrl, urlstr, true);
+                    Validation.ValidateURL(this, "FtpAddress", Resources.String_Modem_FTPUrl, url, true);
                 }
 
                 m_DetailsUpdated = true;

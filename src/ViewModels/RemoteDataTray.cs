@@ -237,7 +237,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
                         if (m_FtpAddress.Length > 0)
                         {
-                            if (Validation.ValidatetURL(this, "FtpAddress", Resources.String_Modem_FTPUrl, URL, true))
+                            if (Validation.ValidateURL(this, "FtpAddress", Resources.String_Modem_FTPUrl, URL, true))
                             {
                                 validInput = true;
                             }
@@ -646,7 +646,6 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                 if (m_IsPopulating == false)
                 {
                     Logger.Config.ModemPowerSchedule.TransmitWindowEnd.Value = value;
-                    value = value.AddDays(1);
                 }
 
                 if (this.TransmitInterval != TimeInterval.Daily)
@@ -922,10 +921,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         private DateTime GetEndTime(DateTime startTime)
         {
-            DateTime endTime = startTime;
-            endTime = endTime.AddMinutes(5);
-
-            return endTime;
+            return startTime.AddMinutes(5);
         }
 
         private void PopulateTransmitWindow()
@@ -980,7 +976,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     AddError("SyncScriptUrl", Resources.String_ErrorDescriptionGPRSTimeSyncEmpty, false);
                     syncScriptURLIsValid = false;
                 }
-                else if (!Validation.ValidatetURL(this, "SyncScriptUrl", Resources.String_Modem_SyncScriptURL, m_RealSyncScriptURL, true))
+                else if (!Validation.ValidateURL(this, "SyncScriptUrl", Resources.String_Modem_SyncScriptURL, m_RealSyncScriptURL, true))
                 {
                     syncScriptURLIsValid = false;
                 }
