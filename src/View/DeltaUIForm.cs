@@ -46,9 +46,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.View
         /// <summary>
         /// Shows the errors that a logger reported.
         /// </summary>
-        public void DisplayErrorsOccuredDialog(DeltaLogger logger, List<EventReport> errors)
+        public void DisplayErrorsOccurredDialog(DeltaLogger logger, List<EventReport> errors)
         {
-            ControlPanel.Controller.LoggerErrorsOccured(logger, errors);
+            ControlPanel.Controller.LoggerErrorsOccurred(logger, errors);
         }
     }
 }

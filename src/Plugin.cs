@@ -420,7 +420,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                         block.StartTime,
                         block.ConvertToDoubles(),
                         (DataUnitsEnum)block.Header.UnitsEnumerator.Value);
-                    totLog.Type = new LoggingFunctionType((LoggingFunctionEnum)block.Header.ChannelDescriptionEnum.Value);
+                    totLog.Type = new LoggingFunctionType(block.Header.ChannelDescriptionEnum.Value);
 
                     LoggingFunctionEnum currentLogType = block.Header.ChannelDescriptionEnum.Value;
                     switch (currentLogType)
@@ -644,7 +644,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             LoggingFunction totLogAll = null;
 
             //check for a 243 message if it has totaliser data then save the totaliser function.
-            if ((int)smsMessage.MessageCode == 243)
+            if (smsMessage.MessageCode == 243)
             {
                 if (smsMessage.HasTotaliser)
                     totLogAll = SaveTotaliser(
@@ -697,15 +697,15 @@ namespace Valmebex.Logger.DeltaSeries.UI
             }
             if(chanConfig is DigitalChannel)
             {
-                DigitalChannel dchannelConfig = chanConfig as DigitalChannel;
+                DigitalChannel digitalChannelConfig = chanConfig as DigitalChannel;
                 if (exportIndex.SubChannel == SubChannel.All || exportIndex.SubChannel == SubChannel.A)
                 {
-                    returnData.Calibration = Convert.ToDouble(dchannelConfig.DigitalCommand.FCALA.Value);
+                    returnData.Calibration = Convert.ToDouble(digitalChannelConfig.DigitalCommand.FCALA.Value);
                     
                 }
                 else if(exportIndex.SubChannel == SubChannel.B)
                 {
-                    returnData.Calibration = Convert.ToDouble(dchannelConfig.DigitalCommand.FCALB.Value);
+                    returnData.Calibration = Convert.ToDouble(digitalChannelConfig.DigitalCommand.FCALB.Value);
                 }
                 returnData.OutputCalibration = true;
             }
@@ -860,9 +860,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
             foreach (DataModel item in data)
             {
-                string[] tempdate = item.Timestamp.Split('/');
-                int value = int.Parse(tempdate[1]);
-                string date = value.ToString() + "/" + tempdate[0] + "/" + tempdate[2];
+                string[] dateParts = item.Timestamp.Split('/');
+                int value = int.Parse(dateParts[1]);
+                string date = value.ToString() + "/" + dateParts[0] + "/" + dateParts[2];
                 DataModel dm = new DataModel();
                 dm.Interval = item.Interval;
                 dm.Value = item.Value;
@@ -1133,10 +1133,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
             if (eventEntry != null)
             {
 				events.Add(eventEntry);
-                EventData events1 = new EventData(events, EventDataBlockTypes.SystemEvents, "");
-                events1.SiteName = a_Logger.Config.SiteName;
-                (Host.GetAppInfo().Database as DataBase).AddEventData(events1);
-                ExportAlarmData(events1, alarmString);
+                EventData systemEvents = new EventData(events, EventDataBlockTypes.SystemEvents, "");
+                systemEvents.SiteName = a_Logger.Config.SiteName;
+                (Host.GetAppInfo().Database as DataBase).AddEventData(systemEvents);
+                ExportAlarmData(systemEvents, alarmString);
             }
         }
 
@@ -1436,13 +1436,13 @@ namespace Valmebex.Logger.DeltaSeries.UI
             var pbmp = BitmapFrame.Create(images);
             enc1.Frames.Add(pbmp);
             enc1.Save(outStream1);
-            FileStream strem = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\bitmap1.bmp", FileMode.Create);
+            FileStream stream = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\bitmap1.bmp", FileMode.Create);
 
             var enc2 = new PngBitmapEncoder();
             enc2.Frames.Add(pbmp);
-            enc2.Save(strem);
+            enc2.Save(stream);
 
-            strem.Close();
+            stream.Close();
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(outStream1);
             bmp.Save(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\bitmap2.bmp");
             outStream1.Close();
@@ -1663,9 +1663,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
         public bool Support(string Action)
         {
-            bool bArriSupport = false;
+            bool isSupported = false;
 
-            return (bArriSupport);
+            return (isSupported);
         }
 
         private bool m_ShowControlPanelOnLoad;
@@ -1711,15 +1711,15 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     break;
                 case "primewebsites":
 
-                    List<XilogSiteModel> sitesFromAPi = (List<XilogSiteModel>)Cmd.ArgIn;
+                    List<XilogSiteModel> sitesFromApi = (List<XilogSiteModel>)Cmd.ArgIn;
 
-                    if(sitesFromAPi.Count == 0)
+                    if(sitesFromApi.Count == 0)
                     {
                         System.Windows.Forms.MessageBox.Show("No data found in sites to download");
                     }
                     else
                     {
-                            ProcessSitesFromPrimeWeb(sitesFromAPi);
+                            ProcessSitesFromPrimeWeb(sitesFromApi);
                     }
                     
                     break;
@@ -1750,10 +1750,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
                     return true;
                 case "postinitall":
-                    DeltaManagerStartResult res = m_Manager.Start();
-                    if (res != DeltaManagerStartResult.Success)
+                    DeltaManagerStartResult startResult = m_Manager.Start();
+                    if (startResult != DeltaManagerStartResult.Success)
                     {
-                        switch (res)
+                        switch (startResult)
                         {
                             case DeltaManagerStartResult.FailedToLoadUSBDriver:
                                 Valmebex.Utilities.ListMsgBox msgBox = new Valmebex.Utilities.ListMsgBox(
@@ -1788,14 +1788,14 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     Cmd.ArgOut = FTP_NAME;
                     return true;
                 case "fillgaps":
-                    var args1 = Cmd.ArgIn as ArrayList;
-                    if (args1 != null)
+                    var fillGapsArgs = Cmd.ArgIn as ArrayList;
+                    if (fillGapsArgs != null)
                     {
-                        GapsEventArgs gaps = args1[0] as GapsEventArgs;
+                        GapsEventArgs gaps = fillGapsArgs[0] as GapsEventArgs;
                         if (gaps.sitePWObject != null && gaps.sitePWObject.LoggerFamily.Equals(PLUGIN_ID))
                         {
                             gaps.allMessagesSent = SendFillGapsMessages(gaps.sitePWObject, gaps.gapList, out gaps.messagesSent);
-                            Cmd.ArgOut = args1;
+                            Cmd.ArgOut = fillGapsArgs;
                             return true;
                         }
                     }
@@ -2037,7 +2037,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             // check if this is the first time creating the form
             if (firstForm)
             {
-                m_Form.DisplayErrorsOccuredDialog(sender as DeltaLogger, e.Errors);
+                m_Form.DisplayErrorsOccurredDialog(sender as DeltaLogger, e.Errors);
             }
         }
 
@@ -2126,7 +2126,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
                     }
                     break;
                 default:
-                    break; // um don't do nuthing
+                    break; // nothing to do
             }
         }
 
@@ -2140,11 +2140,11 @@ namespace Valmebex.Logger.DeltaSeries.UI
             PWObject objPWObject = (PWObject)e.Data.GetData(typeof(PWObject));
             if (objPWObject != null)
             {
-                LoggerConfig lc = (m_Host.GetAppInfo().Database as DataBase).GetConfigData(objPWObject, true);
+                LoggerConfig loggerConfig = (m_Host.GetAppInfo().Database as DataBase).GetConfigData(objPWObject, true);
 
-                if (lc is DeltaConfig)
+                if (loggerConfig is DeltaConfig)
                 {
-                    EditConfig((DeltaConfig)lc);
+                    EditConfig((DeltaConfig)loggerConfig);
                 }
             }
         }

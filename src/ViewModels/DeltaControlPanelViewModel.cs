@@ -103,9 +103,9 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
         private RelayCommand m_ShowInstallationViewCommand;
 
         /// <summary>
-        /// Field for <see cref="ProgramAllCommmand"/>
+        /// Field for <see cref="ProgramAllCommand"/>
         /// </summary>
-        private RelayCommand m_ProgramCommmand;
+        private RelayCommand m_ProgramAllCommand;
 
         /// <summary>
         /// Field for <see cref="ProgramChangesCommand"/>
@@ -203,13 +203,13 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             }
         }
 
-        public RelayCommand ProgramAllCommmand
+        public RelayCommand ProgramAllCommand
         {
-            get { return m_ProgramCommmand; }
+            get { return m_ProgramAllCommand; }
             set
             {
-                m_ProgramCommmand = value;
-                OnPropertyChanged(() => this.ProgramAllCommmand);
+                m_ProgramAllCommand = value;
+                OnPropertyChanged(() => this.ProgramAllCommand);
             }
         }
 

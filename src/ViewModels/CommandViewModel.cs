@@ -63,21 +63,21 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
 
         private void AnalyseFields()
         {
-            Type t = this.m_Command.GetType();
-            List<FieldBase> lFields = new List<FieldBase>(this.m_Command.Fields);
+            Type commandType = this.m_Command.GetType();
+            List<FieldBase> remainingFields = new List<FieldBase>(this.m_Command.Fields);
 
-            foreach (PropertyInfo property in t.GetProperties())
+            foreach (PropertyInfo property in commandType.GetProperties())
             {
                 if (property.PropertyType.IsSubclassOf(typeof(FieldBase)) == true)
                 {
-                    FieldBase f = (FieldBase)property.GetValue(this.m_Command, null);
-                    this.m_Fields.Add(new FieldViewModel(f) { DisplayName = property.Name });
-                    lFields.Remove(f);
+                    FieldBase namedField = (FieldBase)property.GetValue(this.m_Command, null);
+                    this.m_Fields.Add(new FieldViewModel(namedField) { DisplayName = property.Name });
+                    remainingFields.Remove(namedField);
                 }
             }
 
-            foreach (FieldBase fb in lFields)
-                this.m_Fields.Add(new FieldViewModel(fb));
+            foreach (FieldBase field in remainingFields)
+                this.m_Fields.Add(new FieldViewModel(field));
 
             foreach (FieldViewModel field in m_Fields)
                 field.Index = this.m_Command.Fields.IndexOf(field.SourceField);

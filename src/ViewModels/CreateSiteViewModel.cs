@@ -76,7 +76,7 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
             set
             {
                 m_SerialNumber = value;
-                bool msgValid = true;
+                bool hasValidCharacters = true;
                 Errors.Remove("SerialNumber");
 
                 //validate the serial number
@@ -94,10 +94,10 @@ namespace Valmebex.Logger.DeltaSeries.UI.ViewModels
                     Validation.SetInvalidCharacterError(this, "SerialNumber",
                                                         invalidCharacters,
                                                         Resources.String_LoggerInformation_SerialNumber);
-                    msgValid = false;
+                    hasValidCharacters = false;
                 }
 
-                if (msgValid)
+                if (hasValidCharacters)
                 {
                     Validation.ValidateStringLength(this, "SerialNumber",
                                                     m_SerialNumber,

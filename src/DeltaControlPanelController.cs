@@ -144,7 +144,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_CommandExportPumpFlowRates = MakeLoggerCommand(ExportPumpFlowRates);
             m_CommandImportPumpFlowRates = MakeLoggerCommand(ImportPumpFlowRates);
             m_CommandShowInstallation = MakeLoggerCommand(OpenInstallationView);
-            m_CommandShowNetworkTest = MakeLoggerCommand(OpenNetworklTestView, p =>  p.Config.LoggerInformation.HasModem.Value.Value);
+            m_CommandShowNetworkTest = MakeLoggerCommand(OpenNetworkTestView, p =>  p.Config.LoggerInformation.HasModem.Value.Value);
             m_CommandShowSignalTest = MakeLoggerCommand(OpenSignalTestView, p => p.Config.LoggerInformation.HasModem.Value.Value);
 
             m_CommandSaveFlowTable = MakeLoggerCommand(SaveFlowTable);
@@ -158,7 +158,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             ControlPanelViewModel.MultiProgramProgramCommand = MakeLoggerCommand(OpenMultiProgram);
             ControlPanelViewModel.SaveConfigurationCommand = this.m_CommandSaveConfiguration;
             ControlPanelViewModel.ShowInstallationViewCommand = this.m_CommandShowInstallation;
-            ControlPanelViewModel.ProgramAllCommmand = this.m_CommandProgramAll;
+            ControlPanelViewModel.ProgramAllCommand = this.m_CommandProgramAll;
             ControlPanelViewModel.ProgramChangesCommand = this.m_CommandProgramChanges;
             ControlPanelViewModel.ReadBackCommand = this.m_CommandReadback;
             ControlPanelViewModel.ShowNetworkTestViewCommand = this.m_CommandShowNetworkTest;
@@ -271,7 +271,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             }));
         }
 
-        public void LoggerErrorsOccured(DeltaLogger logger, List<EventReport> errors)
+        public void LoggerErrorsOccurred(DeltaLogger logger, List<EventReport> errors)
         {
             IEnumerable<EventReport> filteredErrors = FilterErrors(errors);
             if (filteredErrors.Count() > 0)
@@ -550,7 +550,6 @@ namespace Valmebex.Logger.DeltaSeries.UI
             saveFileDialog.FileName = "FlowTable.txt";
             saveFileDialog.Filter = "txt files (*.txt)|*.txt";
             var vm = GetLoggerViewModel(logger);
-            var list = vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList;
 
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -565,10 +564,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
                         {
                             continue;
                         }
-                        var dp = (double)flowDepth.Depth.Value;
-                        var fl = (double)flowDepth.Flow.Value;
-                        var str = dp.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + fl.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                        writer.WriteLine(str);
+                        var depth = flowDepth.Depth.Value;
+                        var flow = flowDepth.Flow.Value;
+                        writer.WriteLine(depth.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + flow.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     }
                     writer.Close();
 
@@ -879,17 +877,16 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 }
                 else
                 {
-                    Window w = new Window();
-                    w.Title = string.Format("Command Overview [{0}]", logger.ToString());
-                    w.Closed += CommandOverviewWindow_Closed;
-                    CommandOverviewControl c = new CommandOverviewControl
+                    Window window = new Window();
+                    window.Title = string.Format("Command Overview [{0}]", logger.ToString());
+                    window.Closed += CommandOverviewWindow_Closed;
+                    window.Content = new CommandOverviewControl
                     {
                         CurrentLogger = logger
                     };
-                    w.Content = c;
-                    m_CommandOverViewWindows.Add(logger, w);
-                    w.Show();
-                    w.Focus();
+                    m_CommandOverViewWindows.Add(logger, window);
+                    window.Show();
+                    window.Focus();
                 }
             }));
         }
@@ -912,7 +909,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             return logger != null && logger.Process.IsProcessing && logger.Process.IsCancellable && !logger.Process.IsCancelled;
         }
 
-        private void OpenNetworklTestView(DeltaLogger logger)
+        private void OpenNetworkTestView(DeltaLogger logger)
         {
             var vm = GetLoggerViewModel(logger);
             ShowConfigView(Resources.String_NetworkTest, vm.NetworkTestViewModel, logger);
@@ -1088,10 +1085,10 @@ namespace Valmebex.Logger.DeltaSeries.UI
                         {
                             if (m_CommandOverViewWindows.ContainsKey(viewModel.Logger))
                             {
-                                var wind = m_CommandOverViewWindows[viewModel.Logger];
-                                wind.Dispatcher.Invoke(new Action(() =>
+                                var window = m_CommandOverViewWindows[viewModel.Logger];
+                                window.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    wind.Close();
+                                    window.Close();
                                 }));
                             }
                         }));
@@ -1118,9 +1115,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
             m_Stopping = true;
             m_CommandOverviewDispatcher.Invoke(new Action(() => 
             {
-                foreach (var wind in m_CommandOverViewWindows.Values.ToArray())
+                foreach (var window in m_CommandOverViewWindows.Values.ToArray())
                 {
-                    wind.Close();
+                    window.Close();
                 }
             }));
             m_CommandOverviewDispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
@@ -1176,9 +1173,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 {                               
                    if (cmd.LoggerBatteryVolts.Value <= 5.6)
                    {
-                                DialogViewModel primeaa = new DialogViewModel(string.Format(Resources.String_LowBattery, logger.Config.LoggerInformation.SerialNumber.Value), Resources.String_LowBatteryTitle, DialogButtonFactory.GetOk());
+                                DialogViewModel lowBatteryDialog = new DialogViewModel(string.Format(Resources.String_LowBattery, logger.Config.LoggerInformation.SerialNumber.Value), Resources.String_LowBatteryTitle, DialogButtonFactory.GetOk());
 
-                                ShowDialog(primeaa, loggerVM.Logger);
+                                ShowDialog(lowBatteryDialog, loggerVM.Logger);
                                 return true;
                    }
                    else
@@ -1334,8 +1331,8 @@ namespace Valmebex.Logger.DeltaSeries.UI
             {
                 ch.Configuration.Enabled.Value = false;
             }
-            logger.Config.ModemPowerSchedule.TransmitInterval.Value = 0;
-            logger.Config.ModemPowerSchedule.RecieveInterval.Value = 0;
+            logger.Config.ModemPowerSchedule.TransmitInterval.Value = TimeInterval.None;
+            logger.Config.ModemPowerSchedule.RecieveInterval.Value = TimeInterval.None;
             
             var vm = GetLoggerViewModel(logger);
             if (vm != null)
@@ -1449,7 +1446,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
 
         private void m_Manager_LoggerErrorsOccurred(object sender, ErrorEventArgs e)
         {
-            LoggerErrorsOccured(e.Logger, e.Errors);
+            LoggerErrorsOccurred(e.Logger, e.Errors);
         }
 
         private void m_Manager_QueryRemoteMessaging(object sender, RemoteQueryEventArgs e)
@@ -1610,12 +1607,12 @@ namespace Valmebex.Logger.DeltaSeries.UI
             (sender as Window).Closed -= CommandOverviewWindow_Closed;
         }
 
-        private bool ValidateFlowDepth(string flow_depth, out double depth, out double flow)
+        private bool ValidateFlowDepth(string flowDepth, out double depth, out double flow)
         {
             depth = 0.0;
             flow = 0.0;
 
-            var array = flow_depth.Split(new char[] { ' ' });
+            var array = flowDepth.Split(new char[] { ' ' });
             for (var i = 0; i < 2; i++)
             {
                 try
