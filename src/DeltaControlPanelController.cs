@@ -550,6 +550,7 @@ namespace Valmebex.Logger.DeltaSeries.UI
             saveFileDialog.FileName = "FlowTable.txt";
             saveFileDialog.Filter = "txt files (*.txt)|*.txt";
             var vm = GetLoggerViewModel(logger);
+            var list = vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList;
 
             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -557,9 +558,9 @@ namespace Valmebex.Logger.DeltaSeries.UI
                 using (var fs = file.Exists ? file.Open(FileMode.Create) : file.Create())
                 {
                     var writer = new StreamWriter(fs);
-                    for (int i = 0; i < vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList.ToList().Count; i++)
+                    for (int i = 0; i < list.Count; i++)
                     {
-                        var flowDepth = vm.ChannelsConfigTray.LastAnalogueChannel.DepthToFlowConversion.FlowTableList.ToList()[i];
+                        var flowDepth = list[i];
                         if (flowDepth.Depth == null || flowDepth.Flow == null)
                         {
                             continue;
